@@ -19,7 +19,7 @@ using Compute;
 using CTG_Cytometer_RDC;
 using CTG_FCSConvert;
 using CTG_MessageNotify;
-using CTG_ReportElement_EDC;
+using CTG_ReportElement_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
 using CTG_Tube_WDC;
@@ -1829,7 +1829,7 @@ namespace EldaTec
             m_tubeLoadManage.TubeLoading = null;
             if (tube.IsLoadData)
             {
-                this.m_tubeLoadManage.LoadTube(tube);
+                m_tubeLoadManage.LoadTube(tube);
                 // Exactly one completion message is sent per successful load; which one depends on
                 // NotifyLoadTubeForExportFCS.
                 if(m_NotifyLoadTubeForExportFCS == false)
@@ -2136,7 +2136,7 @@ namespace EldaTec
             if (tube.IsLoadData == true && tube.IsEmptyEvent == false)
             {
                 tube.UnloadData();
-                this.m_tubeLoadManage.UnloadTube(tube);
+                m_tubeLoadManage.UnloadTube(tube);
                 tube.Notify((int)MSG_DEFINE.MSG_CTG_TUBE_UNLOAD);
                 return true;
             }
@@ -3628,7 +3628,7 @@ namespace EldaTec
             if (tube.IsLoadData)
             {
                 tube.UnloadData();
-                this.m_tubeLoadManage.UnloadTube(tube);
+                m_tubeLoadManage.UnloadTube(tube);
             }
 
             UnlockTubeFile(tube);
@@ -4108,13 +4108,13 @@ namespace EldaTec
             if (tube.IsLoadData)
             {
                 tube.UnloadData();
-                this.m_tubeLoadManage.UnloadTube(tube);
+                m_tubeLoadManage.UnloadTube(tube);
             }
             // The import uses the tube's own cytometer information.
             int nErr = tube.ImportFCSFile(strFilePath, tube.TubeInfo.CytometerInfo);
             if (nErr == (int)FCSErrorDefine.FCSError_OK)
             {
-                this.m_tubeLoadManage.LoadTube(tube);
+                m_tubeLoadManage.LoadTube(tube);
                 tube.Location = strTubeLocation;
                 tube.TubeInfo.IsFCSImport = true;
                 // Any sample source other than cell or bead, compared ignoring case, becomes bead.

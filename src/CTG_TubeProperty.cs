@@ -5,7 +5,7 @@
  * name, sample number, operator and test time. Conclusion properties cover analyser, analysis
  * time, reviewer, review time and review comment, indexed 0 to 4 in that order.
  */
-using CTG_ReportElement_EDC;
+using CTG_ReportElement_RDC;
 using CTG_ReportElement_RDC;
 using System;
 

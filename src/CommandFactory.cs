@@ -15,14 +15,6 @@ using CTG_Cytometer_RDC;
 
 namespace EldaTec
 {
-    /// <summary>
-    /// 委托类型：获取门名和门UID
-    /// </summary>
-    /// <param name="IPopulation"></param>
-    /// <param name="Name"></param>
-    /// <param name="UID"></param>
-    /// <returns></returns>
-    public delegate bool GetGateNameAndUIDDelegate(IPopulation IPopulation, out string Name, out string UID);
 
     /// <summary>
     /// For the commands shown, the concrete classes have no access modifier and so are internal.

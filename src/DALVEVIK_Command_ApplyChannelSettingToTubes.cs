@@ -8,19 +8,19 @@
  * and are submitted in one batch after the last tube.
  */
 using CMN_Command;
-using DALVEVIK_AuditTrail_EDC;
-using DALVEVIK_Cytometer_RDC;
-using DALVEVIK_Signal_RDC;
+using CTG_AuditTrail_EDC;
+using CTG_Cytometer_RDC;
+using CTG_Signal_RDC;
 using System;
 using System.Collections.Generic;
-using DALVEVIK_Tube_RDC;
+using CTG_Tube_RDC;
 using CMN_Patterns.Observer;
-using DALVEVIK_MessageNotify;
+using CTG_MessageNotify;
 namespace EldaTec
 {
-    class DALVEVIK_Command_ApplyChannelSettingToTubes : CMN_Command.CMN_Command, ICommand_ApplyChannelSettingToTubes
+    class CTG_Command_ApplyChannelSettingToTubes : CMN_Command.CMN_Command, ICommand_ApplyChannelSettingToTubes
     {
-        public DALVEVIK_Command_ApplyChannelSettingToTubes()
+        public CTG_Command_ApplyChannelSettingToTubes()
             : base()
         {
             // With IsAuditTrail true the three log helpers create entries; if it is set false, no
@@ -64,7 +64,7 @@ namespace EldaTec
             // listUsedChannel is the set chosen by GetUsedFluorescenceChannel, while listChannel
             // below holds every fluorescence channel of the source, so the second pass can reach
             // source channels outside that set.
-            List<CytometerChannel> listUsedChannel = DALVEVIK_TubeApplyRules.GetUsedFluorescenceChannel(TubeSource.TubeInfo.CytometerInfo);
+            List<CytometerChannel> listUsedChannel = CTG_TubeApplyRules.GetUsedFluorescenceChannel(TubeSource.TubeInfo.CytometerInfo);
             //收集源Tube中的荧光通道
             foreach (CytometerChannel channel in TubeSource.TubeInfo.CytometerInfo.ListChannels)
             {
@@ -79,7 +79,7 @@ namespace EldaTec
             foreach (ITube tube in ListTargetTubes)
             {
                 //获取目标Tube中不使用的通道对象列表
-                List<CytometerChannel> listUnusedChannel = DALVEVIK_TubeApplyRules.GetExcludeFluorescenceChannel(tube.TubeInfo.CytometerInfo, listUsedChannel);
+                List<CytometerChannel> listUnusedChannel = CTG_TubeApplyRules.GetExcludeFluorescenceChannel(tube.TubeInfo.CytometerInfo, listUsedChannel);
 
                 #region 应用设置正在使用中的通道
                 // First pass: each channel in the source's used set is matched on the target by
@@ -193,7 +193,7 @@ namespace EldaTec
             {
                 // Entries from all target tubes go out in one AddAuditTrailLogs call, and only
                 // when at least one value changed.
-                DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(m_listAuditTrailLogs);
+                CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(m_listAuditTrailLogs);
             }
         }
         #region 内部方法
@@ -206,7 +206,7 @@ namespace EldaTec
                 // leaves the audit trail untouched.
                 if (channel.UseFluorescence != used)
                 {
-                    IAuditTrailLog auditTrailLog = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelUsed);
+                    IAuditTrailLog auditTrailLog = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelUsed);
 
                     // Index holds the tube UID and channel ID, and RecordKey holds the tube name
                     // and the channel's current name.
@@ -243,7 +243,7 @@ namespace EldaTec
                 // also null.
                 if (!Equals(channel.Channel.ChannelName, channelName))
                 {
-                    IAuditTrailLog auditTrailLog = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelName);
+                    IAuditTrailLog auditTrailLog = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelName);
 
                     auditTrailLog.Index.Add(tube.UID);
                     auditTrailLog.Index.Add(channel.Channel.ChannelID.ToString());
@@ -277,7 +277,7 @@ namespace EldaTec
                 // any other difference logs one entry.
                 if (!Equals(channel.Label, channelLable))
                 {
-                    IAuditTrailLog auditTrailLog = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelLabel);
+                    IAuditTrailLog auditTrailLog = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelLabel);
 
                     auditTrailLog.Index.Add(tube.UID);
                     auditTrailLog.Index.Add(channel.Channel.ChannelID.ToString());

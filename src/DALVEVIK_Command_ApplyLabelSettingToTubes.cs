@@ -6,19 +6,19 @@
  * in m_listAuditTrailLogs and are submitted in one batch after all tubes.
  */
 using CMN_Command;
-using DALVEVIK_AuditTrail_EDC;
-using DALVEVIK_Cytometer_RDC;
-using DALVEVIK_MessageNotify;
-using DALVEVIK_Signal_RDC;
+using CTG_AuditTrail_EDC;
+using CTG_Cytometer_RDC;
+using CTG_MessageNotify;
+using CTG_Signal_RDC;
 using System.Collections.Generic;
 using CMN_Patterns.Observer;
 
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ApplyLabelSettingToTubes : CMN_Command.CMN_Command, ICommand_ApplyLabelSettingToTubes
+    class CTG_Command_ApplyLabelSettingToTubes : CMN_Command.CMN_Command, ICommand_ApplyLabelSettingToTubes
     {
-        public DALVEVIK_Command_ApplyLabelSettingToTubes()
+        public CTG_Command_ApplyLabelSettingToTubes()
             : base()
         {
             // With IsAuditTrail true, AddSetChannelLableLog creates entries and the batch is
@@ -54,7 +54,7 @@ namespace EldaTec
         public override void Do()
         {
             // 获取源Tube中荧光通道对象列表
-            List<CytometerChannel> listUsedChannel = DALVEVIK_TubeApplyRules.GetUsedFluorescenceChannel(TubeSource.TubeInfo.CytometerInfo);
+            List<CytometerChannel> listUsedChannel = CTG_TubeApplyRules.GetUsedFluorescenceChannel(TubeSource.TubeInfo.CytometerInfo);
 
             // 遍历目标Tube
             foreach (ITube tube in ListTargetTubes)
@@ -104,7 +104,7 @@ namespace EldaTec
             {
                 // One AddAuditTrailLogs call covers every target tube, and only when at least one
                 // label changed.
-                DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(m_listAuditTrailLogs);
+                CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(m_listAuditTrailLogs);
             }
         }
 
@@ -118,7 +118,7 @@ namespace EldaTec
                 // against a string logs an entry.
                 if (!Equals(channel.Label, channelLable))
                 {
-                    IAuditTrailLog auditTrailLog = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelLabel);
+                    IAuditTrailLog auditTrailLog = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ChangeChannelLabel);
 
                     auditTrailLog.Index.Add(tube.UID);
                     auditTrailLog.Index.Add(channel.Channel.ChannelID.ToString());

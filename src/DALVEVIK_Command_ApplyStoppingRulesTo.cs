@@ -9,13 +9,13 @@
 using System;
 using System.Collections.Generic;
 using CMN_Command;
-using DALVEVIK_AuditTrail_EDC;
+using CTG_AuditTrail_EDC;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ApplyStoppingRulesTo : CMN_Command.CMN_Command, ICommand_ApplyStoppingRulesTo
+    class CTG_Command_ApplyStoppingRulesTo : CMN_Command.CMN_Command, ICommand_ApplyStoppingRulesTo
     {
-        public DALVEVIK_Command_ApplyStoppingRulesTo()
+        public CTG_Command_ApplyStoppingRulesTo()
         {
             this.IsUserModify = true;
         }
@@ -90,7 +90,7 @@ namespace EldaTec
                 //UseRecordCriteriaEventCount(bool) UID(string)  User(ITube)
                 if (m_useEventCount != tube.UseRecordCriteriaEventCount)
                 {
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeUseEventCount);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeUseEventCount);
                     log.Index.Add(tube.UID);
                     if (log.RecordKey is RecordInfo.RecordKeySingleString)
                     {
@@ -104,14 +104,14 @@ namespace EldaTec
                     {
                         (log.NewValue as RecordInfo.RecordValueSingleValue<bool>).Value = tube.UseRecordCriteriaEventCount;
                     }
-                    DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
+                    CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
                 }
 
 
                 // RecordCriteriaEventCount(int) UID(string) User(ITube)
                 if (m_eventCount != tube.RecordCriteriaEventCount)
                 {
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeEventCount);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeEventCount);
                     log.Index.Add(tube.UID);
                     if (log.RecordKey is RecordInfo.RecordKeySingleString)
                     {
@@ -125,14 +125,14 @@ namespace EldaTec
                     {
                         (log.NewValue as RecordInfo.RecordValueSingleValue<int>).Value = tube.RecordCriteriaEventCount;
                     }
-                    DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
+                    CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
                 }
 
                 // CriteriaGateName(string) UID(string) User(ITube)
                 if (!string.Equals(m_gateID, tube.CriteriaGateNameUID,StringComparison.OrdinalIgnoreCase))
                 {
 
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeGateName);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeGateName);
 
                     log.Index.Add(tube.UID);
                     if (log.RecordKey is RecordInfo.RecordKeySingleString)
@@ -147,13 +147,13 @@ namespace EldaTec
                     {
                         (log.NewValue as RecordInfo.RecordValueSingleValue<string>).Value = tube.CriteriaGateName;
                     }
-                    DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
+                    CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
                 }
 
                 // UseRecordCriteriaTime(bool) UID(string) User(ITube)
                 if (m_useTime != tube.UseRecordCriteriaTime)
                 {
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeUseTime);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeUseTime);
                     log.Index.Add(tube.UID);
                     if (log.RecordKey is RecordInfo.RecordKeySingleString)
                     {
@@ -167,7 +167,7 @@ namespace EldaTec
                     {
                         (log.NewValue as RecordInfo.RecordValueSingleValue<bool>).Value = tube.UseRecordCriteriaTime;
                     }
-                    DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
+                    CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
                 }
 
                 // RecordCriteriaTime_Second(int) UID(string) User(ITube)
@@ -176,7 +176,7 @@ namespace EldaTec
   
                     // Time is compared as whole seconds. For example, 60 becoming 120 logs old 60
                     // and new 120.
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeTime);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeTime);
                     log.Index.Add(tube.UID);
                     if (log.RecordKey is RecordInfo.RecordKeySingleString)
                     {
@@ -190,7 +190,7 @@ namespace EldaTec
                     {
                         (log.NewValue as RecordInfo.RecordValueSingleValue<int>).Value = tube.RecordCriteriaTime_Second;
                     }
-                    DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
+                    CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
                 }
             }
         }

@@ -14,12 +14,12 @@ using System.Runtime.Serialization;
 using CMN_Patterns.Observer;
 using EldaTec;
 using CMN_Command;
-using DALVEVIK_Cytometer_RDC;
-using DALVEVIK_AuditTrail_EDC;
+using CTG_Cytometer_RDC;
+using CTG_AuditTrail_EDC;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ApplyTubeParamTo : CMN_Command.CMN_Command, ICommand_ApplyTubeParamTo
+    class CTG_Command_ApplyTubeParamTo : CMN_Command.CMN_Command, ICommand_ApplyTubeParamTo
     {
         private ITube m_Tube;
 
@@ -44,7 +44,7 @@ namespace EldaTec
         { set { m_TubeManage = value; } }
         #endregion
 
-        public DALVEVIK_Command_ApplyTubeParamTo()
+        public CTG_Command_ApplyTubeParamTo()
         {
             this.IsUserModify = true;
         }
@@ -148,7 +148,7 @@ namespace EldaTec
                 if (tempChannel.Gain != newChannel.Gain)
                 {
                     //增益值
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCGain);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCGain);
                     log.Index.Add(targetTube.UID);
                     log.Index.Add(tempChannel.Channel.ChannelID.ToString());
 
@@ -176,7 +176,7 @@ namespace EldaTec
                     || (tempChannel.UseHeightThreshold!= newChannel.UseHeightThreshold))
                 {
                     //阈值
-                    IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCThreshold);
+                    IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCThreshold);
                     log.Index.Add(targetTube.UID);
                     log.Index.Add(tempChannel.Channel.ChannelID.ToString());
                     if (log.RecordKey is RecordInfo.RecordKeyDoubleString)
@@ -216,7 +216,7 @@ namespace EldaTec
                 // The trigger log is written when the primary or second channel name differs
                 // (compared case-sensitively) or the trigger logic differs. The logic enum is
                 // stored as an int.
-                IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCTriggerMode);
+                IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCTriggerMode);
                 log.Index.Add(targetTube.UID);
                 if (log.RecordKey is RecordInfo.RecordKeySingleString)
                 {
@@ -245,7 +245,7 @@ namespace EldaTec
             if (!string.Equals(preCytometerInfo.WidthChannelName, targetTube.TubeInfo.CytometerInfo.WidthChannelName, StringComparison.Ordinal))
             {
                 //命令不再使用，因此将命令涉及到的审计都通过代码来记录。
-                IAuditTrailLog log = DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCChannelWidth);
+                IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCChannelWidth);
                 log.Index.Add(targetTube.UID);
                 if (log.RecordKey is RecordInfo.RecordKeySingleString)
                 {
@@ -268,7 +268,7 @@ namespace EldaTec
             {
                 // Nothing is submitted when no setting changed. This method does not check
                 // IsAuditTrail.
-                DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(logList);
+                CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(logList);
             }
             #endregion
         }

@@ -6,7 +6,7 @@ using CMN_Command;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_AutoNumberingTubeName : CMN_Command.CMN_Command, ICommand_AutoNumberingTubeName
+    class CTG_Command_AutoNumberingTubeName : CMN_Command.CMN_Command, ICommand_AutoNumberingTubeName
     {
         /// <summary>
         /// TubeManage
@@ -20,7 +20,7 @@ namespace EldaTec
         /// <summary>
         /// Constructor
         /// </summary>
-        public DALVEVIK_Command_AutoNumberingTubeName()
+        public CTG_Command_AutoNumberingTubeName()
             : base()
         {
             // 是否用户修改

@@ -8,19 +8,19 @@
 using System.Collections.Generic;
 using CMN_Command;
 using CMN_Patterns.Observer;
-using DALVEVIK_AuditTrail_EDC;
-using DALVEVIK_Cytometer_RDC;
-using DALVEVIK_Signal_RDC;
-using DALVEVIK_Tube_RDC.ParamRelation;
+using CTG_AuditTrail_EDC;
+using CTG_Cytometer_RDC;
+using CTG_Signal_RDC;
+using CTG_Tube_RDC.ParamRelation;
 
 namespace EldaTec
 {
     /// <summary>
     /// 批量改变以太通道增益
     /// </summary>
-    class DALVEVIK_Command_BatchChangeTubeGains : CMN_Command.CMN_Command, ICommand_BatchChangeTubeGains
+    class CTG_Command_BatchChangeTubeGains : CMN_Command.CMN_Command, ICommand_BatchChangeTubeGains
     {
-        public DALVEVIK_Command_BatchChangeTubeGains()
+        public CTG_Command_BatchChangeTubeGains()
         {
             this.IsUserModify = true;
         }

@@ -5,14 +5,14 @@
  * TubeList.
  */
 using CMN_Command;
-using DALVEVIK_MessageNotify;
-using DALVEVIK_Tube_RDC;
+using CTG_MessageNotify;
+using CTG_Tube_RDC;
 using System.Collections.Generic;
 using CMN_Patterns.Observer;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_CancelAnalysisTime : CMN_Command.CMN_Command, ICommand_CancelAnalysisTime
+    class CTG_Command_CancelAnalysisTime : CMN_Command.CMN_Command, ICommand_CancelAnalysisTime
     {
         public ITubeManage TubeManage { get; set; }
         public List<ITube> TubeList { get; set; }
@@ -23,7 +23,7 @@ namespace EldaTec
         /// </summary>
         private List<AuditInfo> m_auditList = new List<AuditInfo>();
 
-        public DALVEVIK_Command_CancelAnalysisTime()
+        public CTG_Command_CancelAnalysisTime()
             : base()
         {
             IsUserModify = true;

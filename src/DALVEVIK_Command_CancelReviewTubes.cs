@@ -4,14 +4,14 @@
  * steps then send Tube_ReviewInfoChanged through TubeManage listing the same tubes.
  */
 using CMN_Command;
-using DALVEVIK_MessageNotify;
-using DALVEVIK_Tube_RDC;
+using CTG_MessageNotify;
+using CTG_Tube_RDC;
 using System.Collections.Generic;
 using CMN_Patterns.Observer;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_CancelReviewTubes : CMN_Command.CMN_Command, ICommand_CancelReviewTubes
+    class CTG_Command_CancelReviewTubes : CMN_Command.CMN_Command, ICommand_CancelReviewTubes
     {
         public ITubeManage TubeManage { get; set; }
         public List<ITube> TubeList { get; set; }
@@ -22,7 +22,7 @@ namespace EldaTec
         /// </summary>
         private List<AuditInfo> m_auditList = new List<AuditInfo>();
 
-        public DALVEVIK_Command_CancelReviewTubes()
+        public CTG_Command_CancelReviewTubes()
             : base()
         {
             IsUserModify = true;

@@ -10,7 +10,7 @@ using EldaTec;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ChangeChannelDelay : CMN_Command.CMN_Command, ICommand_ChangeChannelDelay
+    class CTG_Command_ChangeChannelDelay : CMN_Command.CMN_Command, ICommand_ChangeChannelDelay
     {
         private ITubeManage m_TubeManage;
 

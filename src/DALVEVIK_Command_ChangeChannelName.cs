@@ -10,13 +10,13 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using CMN_Command;
-using DALVEVIK_Cytometer_RDC;
-using DALVEVIK_Signal_RDC;
+using CTG_Cytometer_RDC;
+using CTG_Signal_RDC;
 using EldaTec;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ChangeChannelName : CMN_Command.CMN_Command, ICommand_ChangeChannelName
+    class CTG_Command_ChangeChannelName : CMN_Command.CMN_Command, ICommand_ChangeChannelName
     {
         private Dictionary<EnumChannelDefine, string> m_DictFluorescent;
         private ITubeManage m_TubeManage;
@@ -26,7 +26,7 @@ namespace EldaTec
         private bool m_bApplyToAll = false;
         private CytometerInfo m_CytometerInfo;
 
-        public DALVEVIK_Command_ChangeChannelName()
+        public CTG_Command_ChangeChannelName()
         {
             this.IsUserModify = true;
         }

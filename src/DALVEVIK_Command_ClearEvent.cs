@@ -11,7 +11,7 @@ using System.IO;
 using System.Runtime.Serialization;
 namespace EldaTec
 {
-    class DALVEVIK_Command_ClearEvent : CMN_Command.CMN_Command, ICommand_ClearEvent
+    class CTG_Command_ClearEvent : CMN_Command.CMN_Command, ICommand_ClearEvent
     {
         /// <summary>
         /// Tube管理
@@ -25,7 +25,7 @@ namespace EldaTec
         /// <summary>
         /// Marked as a user modification but not undoable here, since Undo does nothing.
         /// </summary>
-        public DALVEVIK_Command_ClearEvent()
+        public CTG_Command_ClearEvent()
             : base()
         {
             // 是否用户修改

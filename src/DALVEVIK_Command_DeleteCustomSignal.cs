@@ -8,7 +8,7 @@ using System;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_DeleteCustomSignal : CMN_Command.CMN_Command, ICommand_DeleteCustomSignal
+    class CTG_Command_DeleteCustomSignal : CMN_Command.CMN_Command, ICommand_DeleteCustomSignal
     {
         //  Tube
         ITube m_Tube;
@@ -46,7 +46,7 @@ namespace EldaTec
         /// <summary>
         /// 构造函数
         /// </summary>
-        public DALVEVIK_Command_DeleteCustomSignal()
+        public CTG_Command_DeleteCustomSignal()
             : base()
         {
 

@@ -10,7 +10,7 @@ using CMN_Patterns.Observer;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_DeleteTubeCatalogRelation : CMN_Command.CMN_Command, ICommand_DeleteTubeCatalogRelation
+    class CTG_Command_DeleteTubeCatalogRelation : CMN_Command.CMN_Command, ICommand_DeleteTubeCatalogRelation
     {
         //  Tube
         ITube m_tube;
@@ -42,7 +42,7 @@ namespace EldaTec
             }
         }
 
-        public DALVEVIK_Command_DeleteTubeCatalogRelation()
+        public CTG_Command_DeleteTubeCatalogRelation()
             : base()
         {
             // 是否用户修改

@@ -10,7 +10,7 @@ using System.IO;
 using System.Runtime.Serialization;
 namespace EldaTec
 {
-    class DALVEVIK_Command_LoadListTube : CMN_Command.CMN_Command, ICommand_LoadListTube
+    class CTG_Command_LoadListTube : CMN_Command.CMN_Command, ICommand_LoadListTube
     {
         /// <summary>
         /// Backing field for TubeManage; Do throws if it is still null.
@@ -22,7 +22,7 @@ namespace EldaTec
         /// These three flags tell the command framework how to treat this command; none of them is
         /// read in this class.
         /// </summary>
-        public DALVEVIK_Command_LoadListTube()
+        public CTG_Command_LoadListTube()
             : base()
         {
             // 是否用户修改

@@ -7,13 +7,13 @@ using System;
 using System.IO;
 using System.Runtime.Serialization;
 using CMN_Patterns.Observer;
-using DALVEVIK_Cytometer_RDC;
-using DALVEVIK_Signal_RDC;
-using DALVEVIK_Tube_RDC.ParamRelation;
+using CTG_Cytometer_RDC;
+using CTG_Signal_RDC;
+using CTG_Tube_RDC.ParamRelation;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ModifyCustomSignal : CMN_Command.CMN_Command, ICommand_ModifyCustomSignal
+    class CTG_Command_ModifyCustomSignal : CMN_Command.CMN_Command, ICommand_ModifyCustomSignal
     {
         private string m_SignalNameOld = string.Empty;
         private string m_SignalName = string.Empty;
@@ -54,7 +54,7 @@ namespace EldaTec
         /// <summary>
         /// 构造方法
         /// </summary>
-        public DALVEVIK_Command_ModifyCustomSignal()
+        public CTG_Command_ModifyCustomSignal()
         {
             this.IsUserModify = true;
         }

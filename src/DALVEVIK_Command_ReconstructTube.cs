@@ -10,19 +10,19 @@ using System.IO;
 using System.Runtime.Serialization;
 using CMN_Patterns.Observer;
 using CMN_Command;
-using DALVEVIK_Cytometer_RDC;
+using CTG_Cytometer_RDC;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_ReconstructTube : CMN_Command.CMN_Command, ICommand_ReconstructTube
+    class CTG_Command_ReconstructTube : CMN_Command.CMN_Command, ICommand_ReconstructTube
     {
-        public DALVEVIK_Command_ReconstructTube()
+        public CTG_Command_ReconstructTube()
         {
             this.IsUserModify = true;
             this.IsNeedBlockUserInput = true;
         }
 
-        #region DALVEVIK_Command_ReconstructTube接口
+        #region CTG_Command_ReconstructTube接口
         public CytometerInfo CytometerInfo
         { get { return m_CytometerInfo; } set { m_CytometerInfo = value; } }
         private CytometerInfo m_CytometerInfo;
@@ -43,8 +43,8 @@ namespace EldaTec
 
             if (m_CytometerInfo == null)
             {
-                throw new Exception("DALVEVIK_Command_AddTube need m_CytometerInfo," +
-                    "Please add it in DALVEVIK_CommandCenter.PreExcute()!");
+                throw new Exception("CTG_Command_AddTube need m_CytometerInfo," +
+                    "Please add it in CTG_CommandCenter.PreExcute()!");
             }
             // Name and UID come from the tube itself, so TubeInfo matches the tube before the
             // cytometer settings are put in.

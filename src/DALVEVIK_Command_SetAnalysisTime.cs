@@ -5,15 +5,15 @@
  * with the tube list through TubeManage.
  */
 using CMN_Command;
-using DALVEVIK_MessageNotify;
-using DALVEVIK_Tube_RDC;
+using CTG_MessageNotify;
+using CTG_Tube_RDC;
 using System;
 using System.Collections.Generic;
 using CMN_Patterns.Observer;
 
 namespace EldaTec
 {
-    class DALVEVIK_Command_SetAnalysisTime : CMN_Command.CMN_Command, ICommand_SetAnalysisTime
+    class CTG_Command_SetAnalysisTime : CMN_Command.CMN_Command, ICommand_SetAnalysisTime
     {
         public ITubeManage TubeManage { get; set; }
         public List<ITube> TubeList { get; set; }
@@ -26,7 +26,7 @@ namespace EldaTec
         /// </summary>
         private List<AuditInfo> m_auditList = new List<AuditInfo>();
 
-        public DALVEVIK_Command_SetAnalysisTime()
+        public CTG_Command_SetAnalysisTime()
             : base()
         {
             IsUserModify = true;

@@ -9,7 +9,7 @@ using System.IO;
 using System.Runtime.Serialization;
 namespace EldaTec
 {
-    class DALVEVIK_Command_SetCollectTubeWithCurrent : CMN_Command.CMN_Command, ICommand_SetCollectTubeWithCurrent
+    class CTG_Command_SetCollectTubeWithCurrent : CMN_Command.CMN_Command, ICommand_SetCollectTubeWithCurrent
     {
         //  Tube管理
         ITubeManage m_TubeManage;

@@ -6,7 +6,7 @@
  * null, so any of them may be left unset. Undo is empty, so the applied parameters stay in place.
  */
 using CMN_Command;
-using DALVEVIK_Signal_RDC;
+using CTG_Signal_RDC;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace EldaTec
     /// The backing fields below hold TubeManage, the custom-parameter list and the ApplyAll flag,
     /// which are set through the properties before Do.
     /// </summary>
-    class DALVEVIK_Command_SetCustomSignal : CMN_Command.CMN_Command, ICommand_SetCustomSignal
+    class CTG_Command_SetCustomSignal : CMN_Command.CMN_Command, ICommand_SetCustomSignal
     {
         //  Tube管理
         ITubeManage m_TubeManage;
@@ -107,7 +107,7 @@ namespace EldaTec
         /// <summary>
         /// 构造函数
         /// </summary>
-        public DALVEVIK_Command_SetCustomSignal()
+        public CTG_Command_SetCustomSignal()
             : base()
         {
             // 是否用户修改

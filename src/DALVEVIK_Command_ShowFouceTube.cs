@@ -9,7 +9,7 @@ using System.Runtime.Serialization;
 using CMN_Patterns.Observer;
 namespace EldaTec
 {
-    class DALVEVIK_Command_ShowFouceTube : CMN_Command.CMN_Command, ICommand_ShowFouceTube
+    class CTG_Command_ShowFouceTube : CMN_Command.CMN_Command, ICommand_ShowFouceTube
     {
         /// <summary>
         /// Backing fields for TubeManage and Tube, which must be assigned before Do.
@@ -17,7 +17,7 @@ namespace EldaTec
         ITubeManage m_TubeManage;
         ITube m_Tube;
 
-        public DALVEVIK_Command_ShowFouceTube()
+        public CTG_Command_ShowFouceTube()
             : base()
         {        
             //命令是否可以撤销

@@ -11,31 +11,31 @@ using CMN_Patterns.Observer;
 using CMN_Patterns.TimeStamp;
 
 using EldaTec.Properties;
-using CytometerInfo = DALVEVIK_Cytometer_RDC.CytometerInfo;
-using CytometerChannel = DALVEVIK_Cytometer_RDC.CytometerChannel;
-using AuditTrailInfo = DALVEVIK_AuditTrail_EDC;
-using ReportElementInfo = DALVEVIK_ReportElement_RDC;
+using CytometerInfo = CTG_Cytometer_RDC.CytometerInfo;
+using CytometerChannel = CTG_Cytometer_RDC.CytometerChannel;
+using AuditTrailInfo = CTG_AuditTrail_EDC;
+using ReportElementInfo = CTG_ReportElement_RDC;
 using Log4NetInfo = log4net;
 
-using TubeInfo = DALVEVIK_Tube_RDC.TubeInfo;
-using TubeSummaryInfo = DALVEVIK_Tube_RDC.TubeSummaryInfo;
-using AppendInfo = DALVEVIK_Tube_RDC.AppendInfo;
-using AuditInfo = DALVEVIK_Tube_RDC.AuditInfo;
-using FormulaInfo = DALVEVIK_Tube_RDC.FormulaInfo;
-using SignalInfo = DALVEVIK_Signal_RDC.SignalInfo;
-using OperatorType = DALVEVIK_Tube_RDC.OperatorType;
-using ChannelDefine = DALVEVIK_Signal_RDC.EnumChannelDefine;
-using Channel = DALVEVIK_Signal_RDC.Channel;
+using TubeInfo = CTG_Tube_RDC.TubeInfo;
+using TubeSummaryInfo = CTG_Tube_RDC.TubeSummaryInfo;
+using AppendInfo = CTG_Tube_RDC.AppendInfo;
+using AuditInfo = CTG_Tube_RDC.AuditInfo;
+using FormulaInfo = CTG_Tube_RDC.FormulaInfo;
+using SignalInfo = CTG_Signal_RDC.SignalInfo;
+using OperatorType = CTG_Tube_RDC.OperatorType;
+using ChannelDefine = CTG_Signal_RDC.EnumChannelDefine;
+using Channel = CTG_Signal_RDC.Channel;
 
 using Compute;
-using ChannelSignalType = DALVEVIK_Signal_RDC.EnumChannelSignalType;
-using CompensationInfo = DALVEVIK_Tube_RDC.CompensationInfo;
-using CustomSignalInfo = DALVEVIK_Signal_RDC.CustomSignalInfo;
-using FCSConvertConfig = DALVEVIK_FCSConvert.FCSConvertConfig;
+using ChannelSignalType = CTG_Signal_RDC.EnumChannelSignalType;
+using CompensationInfo = CTG_Tube_RDC.CompensationInfo;
+using CustomSignalInfo = CTG_Signal_RDC.CustomSignalInfo;
+using FCSConvertConfig = CTG_FCSConvert.FCSConvertConfig;
 
 namespace EldaTec
 {
-    internal class DALVEVIK_Tube : Subject, ITube, ITimeStamp
+    internal class CTG_Tube : Subject, ITube, ITimeStamp
     {
         #region private
         private static ComputeEngineEventSection m_ceEventSection = new ComputeEngineEventSection();
@@ -220,7 +220,7 @@ namespace EldaTec
             }
         }
 
-        public DALVEVIK_Tube()
+        public CTG_Tube()
         {
             m_TubeInfo = new TubeInfo();
             m_TubeSummaryInfo = new TubeSummaryInfo();
@@ -896,7 +896,7 @@ namespace EldaTec
         {
             if (m_SectionCountUpperLimit == 0)
             {
-                m_SectionCountUpperLimit = DALVEVIK_CalcTubeUpperLimit.CalcUpperLimitSectionCount(this);
+                m_SectionCountUpperLimit = CTG_CalcTubeUpperLimit.CalcUpperLimitSectionCount(this);
             }
 
             if (m_ListEventSectionOrigin != null && TubeInfo.ListEventSection.Count == 0 && m_ListEventSectionOrigin.Count > 0)
@@ -1022,7 +1022,7 @@ namespace EldaTec
 
         public bool CalculateCompensationValue(VListEventSection listEventSectionAdd, VListEventSection listEventSectionCompensation, ref VListBool listRef)
         {
-            bool bSuccess = DALVEVIK_CalcCompensation.ConvertCompensation(this, listEventSectionAdd, listEventSectionCompensation, ref listRef, false);
+            bool bSuccess = CTG_CalcCompensation.ConvertCompensation(this, listEventSectionAdd, listEventSectionCompensation, ref listRef, false);
 
             if (!bSuccess)
             {
@@ -1201,7 +1201,7 @@ namespace EldaTec
 
             if (IsEmptyEvent)
             {
-                DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
             }
         }
 
@@ -1258,7 +1258,7 @@ namespace EldaTec
                         }
                     }
 
-                    bool bConvert = DALVEVIK_CalcCompensation.ConvertCompensation(this, TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                    bool bConvert = CTG_CalcCompensation.ConvertCompensation(this, TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
 
                     if (!bConvert)
                     {
@@ -1778,7 +1778,7 @@ namespace EldaTec
 
                         if (UseCompensation)
                         {
-                            DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                            CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
                         }
 
                         TimeStamp.Modify();
@@ -1878,7 +1878,7 @@ namespace EldaTec
 
                         if (UseCompensation)
                         {
-                            DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                            CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
                         }
 
                         TimeStamp.Modify();
@@ -1980,7 +1980,7 @@ namespace EldaTec
 
                         if (UseCompensation)
                         {
-                            DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                            CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
                         }
 
                         TimeStamp.Modify();
@@ -2082,7 +2082,7 @@ namespace EldaTec
 
                         if (UseCompensation)
                         {
-                            DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                            CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
                         }
 
                         TimeStamp.Modify();
@@ -2192,7 +2192,7 @@ namespace EldaTec
 
                         if (UseCompensation)
                         {
-                            DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                            CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
                         }
 
                         TimeStamp.Modify();
@@ -2310,7 +2310,7 @@ namespace EldaTec
 
                         if (UseCompensation)
                         {
-                            DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                            CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
                         }
 
                         TimeStamp.Modify();
@@ -2485,7 +2485,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     TubeInfo tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
 
@@ -2530,7 +2530,7 @@ namespace EldaTec
 
             if (UseCompensation)
             {
-                DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
             }
 
             m_TubeInfo.CalcConcentration();
@@ -2555,7 +2555,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     TubeInfo tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
 
@@ -2601,7 +2601,7 @@ namespace EldaTec
 
             if (UseCompensation)
             {
-                DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
             }
 
             m_TubeInfo.CalcConcentration();
@@ -2626,7 +2626,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     TubeInfo tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
 
@@ -2689,7 +2689,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
                 }
@@ -2739,7 +2739,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     TubeInfo tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
 
@@ -2790,7 +2790,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     TubeInfo tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
 
@@ -2824,7 +2824,7 @@ namespace EldaTec
 
             if (UseCompensation)
             {
-                DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
             }
 
             m_TubeInfo.CalcConcentration();
@@ -2848,7 +2848,7 @@ namespace EldaTec
 
             FCS fcs = new FCS();
 
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
             iFcsConvert.ConvertTubeToFcs(fcs, m_TubeInfo);
 
             int nRetVal = fcs.WriteFcs(strTubePath);
@@ -2868,7 +2868,7 @@ namespace EldaTec
 
             FCS fcs = new FCS();
 
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
             iFcsConvert.ConvertTubeToFcs_AddData(fcs, m_TubeInfo, eventSection);
 
             int nRetVal = fcs.WriteFcsData(strTubePath, ref fcsPara);
@@ -2888,7 +2888,7 @@ namespace EldaTec
 
             FCS fcs = new FCS();
 
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
             iFcsConvert.ConvertTubeToFcs_AddData(fcs, m_TubeInfo, listEventSection);
 
             int nRetVal = fcs.WriteFcsData(strTubePath, ref fcsPara);
@@ -2905,7 +2905,7 @@ namespace EldaTec
         {
             FCS fcs = new FCS();
 
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
             iFcsConvert.ConvertTubeToFcs(fcs, m_TubeInfo);
             fcs.GetFCSPara(ref fcsPara);
 
@@ -2929,7 +2929,7 @@ namespace EldaTec
 
             FCS fcs = new FCS();
 
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
             iFcsConvert.ConvertTubeToFcs(fcs, m_TubeInfo);
 
             try
@@ -2957,7 +2957,7 @@ namespace EldaTec
 
             FCS fcs = new FCS();
 
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
             iFcsConvert.ConvertTubeToFcs(fcs, m_TubeInfo);
 
             int nRetVal = fcs.WriteFcsText(strTubePath);
@@ -3047,7 +3047,7 @@ namespace EldaTec
             {
                 try
                 {
-                    DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                    CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                     TubeInfo tubeInfo = new TubeInfo();
                     iFcsConvert.ConvertFcsToTube(fcs, tubeInfo);
 
@@ -3124,7 +3124,7 @@ namespace EldaTec
 
             if (UseCompensation)
             {
-                DALVEVIK_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
+                CTG_CalcCompensation.ConvertCompensation(this, m_TubeInfo.ListEventSection, m_ListEventSectionCompensation, true);
             }
 
             m_TubeInfo.CalcConcentration();
@@ -3138,7 +3138,7 @@ namespace EldaTec
 
         public void ExportTubeToFCSFile(string strTubePath, FCS fcs, FCSConvertConfig fCSConvertConfig)
         {
-            DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+            CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
 
             TubeInfo tubeInfo = new TubeInfo();
 
@@ -3361,7 +3361,7 @@ namespace EldaTec
 
             try
             {
-                DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                 iFcsConvert.ConvertTubeToFcsByConfig(fcs, tubeInfo, fCSConvertConfig);
                 fcs.WriteFcs(strTubePath);
             }
@@ -3676,7 +3676,7 @@ namespace EldaTec
                 }
                 tubeInfo.Total = tubeInfo.EventCount;
 
-                DALVEVIK_FCSConvert.IFCSConvert iFcsConvert = DALVEVIK_FCSConvert.DALVEVIK_FCSConvert_Factory.CreateFCSConvert();
+                CTG_FCSConvert.IFCSConvert iFcsConvert = CTG_FCSConvert.CTG_FCSConvert_Factory.CreateFCSConvert();
                 iFcsConvert.ConvertTubeToFcsByConfig(fcs, tubeInfo, fCSConvertConfig);
 
                 fcs.WriteFcs(strTubePath);
@@ -4039,7 +4039,7 @@ namespace EldaTec
             AddCustomSignalSection(signalName);
             CalcCustomSignalValue(signalName);
 
-            AuditTrailInfo.IAuditTrailLog addLog = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelAdd);
+            AuditTrailInfo.IAuditTrailLog addLog = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelAdd);
             addLog.Index.Add(this.UID);
            
             AuditTrailInfo.RecordInfo.RecordKeyDoubleString key = addLog.RecordKey as AuditTrailInfo.RecordInfo.RecordKeyDoubleString;
@@ -4049,7 +4049,7 @@ namespace EldaTec
                 key.Key2 = signalName;
             }
 
-            AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(addLog);
+            AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(addLog);
         }
 
         public void DeleteCustomSignalInfo(string customSignalName)
@@ -4063,7 +4063,7 @@ namespace EldaTec
             RemoveCustomSignalSection(customSignalIndex);
             m_TubeInfo.ListCustomSignal.RemoveAt(customSignalIndex);
             
-            AuditTrailInfo.IAuditTrailLog delLog = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelDelete);
+            AuditTrailInfo.IAuditTrailLog delLog = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelDelete);
             delLog.Index.Add(this.UID);
             AuditTrailInfo.RecordInfo.RecordKeyDoubleString key = delLog.RecordKey as AuditTrailInfo.RecordInfo.RecordKeyDoubleString;
             if (key != null)
@@ -4071,7 +4071,7 @@ namespace EldaTec
                 key.Key1 = Name;
                 key.Key2 = customSignalName;
             }
-            AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(delLog);
+            AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(delLog);
         }
 
         public void ModifyCustomSignalInfo(string signalNameOrigin, string signalNameNew, string formula)
@@ -4083,7 +4083,7 @@ namespace EldaTec
                 {
                     customInfo.SignalName = signalNameNew;
 
-                    AuditTrailInfo.IAuditTrailLog editNameLog = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelModifyName);
+                    AuditTrailInfo.IAuditTrailLog editNameLog = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelModifyName);
                     editNameLog.Index.Add(this.UID);
 
                     AuditTrailInfo.RecordInfo.RecordKeyDoubleString key = editNameLog.RecordKey as AuditTrailInfo.RecordInfo.RecordKeyDoubleString;
@@ -4104,7 +4104,7 @@ namespace EldaTec
                     {
                         newName.Value = signalNameNew;
                     }
-                    AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(editNameLog);
+                    AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(editNameLog);
                 }
 
                 string preformula = customInfo.Formula;
@@ -4115,7 +4115,7 @@ namespace EldaTec
                     customInfo.Formula = formula;
                     CalcCustomSignalValue(signalNameNew);
 
-                    AuditTrailInfo.IAuditTrailLog editFormulaLog = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelModifyFormula);
+                    AuditTrailInfo.IAuditTrailLog editFormulaLog = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CustomChannelModifyFormula);
                     editFormulaLog.Index.Add(this.UID);
 
                     AuditTrailInfo.RecordInfo.RecordKeyDoubleString key = editFormulaLog.RecordKey as AuditTrailInfo.RecordInfo.RecordKeyDoubleString;
@@ -4137,7 +4137,7 @@ namespace EldaTec
                         newFormula.Value = formula;
                     }
 
-                    AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(editFormulaLog);
+                    AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(editFormulaLog);
                 }
             }
         }
@@ -4940,7 +4940,7 @@ namespace EldaTec
 
         public bool SetCustomSignal(List<CustomSignalInfo> listCustomSignal)
         {
-            DALVEVIK_MessageNotify.Msg_Tube_CustomSignalChange_Parameter changeInfo = new DALVEVIK_MessageNotify.Msg_Tube_CustomSignalChange_Parameter();
+            CTG_MessageNotify.Msg_Tube_CustomSignalChange_Parameter changeInfo = new CTG_MessageNotify.Msg_Tube_CustomSignalChange_Parameter();
 
             List<CustomSignalInfo> listValidCustomSignalInfo = CheckVaildCustomSignal(listCustomSignal);
             if (listValidCustomSignalInfo.Count == listCustomSignal.Count)
@@ -5097,7 +5097,7 @@ namespace EldaTec
                 return;
             }
 
-            AuditTrailInfo.IAuditTrailLog editUseCompensation = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationUse);
+            AuditTrailInfo.IAuditTrailLog editUseCompensation = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationUse);
             editUseCompensation.Index.Add(this.UID);
 
             AuditTrailInfo.RecordInfo.RecordKeySingleString key = editUseCompensation.RecordKey as AuditTrailInfo.RecordInfo.RecordKeySingleString;
@@ -5118,7 +5118,7 @@ namespace EldaTec
                 newValue.Value = UseCompensation;
             }
 
-            AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(editUseCompensation);
+            AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(editUseCompensation);
         }
 
         public void AddCompensationAuditTrailLog(CompensationInfo preCompensation, bool modifyHeight)
@@ -5151,11 +5151,11 @@ namespace EldaTec
                         AuditTrailInfo.IAuditTrailLog editCompensation;
                         if (modifyHeight)
                         {
-                            editCompensation = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationHModify);
+                            editCompensation = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationHModify);
                         }
                         else
                         {
-                            editCompensation = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationAModify);
+                            editCompensation = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationAModify);
                         }
 
                         editCompensation.Index.Add(this.UID);
@@ -5212,7 +5212,7 @@ namespace EldaTec
 
             if (listAuditLog.Count > 0)
             {
-                AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(listAuditLog);
+                AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(listAuditLog);
             }
         }
 
@@ -5222,7 +5222,7 @@ namespace EldaTec
             {
                 return;
             }
-            AuditTrailInfo.IAuditTrailLog syncCompensation = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationSyncAH);
+            AuditTrailInfo.IAuditTrailLog syncCompensation = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationSyncAH);
             syncCompensation.Index.Add(this.UID);
 
             AuditTrailInfo.RecordInfo.RecordKeySingleString key = syncCompensation.RecordKey as AuditTrailInfo.RecordInfo.RecordKeySingleString;
@@ -5243,7 +5243,7 @@ namespace EldaTec
                 newValue.Value = AHCompSync;
             }
 
-            AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(syncCompensation);
+            AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(syncCompensation);
         }
 
         public void AddAutofluorenscenceAuditTrailLog(CompensationInfo preCompensation, bool modifyHeight)
@@ -5272,11 +5272,11 @@ namespace EldaTec
                     AuditTrailInfo.IAuditTrailLog editAutofluorescence;
                     if (modifyHeight)
                     {
-                        editAutofluorescence = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationHAutoFluModify);
+                        editAutofluorescence = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationHAutoFluModify);
                     }
                     else
                     {
-                        editAutofluorescence = AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationAAutoFluModify);
+                        editAutofluorescence = AuditTrailInfo.CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(AuditTrailInfo.EnumOperateID.CompensationAAutoFluModify);
                     }
 
                     editAutofluorescence.Index.Add(this.UID);
@@ -5314,7 +5314,7 @@ namespace EldaTec
 
             if(listAuditLog.Count > 0)
             {
-                AuditTrailInfo.DALVEVIK_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(listAuditLog);
+                AuditTrailInfo.CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLogs(listAuditLog);
             }
         }
 

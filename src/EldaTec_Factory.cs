@@ -3,16 +3,15 @@
  * ITubeLoadManage and ITubeFileManage interfaces; every call returns a new instance and nothing is
  * cached.
  */
-using DALVEVIK_Tube_RDC;
+using CTG_Tube_RDC;
 using CMN_Command;
-using DALVEVIK_Signal_RDC;
-using DALVEVIK_FCSConvert;
-using DALVEVIK_Cytometer_RDC;
-using System.Windows.Forms;
+using CTG_Signal_RDC;
+using CTG_FCSConvert;
+using CTG_Cytometer_RDC;
 using CMN_Patterns;
 using CMN_FCS;
 using CMN_DataManage;
-using DALVEVIK_ReportElement_RDC;
+using CTG_ReportElement_RDC;
 
 namespace EldaTec
 {
@@ -25,7 +24,7 @@ namespace EldaTec
 
         public static ITubeManage CreateTubeManage()
         {
-            return new DALVEVIK_TubeManage()
+            return new CTG_TubeManage()
             {
                 IsNeedSetCurrentTubeAfterDeleteTube = true,
             };
@@ -33,17 +32,17 @@ namespace EldaTec
 
         public static ITube CreateTube()
         {
-            return new DALVEVIK_Tube();
+            return new CTG_Tube();
         }
 
         public static ITubeLoadManage CreateTubeLoadManage()
         {
-            return new DALVEVIK_TubeLoadManage();
+            return new CTG_TubeLoadManage();
         }
 
         public static ITubeFileManage CreateTubeFileManage()
         {
-            return new DALVEVIK_TubeFileManage();
+            return new CTG_TubeFileManage();
         }
     }
 }

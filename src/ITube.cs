@@ -10,7 +10,7 @@
  */
 using System.Collections.Generic;
 using CommonDefinition;
-using CTG_ReportElement_EDC;
+using CTG_ReportElement_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
 using Microsoft.Win32.SafeHandles;

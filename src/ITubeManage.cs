@@ -14,7 +14,7 @@ using CMN_DataManage;
 using CMN_FCS;
 using CommonDefinition;
 using CTG_FCSConvert;
-using CTG_ReportElement_EDC;
+using CTG_ReportElement_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
 

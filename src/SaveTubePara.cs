@@ -4,8 +4,8 @@
  * a flag.
  */
 using System.Collections.Generic;
-using DALVEVIK_FCSConvert;
-using DALVEVIK_Signal_RDC;
+using CTG_FCSConvert;
+using CTG_Signal_RDC;
 using CMN_FCS;
 using CMN_Patterns;
 

@@ -1,0 +1,6 @@
+using System;
+
+namespace CTG_IconDataLibrary
+{
+    public interface IPopulation {}
+}

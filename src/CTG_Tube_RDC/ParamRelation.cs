@@ -1,0 +1,6 @@
+using System;
+
+namespace CTG_Tube_RDC.ParamRelation
+{
+
+}

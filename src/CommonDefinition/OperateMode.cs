@@ -1,0 +1,6 @@
+using System;
+
+namespace CommonDefinition
+{
+    public enum OperateMode { Summit }
+}

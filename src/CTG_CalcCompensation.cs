@@ -14,9 +14,7 @@ using CTG_Tube_RDC;
 using Compute;
 using CTG_Signal_RDC;
 using System.Threading;
-using CMN_SerializeHelper;
 using CTG_Cytometer_RDC;
-using CTG_Dao;
 namespace EldaTec
 {
     public class CTG_CalcCompensation

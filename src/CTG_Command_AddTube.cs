@@ -16,7 +16,6 @@ using CTG_Tube_RDC;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 using CTG_MessageNotify;
-using CTG_IconDataLibrary;
 using CTG_AuditTrail_EDC;
 
 

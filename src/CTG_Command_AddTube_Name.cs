@@ -17,7 +17,6 @@ using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
 using CTG_AuditTrail_EDC;
-using CMN_Patterns.AuditTrail;
 using CMN_Patterns.Observer;
 
 #endregion

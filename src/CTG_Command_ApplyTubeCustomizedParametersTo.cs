@@ -10,7 +10,6 @@ using CMN_Patterns.Observer;
 using CTG_Tube_RDC;
 using CTG_Cytometer_RDC;
 using CTG_MessageNotify;
-using CTG_IconDataLibrary;
 using CTG_AuditTrail_EDC;
 using CTG_Signal_RDC;
 

@@ -5,7 +5,6 @@
  */
 using System.Runtime.Serialization;
 using System.IO;
-using CMN_Patterns.VisitorPattern;
 using CMN_Command;
 using CTG_Tube_RDC;
 using CTG_FCSConvert;

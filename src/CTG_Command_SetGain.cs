@@ -7,7 +7,6 @@
 using System;
 using CMN_Command;
 using CTG_MessageNotify;
-using CMN_Enum;
 
 namespace EldaTec
 {

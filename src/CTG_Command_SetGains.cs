@@ -5,7 +5,6 @@
 
 using System.Collections.Generic;
 using CMN_Command;
-using CMN_Enum;
 using CTG_Cytometer_RDC;
 using CTG_MessageNotify;
 

@@ -10,7 +10,6 @@ using CMN_Command;
 using CMN_Patterns;
 using CMN_Patterns.Observer;
 using CMN_Patterns.TimeStamp;
-using CTG_Calulator_RDC;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 

@@ -5,10 +5,8 @@
  * shared by every user of the class and keeps whatever value was assigned last.
  */
 using CTG_Tube_RDC;
-using CMN_ErrorManage;
 using log4net;
 using CMN_DataManage;
-using CTG_IconDataLibrary;
 using CTG_Signal_RDC;
 using CTG_MessageNotify;
 using CTG_Cytometer_RDC;

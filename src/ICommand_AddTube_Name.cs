@@ -6,7 +6,6 @@
 
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
-using CTG_Calulator_RDC;
 using CTG_Tube_RDC;
 using CMN_DataManage;
 

@@ -5,7 +5,6 @@
 #region using
 
 using CMN_DataManage;
-using CTG_Extend_EDC;
 using CMN_Patterns.TimeStamp;
 
 #endregion

@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
-using CTG_Calulator_CMD;
-using CTG_Extend_EDC;
 
 #endregion
 

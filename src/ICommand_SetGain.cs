@@ -8,7 +8,6 @@ using CMN_DataManage;
 using CMN_Patterns.TimeStamp;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
-using CTG_Calulator_RDC;
 
 #endregion
 

@@ -1,6 +1,0 @@
-using System;
-
-namespace CTG_IconDataLibrary
-{
-    public interface IPopulation {}
-}

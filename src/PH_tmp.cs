@@ -1,9 +1,0 @@
-namespace CTG_Extend_EDC { class PH_ {} }
-namespace CTG_Calulator_RDC { class PH_ {} }
-namespace CTG_Calulator_CMD { class PH_ {} }
-namespace CMN_Enum { class PH_ {} }
-namespace CTG_Dao { class PH_ {} }
-namespace CMN_SerializeHelper { class PH_ {} }
-namespace CMN_ErrorManage { class PH_ {} }
-namespace CMN_Patterns.VisitorPattern { class PH_ {} }
-namespace CMN_Patterns.AuditTrail { class PH_ {} }

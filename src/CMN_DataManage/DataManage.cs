@@ -1,7 +1,8 @@
 /*
- * Generic item store: an ordered list of items with one current item. Adding, deleting and
- * changing the current item notify the observers with the message ids the derived class gives.
- * The store is itself an observer, so the items it holds can report to it.
+ * Generic item store: an ordered list of items with one current item; an added item becomes the
+ * current one. Adding, deleting and changing the current item notify the observers with the
+ * message ids the derived class gives. The store is itself an observer of the items it holds,
+ * so they can report to it.
  */
 using System;
 using System.Collections.Generic;
@@ -154,8 +155,10 @@ namespace CMN_DataManage
         public virtual void Insert(int index, T item)
         {
             InsertWithoutNotify(index, item);
+            item.Attach(this);
             m_timeStamp.Modify();
             Notify(MsgDataAdd, item);
+            Current = item;
         }
 
         public virtual T Find(string objUID)

@@ -38,7 +38,7 @@ namespace EldaTec.Tests
             manage.Attach(recorder);
             Item item = new Item();
             manage.Add(item);
-            manage.Current = item;
+            Assert.Same(item, manage.Current);
             manage.Delete(item);
             Assert.Equal(new List<int> { 1, 3, 2 }, recorder.Messages);
             Assert.Null(manage.Current);

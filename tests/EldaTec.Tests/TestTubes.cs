@@ -1,0 +1,51 @@
+using System.Collections.Generic;
+using CTG_Cytometer_RDC;
+using CTG_Signal_RDC;
+using CTG_Tube_RDC;
+
+namespace EldaTec.Tests
+{
+    /// <summary>
+    /// Builds what a caller hands to the add-tube command: a cytometer with FSC, SSC, FL1, FL2
+    /// and compensation over the two fluorescence channels.
+    /// </summary>
+    static class TestTubes
+    {
+        public static CytometerInfo Cytometer()
+        {
+            CytometerInfo cytometer = new CytometerInfo();
+            string[] names = { "FSC", "SSC", "FL1", "FL2" };
+            EnumChannelDefine[] ids = { EnumChannelDefine.CHANNEL_FSC, EnumChannelDefine.CHANNEL_SSC, EnumChannelDefine.CHANNEL_FL1, EnumChannelDefine.CHANNEL_FL2 };
+            for (int i = 0; i < names.Length; i++)
+            {
+                CytometerChannel channel = new CytometerChannel();
+                channel.Channel = new Channel { ChannelID = ids[i], ChannelName = names[i] };
+                channel.Gain = 100;
+                channel.UseFluorescence = true;
+                cytometer.ListChannels.Add(channel);
+            }
+            cytometer.WidthChannelName = "FSC";
+            cytometer.UpdateListSignal();
+            return cytometer;
+        }
+
+        /// <summary>A tube manager from the factory, with the reserved-name pattern a caller must set.</summary>
+        public static ITubeManage Manager()
+        {
+            ITubeManage manage = EldaTec_Factory.CreateTubeManage();
+            manage.RegexTubeName = new System.Text.RegularExpressions.Regex("^(CON|PRN|AUX|NUL|COM[1-9]|LPT[1-9])$");
+            return manage;
+        }
+
+        public static ITube AddTube(ITubeManage manage)
+        {
+            ICommand_AddTube add = CommandFactory.CreateAddTube();
+            add.TubeManage = manage;
+            add.CytometerInfo = Cytometer();
+            add.CompensationInfoArea = new CompensationInfo(new List<string> { "FL1", "FL2" });
+            add.CompensationInfoHeight = new CompensationInfo(new List<string> { "FL1", "FL2" });
+            add.Do();
+            return manage.Current;
+        }
+    }
+}

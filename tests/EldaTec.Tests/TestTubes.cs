@@ -3,6 +3,9 @@ using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
 
+// Subject.AllowNotify, the operator and the audit trail are static: tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace EldaTec.Tests
 {
     /// <summary>

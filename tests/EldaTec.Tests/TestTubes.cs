@@ -32,11 +32,16 @@ namespace EldaTec.Tests
             return cytometer;
         }
 
-        /// <summary>A tube manager from the factory, with the reserved-name pattern a caller must set.</summary>
+        /// <summary>
+        /// A tube manager from the factory, with what a caller must hand it: the reserved-name
+        /// pattern, a load manager and a file manager.
+        /// </summary>
         public static ITubeManage Manager()
         {
             ITubeManage manage = EldaTec_Factory.CreateTubeManage();
             manage.RegexTubeName = new System.Text.RegularExpressions.Regex("^(CON|PRN|AUX|NUL|COM[1-9]|LPT[1-9])$");
+            manage.TubeLoadManage = EldaTec_Factory.CreateTubeLoadManage();
+            manage.TubeFileManage = EldaTec_Factory.CreateTubeFileManage();
             return manage;
         }
 

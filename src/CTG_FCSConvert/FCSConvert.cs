@@ -2,14 +2,19 @@
  * Conversion between a tube (TubeInfo: text, signals, event sections) and an FCS data set.
  * One FCS parameter per signal of TubeInfo.ListSignal ($PnN = SignalName); events are copied
  * event-major. Tube text goes to standard keywords ($FIL, $SMNO, $OP, $DATE, $BTIM, $ETIM, $VOL,
- * $COM, ...) and to private "TUBE ..." keywords so that a tube written here reads back the same.
+ * $COM, ...) and to private "TUBE ..." keywords so that a tube written here reads back the same;
+ * the tube's settings (signals, custom signals, cytometer, compensation, append history) go to
+ * keyword "TUBE SETTINGS", BinaryFormatter-serialized as the tube files do, in base64.
  * Argument errors are returned as FCSErrorDefine codes; exceptions (out of memory, a broken
  * event section) are not caught, because callers catch them and discard the half-made result.
  */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using CMN_FCS;
+using CTG_Cytometer_RDC;
 using Compute;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
@@ -118,6 +123,7 @@ namespace CTG_FCSConvert
         public const string TUBE_CRITERIA_GATE_UID = "TUBE CRITERIA GATE UID";
         public const string TUBE_CRITERIA_TIME = "TUBE CRITERIA TIME";
         public const string TUBE_USE_CRITERIA_TIME = "TUBE USE CRITERIA TIME";
+        public const string TUBE_SETTINGS = "TUBE SETTINGS";
         public const string DATA_SOURCE = "DATA SOURCE";
     }
 
@@ -280,6 +286,13 @@ namespace CTG_FCSConvert
             SetBool(fcs, FCSConvertKeyWords.TUBE_USE_CRITERIA_COUNT, t.UseRecordCriteriaEventCount);
             fcs.SetKeyword(FCSConvertKeyWords.TUBE_CRITERIA_TIME, t.RecordCriteriaTime_Second);
             SetBool(fcs, FCSConvertKeyWords.TUBE_USE_CRITERIA_TIME, t.UseRecordCriteriaTime);
+
+            object[] settings = { t.ListSignal, t.ListCustomSignal, t.CytometerInfo, t.CompensationInfoHeight, t.CompensationInfoArea, t.ListAppendHistory };
+            using (MemoryStream stream = new MemoryStream())
+            {
+                new BinaryFormatter().Serialize(stream, settings);
+                fcs.SetKeyword(FCSConvertKeyWords.TUBE_SETTINGS, Convert.ToBase64String(stream.ToArray()));
+            }
         }
 
         /// <summary>
@@ -360,6 +373,26 @@ namespace CTG_FCSConvert
             }
             tubeInfo.ListSignal = signals;
             tubeInfo.Parameters = par;
+
+            string text;
+            if (fcs.TryGetKeyword(FCSConvertKeyWords.TUBE_SETTINGS, out text) && text.Length > 0)
+            {
+                object[] settings;
+                using (MemoryStream stream = new MemoryStream(Convert.FromBase64String(text)))
+                {
+                    settings = (object[])new BinaryFormatter().Deserialize(stream);
+                }
+                List<SignalInfo> saved = settings[0] as List<SignalInfo>;
+                if (saved != null && saved.Count == par)
+                {
+                    tubeInfo.ListSignal = saved;
+                }
+                tubeInfo.ListCustomSignal = (List<CustomSignalInfo>)settings[1];
+                tubeInfo.CytometerInfo = (CytometerInfo)settings[2];
+                tubeInfo.CompensationInfoHeight = (CompensationInfo)settings[3];
+                tubeInfo.CompensationInfoArea = (CompensationInfo)settings[4];
+                tubeInfo.ListAppendHistory = (List<AppendInfo>)settings[5];
+            }
 
             tubeInfo.ListEventSection = ReadData(fcs, par);
 

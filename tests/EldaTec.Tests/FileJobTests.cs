@@ -1,0 +1,268 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Compute;
+using CTG_FCSConvert;
+using Xunit;
+
+namespace EldaTec.Tests
+{
+    public class FileJobTests : IDisposable
+    {
+        private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "eldatec-" + Guid.NewGuid().ToString("N"));
+
+        public FileJobTests()
+        {
+            Directory.CreateDirectory(m_Folder);
+        }
+
+        public void Dispose()
+        {
+            // The manager joins its folder and file names with '\\', so its files lie beside the folder.
+            foreach (string file in Directory.GetFiles(Path.GetTempPath(), Path.GetFileName(m_Folder) + "*"))
+            {
+                File.Delete(file);
+            }
+            Directory.Delete(m_Folder, true);
+        }
+
+        private class Recorder : CMN_Patterns.Observer.IObserver
+        {
+            public Dictionary<int, object> Messages = new Dictionary<int, object>();
+
+            public void Update(object subject, int nMsgNotify, object parameter)
+            {
+                Messages[nMsgNotify] = parameter;
+            }
+        }
+
+        private ITubeManage Manager()
+        {
+            ITubeManage manage = TestTubes.Manager();
+            manage.TubeSavePath = m_Folder;
+            // The program decides, by memory, whether a tube may load.
+            manage.AllowLoadTubeCallback = tube => true;
+            return manage;
+        }
+
+        private static void Save(ITubeManage manage, ITube tube)
+        {
+            ICommand_SaveTube save = CommandFactory.CreateSaveTube();
+            save.TubeManage = manage;
+            save.Tube = tube;
+            save.Do();
+        }
+
+        private string Export(ITubeManage manage, ITube tube, string name)
+        {
+            string file = Path.Combine(m_Folder, name);
+            ICommand_ExportFCS export = CommandFactory.CreateExportFCS();
+            export.TubeManage = manage;
+            export.Tube = tube.TubeInfo;
+            export.FCSFilePath = file;
+            export.FCSConvertConfig = new FCSConvertConfig();
+            export.Do();
+            return file;
+        }
+
+        /// <summary>
+        /// A tube added by name: a tube file is named after its tube, and the manager's generated
+        /// default name holds characters no file name may.
+        /// </summary>
+        private static ITube AddNamed(ITubeManage manage, string name)
+        {
+            ICommand_AddTube_Name add = CommandFactory.CreateAddTube_Name();
+            add.TubeManage = manage;
+            add.TubeName = name;
+            add.CytometerInfo = TestTubes.Cytometer();
+            add.CompensationInfoArea = new CTG_Tube_RDC.CompensationInfo(new List<string> { "FL1", "FL2" });
+            add.CompensationInfoHeight = new CTG_Tube_RDC.CompensationInfo(new List<string> { "FL1", "FL2" });
+            add.Do();
+            return manage.Current;
+        }
+
+        /// <summary>A tube with three events; event e of signal s has the value 10 * e + s + 1.</summary>
+        private static ITube TubeWithEvents(ITubeManage manage, string name)
+        {
+            ITube tube = AddNamed(manage, name);
+            int signals = tube.TubeInfo.ListSignal.Count;
+            EventSection section = new EventSection(signals);
+            section.Count = 3;
+            for (int e = 0; e < 3; e++)
+            {
+                for (int s = 0; s < signals; s++)
+                {
+                    section[e, s] = 10 * e + s + 1;
+                }
+            }
+            VListEventSection add = new VListEventSection();
+            add.Add(section);
+            Assert.True(tube.AddSignalValue(add, new VListEventSection()));
+            return tube;
+        }
+
+        [Fact]
+        public void ExportedFcsImportsIntoAnotherTubeWithTheSameChannelsAndEvents()
+        {
+            ITubeManage manage = Manager();
+            ITube source = TubeWithEvents(manage, "Source");
+            string file = Export(manage, source, "export.fcs");
+            Assert.True(File.Exists(file));
+
+            ITube target = AddNamed(manage, "Target");
+            ICommand_ImportFCSToTube import = CommandFactory.CreateImportFCSToTube();
+            import.TubeManage = manage;
+            import.TubeTarget = target;
+            import.FCSPath = file;
+            import.Do();
+
+            Assert.True(target.TubeInfo.IsFCSImport);
+            Assert.Equal(source.TubeInfo.ListSignal.ConvertAll(s => s.SignalName), target.TubeInfo.ListSignal.ConvertAll(s => s.SignalName));
+            Assert.Equal(3, target.TubeInfo.EventCount);
+            EventSection read = target.TubeInfo.ListEventSection[0];
+            Assert.Equal(21f, read[2, 0]);
+            Assert.Equal(10f * 1 + source.TubeInfo.ListSignal.Count, read[1, source.TubeInfo.ListSignal.Count - 1]);
+        }
+
+        [Fact]
+        public void ImportOfAFileThatIsNotFcsReportsItsErrorAndKeepsTheTube()
+        {
+            ITubeManage manage = Manager();
+            ITube target = TestTubes.AddTube(manage);
+            string file = Path.Combine(m_Folder, "notes.fcs");
+            File.WriteAllText(file, "not a flow cytometry file");
+            Recorder recorder = new Recorder();
+            manage.Attach(recorder);
+
+            ICommand_ImportFCSToTube import = CommandFactory.CreateImportFCSToTube();
+            import.TubeManage = manage;
+            import.TubeTarget = target;
+            import.FCSPath = file;
+            import.Do();
+
+            List<string> errors = (List<string>)recorder.Messages[(int)CMN_Patterns.Observer.EnumSubjectMessage.FCSImportCompleted];
+            Assert.Single(errors);
+            Assert.Equal(EldaTec.Properties.Resources.STRING_FCSFILE_NOVALIDFILE, errors[0]);
+            Assert.False(target.TubeInfo.IsFCSImport);
+        }
+
+        [Fact]
+        public void SavedTubeUnloadsAndLoadsItsEventsBackFromItsFile()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, "Tube A");
+            AddNamed(manage, "Tube B");
+            Save(manage, tube);
+            Assert.True(tube.IsHaveFile);
+
+            manage.UnloadTubeData(tube);
+            Assert.False(tube.IsLoadData);
+
+            ICommand_LoadAndUnloadTube load = CommandFactory.CreateLoadAndUnloadTube();
+            load.TubeManage = manage;
+            load.CanUnloadedTubes = new List<ITube>();
+            load.RequiredLoadedTubes = new List<ITube> { tube };
+            load.Do();
+            Assert.True(tube.IsLoadData);
+            Assert.Equal(3, tube.TubeInfo.EventCount);
+            Assert.Equal(12f, tube.TubeInfo.ListEventSection[0][1, 1]);
+
+            ICommand_LoadTube select = CommandFactory.CreateLoadTube();
+            select.TubeManage = manage;
+            select.Tube = tube;
+            select.IsNeedLoadTube = true;
+            ITube before = manage.Current;
+            select.Do();
+            Assert.Same(tube, manage.Current);
+            select.Undo();
+            Assert.Same(before, manage.Current);
+        }
+
+        [Fact]
+        public void LoadListTubeLoadsEveryUnloadedTube()
+        {
+            ITubeManage manage = Manager();
+            ITube first = TubeWithEvents(manage, "Tube A");
+            ITube second = TubeWithEvents(manage, "Tube B");
+            Save(manage, first);
+            Save(manage, second);
+            manage.UnloadTubeData(first);
+            manage.UnloadTubeData(second);
+
+            ICommand_LoadListTube load = CommandFactory.CreateLoadListTube();
+            load.TubeManage = manage;
+            load.ListTube = new List<ITube> { first, second };
+            load.Do();
+            Assert.True(first.IsLoadData && second.IsLoadData);
+            Assert.Equal(3, second.TubeInfo.EventCount);
+        }
+
+        [Fact]
+        public void SwitchFcsFileSwapsTheTubeFileWithTheChosenOne()
+        {
+            ITubeManage manage = Manager();
+            string other = Export(manage, TubeWithEvents(manage, "Tube A"), "other.fcs");
+            ITube tube = AddNamed(manage, "Tube B");
+            Save(manage, tube);
+
+            ICommand_SwitchFCSFile swap = CommandFactory.CreateSwitchFCSFile();
+            swap.TubeManage = manage;
+            swap.Tube = tube;
+            swap.TubeInfo = tube.LoadTubeInfo(other);
+            swap.FileName = other;
+            swap.Do();
+
+            Assert.Equal(3, tube.TubeInfo.Total);
+            Assert.Equal(0, tube.LoadTubeInfo(other).Total);
+        }
+
+        [Fact]
+        public void SavedTubeListLoadsBackWithEventsGainsAndCustomSignals()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, "Tube A");
+            ICommand_SetGain gain = CommandFactory.CreateSetGain();
+            gain.TubeManage = manage;
+            gain.ChannelName = "FL1";
+            gain.GainAfter = 250;
+            gain.Do();
+            ICommand_AddCustomSignal signal = CommandFactory.CreateAddCustomSignal();
+            signal.Tube = tube;
+            signal.TubeManage = manage;
+            signal.SignalName = "Ratio";
+            signal.Formula = "FL1-A/FL2-A";
+            signal.Do();
+            string listFile = Path.Combine(m_Folder, "tubes.lst");
+            using (FileStream stream = File.Create(listFile))
+            {
+                manage.Serialize(new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(), stream);
+            }
+
+            ITubeManage loaded = Manager();
+            using (FileStream stream = File.OpenRead(listFile))
+            {
+                loaded.Deserialize(new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(), stream);
+            }
+            ITube back = loaded.Current;
+            Assert.Equal("Tube A", back.Name);
+            Assert.Equal(250, back.CompensationInfoArea.FindGain("FL1"));
+            Assert.Equal("Ratio", Assert.Single(back.TubeInfo.ListCustomSignal).SignalName);
+            Assert.Equal(3, back.TubeInfo.Total);
+        }
+
+        [Fact]
+        public void LockedTubeFileRefusesAWriterUntilUnlocked()
+        {
+            string file = Path.Combine(m_Folder, "locked.fcs");
+            File.WriteAllText(file, "data");
+            ITube tube = EldaTec_Factory.CreateTube();
+
+            CTG_LockTube.LockTubeFile(tube, file);
+            Assert.False(tube.HandleValue.IsInvalid);
+            Assert.Throws<IOException>(() => new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose());
+
+            CTG_LockTube.UnlockTubeFile(tube);
+            new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+        }
+    }
+}

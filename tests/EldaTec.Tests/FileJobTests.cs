@@ -85,6 +85,12 @@ namespace EldaTec.Tests
         private static ITube TubeWithEvents(ITubeManage manage, string name)
         {
             ITube tube = AddNamed(manage, name);
+            AddEvents(tube);
+            return tube;
+        }
+
+        private static void AddEvents(ITube tube)
+        {
             int signals = tube.TubeInfo.ListSignal.Count;
             EventSection section = new EventSection(signals);
             section.Count = 3;
@@ -98,7 +104,6 @@ namespace EldaTec.Tests
             VListEventSection add = new VListEventSection();
             add.Add(section);
             Assert.True(tube.AddSignalValue(add, new VListEventSection()));
-            return tube;
         }
 
         [Fact]
@@ -248,6 +253,56 @@ namespace EldaTec.Tests
             Assert.Equal(250, back.CompensationInfoArea.FindGain("FL1"));
             Assert.Equal("Ratio", Assert.Single(back.TubeInfo.ListCustomSignal).SignalName);
             Assert.Equal(3, back.TubeInfo.Total);
+        }
+
+        [Fact]
+        public void LoadManagerReleasesALoadedTubeToMakeRoomAndRefusesATubeOverTheLimit()
+        {
+            ITubeManage manage = Manager();
+            ITube first = TubeWithEvents(manage, "Tube A");
+            ITube second = TubeWithEvents(manage, "Tube B");
+            Save(manage, first);
+            Save(manage, second);
+            manage.UnloadTubeData(first);
+            manage.UnloadTubeData(second);
+
+            ITubeLoadManage load = manage.TubeLoadManage;
+            long size = CTG_CalcTubeUpperLimit.CalcTubeMemorySize(first);
+            load.LimitMemorySize = size;
+            load.UsedMemorySize = 0;
+            load.UnloadUsedTube = true;
+            load.ReleaseTube = tube => manage.UnloadTubeData(tube);
+            manage.AllowLoadTubeCallback = load.AllowLoadTube;
+
+            Assert.True(manage.LoadTubeData(first));
+            Assert.Equal(size, load.UsedMemorySize);
+            Assert.True(manage.LoadTubeData(second));
+            Assert.False(first.IsLoadData);
+            Assert.Equal(new List<ITube> { second }, load.GetLoadedTube());
+
+            load.LimitMemorySize = size - 1;
+            Assert.False(load.AllowLoadTube(first));
+        }
+
+        [Fact]
+        public void FileManagerTellsAChangedTubeAndDeletesTheFileOfADeletedOne()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, "Tube A");
+            Save(manage, tube);
+            ITubeFileManage files = EldaTec_Factory.CreateTubeFileManage();
+            files.RecordTubeTimeStamp(tube);
+            Assert.False(files.IsNeedSave(tube));
+
+            AddEvents(tube);
+            Assert.True(files.IsNeedSave(tube));
+
+            string file = m_Folder + "\\" + tube.GetTubeSummaryFileName();
+            Assert.True(File.Exists(file));
+            manage.UnlockAllTubeFiles();
+            files.DeleteTube(tube);
+            files.DeleteTubeFile(m_Folder);
+            Assert.False(File.Exists(file));
         }
 
         [Fact]

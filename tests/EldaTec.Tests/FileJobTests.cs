@@ -53,6 +53,14 @@ namespace EldaTec.Tests
             save.Do();
         }
 
+        private static ITube SavedAndUnloaded(ITubeManage manage, string name)
+        {
+            ITube tube = TubeWithEvents(manage, name);
+            Save(manage, tube);
+            manage.UnloadTubeData(tube);
+            return tube;
+        }
+
         private string Export(ITubeManage manage, ITube tube, string name)
         {
             string file = Path.Combine(m_Folder, name);
@@ -187,12 +195,8 @@ namespace EldaTec.Tests
         public void LoadListTubeLoadsEveryUnloadedTube()
         {
             ITubeManage manage = Manager();
-            ITube first = TubeWithEvents(manage, "Tube A");
-            ITube second = TubeWithEvents(manage, "Tube B");
-            Save(manage, first);
-            Save(manage, second);
-            manage.UnloadTubeData(first);
-            manage.UnloadTubeData(second);
+            ITube first = SavedAndUnloaded(manage, "Tube A");
+            ITube second = SavedAndUnloaded(manage, "Tube B");
 
             ICommand_LoadListTube load = CommandFactory.CreateLoadListTube();
             load.TubeManage = manage;
@@ -259,12 +263,8 @@ namespace EldaTec.Tests
         public void LoadManagerReleasesALoadedTubeToMakeRoomAndRefusesATubeOverTheLimit()
         {
             ITubeManage manage = Manager();
-            ITube first = TubeWithEvents(manage, "Tube A");
-            ITube second = TubeWithEvents(manage, "Tube B");
-            Save(manage, first);
-            Save(manage, second);
-            manage.UnloadTubeData(first);
-            manage.UnloadTubeData(second);
+            ITube first = SavedAndUnloaded(manage, "Tube A");
+            ITube second = SavedAndUnloaded(manage, "Tube B");
 
             ITubeLoadManage load = manage.TubeLoadManage;
             long size = CTG_CalcTubeUpperLimit.CalcTubeMemorySize(first);

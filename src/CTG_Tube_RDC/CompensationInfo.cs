@@ -251,7 +251,7 @@ namespace CTG_Tube_RDC
         }
 
         /// <summary>
-        /// Matrix applied to event data: the inverse of the spillover matrix. A singular
+        /// Matrix applied to event data: the inverse of the transposed spillover matrix. A singular
         /// spillover matrix is returned as it is, so Determinant() == 0 tells the caller.
         /// </summary>
         public Matrix GetCompensationMatrix()
@@ -297,7 +297,8 @@ namespace CTG_Tube_RDC
             {
                 for (int j = 0; j < n; j++)
                 {
-                    spillover[i, j] = m_CompensationMatrix[i, j];
+                    // transposed: the engine applies y = M x, with x[j] the value in channel j
+                    spillover[i, j] = m_CompensationMatrix[j, i];
                 }
             }
 

@@ -56,6 +56,11 @@ namespace CTG_Tube_RDC
             }
 
             string text = formula.Trim();
+            if (text.IndexOf('(') == -1)
+            {
+                // short form without brackets, e.g. "FL1-A/FL2-A"
+                text = "(" + text + ")";
+            }
             int open = text.IndexOf('(');
             int close = text.LastIndexOf(')');
             if (open != 0 || close <= open)

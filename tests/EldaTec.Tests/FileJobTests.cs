@@ -23,7 +23,10 @@ namespace EldaTec.Tests
             {
                 File.Delete(file);
             }
-            Directory.Delete(m_Folder, true);
+            foreach (string folder in Directory.GetDirectories(Path.GetTempPath(), Path.GetFileName(m_Folder) + "*"))
+            {
+                Directory.Delete(folder, true);
+            }
         }
 
         private class Recorder : CMN_Patterns.Observer.IObserver

@@ -3,291 +3,389 @@ using System.Collections.Generic;
 using System.Linq;
 using CMN_Patterns.Observer;
 using CTG_AuditTrail_EDC;
+using CTG_AuditTrail_EDC.RecordInfo;
+using CTG_MessageNotify;
+using CTG_Tube_RDC;
 using Xunit;
+using Trail = CTG_AuditTrail_EDC.CTG_AuditTrail_EDC_Factory.AuditTrailManage;
 
 namespace EldaTec.Tests
 {
     public class TubeListJobTests
     {
-        private class Recorder : IObserver
+        class Heard : IObserver
         {
-            public List<KeyValuePair<int, object>> Messages = new List<KeyValuePair<int, object>>();
-
-            public void Update(object subject, int nMsgNotify, object parameter)
-            {
-                Messages.Add(new KeyValuePair<int, object>(nMsgNotify, parameter));
-            }
+            public List<(int Id, object Parameter)> All = new List<(int, object)>();
+            public void Update(object subject, int nMsgNotify, object parameter) { All.Add((nMsgNotify, parameter)); }
+            public object Of(object id) { return All.Single(m => m.Id == Convert.ToInt32(id)).Parameter; }
+            public bool Has(object id) { return All.Exists(m => m.Id == Convert.ToInt32(id)); }
         }
 
-        private static ITube AddNamed(ITubeManage manage, string name)
+        static ITube Add(ITubeManage manage, string name)
         {
-            ICommand_AddTube_Name add = CommandFactory.CreateAddTube_Name();
-            add.TubeManage = manage;
-            add.TubeName = name;
-            add.CytometerInfo = TestTubes.Cytometer();
-            add.Do();
-            return manage.Current;
+            ITube tube = TestTubes.AddTube(manage);
+            tube.Name = name;
+            return tube;
         }
 
-        private static void Prepare(ICommand_AddTube add, ITubeManage manage)
-        {
-            add.TubeManage = manage;
-            add.CytometerInfo = TestTubes.Cytometer();
-            add.CompensationInfoArea = new CTG_Tube_RDC.CompensationInfo(new List<string> { "FL1", "FL2" });
-            add.CompensationInfoHeight = new CTG_Tube_RDC.CompensationInfo(new List<string> { "FL1", "FL2" });
-        }
-
-        private static List<string> Names(ITubeManage manage)
-        {
-            List<string> names = new List<string>();
-            for (int i = 0; i < manage.DataCount; i++)
-            {
-                names.Add(manage.GetDatabyIndex(i).Name);
-            }
-            return names;
-        }
-
-        [Fact]
-        public void RenameIsAuditedWithOldAndNewNameAndObserversOfTheManagerHearIt()
+        static ITubeManage Manager(out Heard heard, params string[] names)
         {
             ITubeManage manage = TestTubes.Manager();
-            ITube tube = AddNamed(manage, "Tube A");
-            Recorder recorder = new Recorder();
-            manage.Attach(recorder);
-            EldaTec_Factory.Operator = "Ann";
+            foreach (string name in names) Add(manage, name);
+            heard = new Heard();
+            manage.Attach(heard);
+            return manage;
+        }
 
-            ICommand_ModifyTubeName rename = CommandFactory.CreateModifyTubeName();
-            rename.Tube = tube;
-            rename.TubeManage = manage;
-            rename.TubeName = "Tube B";
-            rename.IsAuditTrail = true;
+        static void Prepare(ICommand_AddTube add, ITubeManage manage)
+        {
+            add.TubeManage = manage; add.CytometerInfo = TestTubes.Cytometer();
+            add.CompensationInfoArea = new CompensationInfo(new List<string> { "FL1", "FL2" });
+            add.CompensationInfoHeight = new CompensationInfo(new List<string> { "FL1", "FL2" });
+        }
+
+        static string Value(object recordValue) { return ((RecordValueSingleValue<string>)recordValue).Value; }
+
+        [Fact]
+        public void ModifyTubeNameLogsOldAndNewNameAndTellsManagerObservers()
+        {
+            ITubeManage manage = Manager(out Heard heard, "Old");
+            ITube tube = manage.Current;
+            EldaTec_Factory.Operator = "alice";
+            var rename = CommandFactory.CreateModifyTubeName();
+            rename.Tube = tube; rename.TubeManage = manage; rename.TubeName = "New";
             rename.Do();
 
-            Assert.Equal("Tube B", tube.Name);
-            IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.AuditTrailManage.GetAuditTrailLogs().Last();
+            Assert.Equal("New", tube.Name);
+            IAuditTrailLog log = Trail.GetAuditTrailLogs().Last();
             Assert.Equal(EnumOperateID.ModifyTubeName, log.OperateID);
-            Assert.Equal("Ann", log.Operator);
-            Assert.Equal("Tube A", ((CTG_AuditTrail_EDC.RecordInfo.RecordValueSingleValue<string>)log.OldValue).Value);
-            Assert.Equal("Tube B", ((CTG_AuditTrail_EDC.RecordInfo.RecordValueSingleValue<string>)log.NewValue).Value);
-            Assert.Contains(recorder.Messages, m => m.Key == (int)EnumSubjectMessage.NameChanged);
+            Assert.Equal(("alice", tube.UID, "Old"), (log.Operator, log.Index[0], log.RecordKey.ToString()));
+            Assert.Equal(("Old", "New"), (Value(log.OldValue), Value(log.NewValue)));
+            Assert.True(heard.Has(EnumSubjectMessage.NameChanged));
+            EldaTec_Factory.Operator = null;
+
+            int count = Trail.GetAuditTrailLogs().Count;
+            heard.All.Clear();
+            rename.Do(); // same name: nothing logged, nothing sent
+            Assert.Equal(count, Trail.GetAuditTrailLogs().Count);
+            Assert.Empty(heard.All);
         }
 
         [Fact]
-        public void AddMultipleTubesSkipsNamesTakenInTheGroupAndReservedNames()
+        public void AddTubeNameAddsNamedCurrentTubeInManagersGroupAndLogsIt()
         {
             ITubeManage manage = TestTubes.Manager();
-            AddNamed(manage, "S02");
-            ICommandAddMultipleTubes add = CommandFactory.CreateAddMultipleTubse();
-            Prepare(add, manage);
-            add.NamePrefix = "S";
-            add.StartIndex = 1;
-            add.Count = 2;
-            add.IndexFormatStyle = "00";
+            manage.GroupID = 7;
+            var add = CommandFactory.CreateAddTube_Name();
+            add.TubeManage = manage; add.CytometerInfo = TestTubes.Cytometer();
+            add.TubeName = "Sample A"; add.TubeType = "Cell"; add.Comment = "CD4";
             add.Do();
-            Assert.Equal(new[] { "S02", "S01", "S03" }, Names(manage));
+
+            ITube tube = manage.Current;
+            Assert.Equal(("Sample A", 7u, "Cell", "CD4"), (tube.Name, tube.GroupID, tube.TubeInfo.SampleSource, tube.TubeInfo.Cells));
+            IAuditTrailLog log = Trail.GetAuditTrailLogs().Last();
+            Assert.Equal((EnumOperateID.TubeAdd, "Sample A"), (log.OperateID, log.RecordKey.ToString()));
+        }
+
+        [Fact]
+        public void AddMultipleTubesNamesFromPrefixSkippingUsedAndReservedNames()
+        {
+            ITubeManage manage = Manager(out Heard heard, "S002");
+            var add = CommandFactory.CreateAddMultipleTubse();
+            Prepare(add, manage);
+            add.NamePrefix = "S"; add.StartIndex = 1; add.IndexFormatStyle = "D3"; add.Count = 3;
+            add.Do();
+
+            Assert.Equal(new[] { "S002", "S001", "S003", "S004" }, manage.CopyDataList().Select(t => t.Name));
+            Assert.Equal(3, ((List<ITube>)heard.Of(1140)).Count);
+            Assert.True(Subject.AllowNotify);
 
             add = CommandFactory.CreateAddMultipleTubse();
             Prepare(add, manage);
-            add.NamePrefix = "COM";
-            add.StartIndex = 8;
-            add.Count = 1;
-            add.IndexFormatStyle = "0";
-            add.Do();
-            Assert.Equal("COM10", manage.GetDatabyIndex(3).Name);
+            add.NamePrefix = "COM"; add.StartIndex = 1; add.IndexFormatStyle = "D"; add.Count = 1;
+            add.Do(); // COM1..COM9 are reserved
+            Assert.Equal("COM10", manage.Current.Name);
         }
 
         [Fact]
-        public void NextTubeAddsATubeNamedAfterTheCurrentOne()
+        public void NextTubeSelectsFollowingTube_AndAtTheEndAddsOneOrWrapsInCompensationMode()
         {
-            ITubeManage manage = TestTubes.Manager();
-            AddNamed(manage, "Tube7");
-            ICommand_NextTube next = CommandFactory.CreateNextTube();
+            ITubeManage manage = Manager(out Heard heard, "A", "B");
+            ITube a = manage.GetDatabyIndex(0), b = manage.GetDatabyIndex(1);
+            manage.Current = a;
+            var next = CommandFactory.CreateNextTube();
+            next.TubeManage = manage;
+            next.Do();
+            Assert.Same(b, manage.Current);
+            Assert.True(b.IsSelected && !a.IsSelected);
+
+            next = CommandFactory.CreateNextTube();
+            next.TubeManage = manage; next.IsCompensationMode = true;
+            next.Do();
+            Assert.Same(a, manage.Current);
+
+            manage.Current = b;
+            next = CommandFactory.CreateNextTube();
             Prepare(next, manage);
             next.Do();
-            Assert.Equal(new[] { "Tube7", "Tube8" }, Names(manage));
-            Assert.Equal("Tube8", manage.Current.Name);
+            Assert.Equal(3, manage.DataCount);
+            Assert.Same(manage.GetDatabyIndex(2), manage.Current);
         }
 
         [Fact]
-        public void CopyTubeAddsACopyAndUndoSelectsTheSourceAgain()
+        public void CopyTubeAddsNamedCopyAndLogsIt_UndoReturnsToPreviousTube()
         {
-            ITubeManage manage = TestTubes.Manager();
-            ITube tube = AddNamed(manage, "Tube A");
-            ICommand_CopyTube copy = CommandFactory.CreateCopyTube();
-            copy.TubeManage = manage;
-            copy.Tube = tube;
-            copy.NewTubeName = "Tube A copy";
+            ITubeManage manage = Manager(out Heard heard, "A", "B");
+            ITube a = manage.GetDatabyIndex(0);
+            var copy = CommandFactory.CreateCopyTube();
+            copy.TubeManage = manage; copy.Tube = a; copy.NewTubeName = "A copy"; copy.SampleID = "S1";
             copy.Do();
-            Assert.Equal(new[] { "Tube A", "Tube A copy" }, Names(manage));
-            Assert.Equal(4, manage.GetDatabyIndex(1).TubeInfo.CytometerInfo.ListChannels.Count);
-            Assert.Equal("Tube A copy", manage.Current.Name);
+
+            ITube made = manage.GetDatabyIndex(2);
+            Assert.Equal(("A copy", "S1"), (made.Name, made.SampleNO));
+            Assert.Same(made, manage.Current);
+            Assert.True(heard.Has(EnumSubjectMessage.Add));
+            IAuditTrailLog log = Trail.GetAuditTrailLogs().Last();
+            Assert.Equal((EnumOperateID.CopyTube, "A / A copy"), (log.OperateID, log.RecordKey.ToString()));
+
             copy.Undo();
-            Assert.Same(tube, manage.Current);
+            Assert.Equal("B", manage.Current.Name);
+            Assert.Equal(3, manage.DataCount);
         }
 
         [Fact]
-        public void DeleteTubeAndDeleteTubeListRemoveTheirTubes()
+        public void DeleteTubeRemovesAndLogsIt_DeleteTubeListSendsOneDeleteRange()
         {
-            ITubeManage manage = TestTubes.Manager();
-            ITube a = AddNamed(manage, "A");
-            ITube b = AddNamed(manage, "B");
-            ITube c = AddNamed(manage, "C");
-            ICommand_DeleteTube delete = CommandFactory.CreateDeleteTube();
-            delete.TubeManage = manage;
-            delete.Tube = b;
+            ITubeManage manage = Manager(out Heard heard, "A", "B", "C", "D");
+            ITube d = manage.Current;
+            var delete = CommandFactory.CreateDeleteTube();
+            delete.TubeManage = manage; delete.Tube = d;
             delete.Do();
-            Assert.Equal(new[] { "A", "C" }, Names(manage));
+            Assert.Equal(3, manage.DataCount);
+            Assert.Null(manage.Current);
+            Assert.Same(d, heard.Of(1102));
+            Assert.Equal((EnumOperateID.DeleteTube, "D"), (Trail.GetAuditTrailLogs().Last().OperateID, Trail.GetAuditTrailLogs().Last().RecordKey.ToString()));
 
-            ICommand_DeleteTubeList deleteList = CommandFactory.CreateDeleteTubeList();
-            deleteList.TubeManage = manage;
-            deleteList.ListTubeToDelete = new List<ITube> { a, c };
-            deleteList.Do();
-            Assert.Equal(0, manage.DataCount);
+            var list = CommandFactory.CreateDeleteTubeList();
+            List<ITube> gone = new List<ITube> { manage.GetDatabyIndex(0), manage.GetDatabyIndex(2) };
+            list.TubeManage = manage; list.ListTubeToDelete = gone; list.IsNeedSetCurrentTube = false;
+            list.Do();
+            Assert.Equal(new[] { "B" }, manage.CopyDataList().Select(t => t.Name));
+            Assert.Same(gone, heard.Of(EnumSubjectMessage.DeleteRange));
+            Assert.True(manage.IsNeedSetCurrentTubeAfterDeleteTube);
         }
 
         [Fact]
-        public void SampleIdAndAttributesChangeOnTheTube()
+        public void ModifyTubeSampleIDLogsOldAndNewIdAndFlagsText()
         {
-            ITubeManage manage = TestTubes.Manager();
-            ITube tube = AddNamed(manage, "Tube A");
-            ICommand_ModifyTubeSampleID sample = CommandFactory.CreateModifyTubeSampleID();
-            sample.TubeManage = manage;
-            sample.Tube = tube;
-            sample.SampleID = "S-1";
-            sample.Do();
-            Assert.Equal("S-1", tube.SampleNO);
+            ITubeManage manage = Manager(out Heard heard, "A");
+            ITube tube = manage.Current;
+            tube.SampleNO = "S1";
+            var modify = CommandFactory.CreateModifyTubeSampleID();
+            modify.Tube = tube; modify.TubeManage = manage; modify.SampleID = "S2";
+            modify.Do();
 
-            ICommand_ModifyTubeAttribute attribute = CommandFactory.CreateModifyTubeAttribute();
-            attribute.TubeManage = manage;
-            attribute.Tube = tube;
-            attribute.StrTubeName = "Tube Z";
-            attribute.SampleID = "S-2";
-            attribute.StrTubeRemarks = "spun twice";
-            attribute.Do();
-            Assert.Equal("Tube Z", tube.Name);
-            Assert.Equal("S-2", tube.SampleNO);
-            Assert.Equal("spun twice", tube.TubeInfo.Remarks);
+            Assert.Equal("S2", tube.SampleNO);
+            Assert.True(tube.IsTextChanged);
+            IAuditTrailLog log = Trail.GetAuditTrailLogs().Last();
+            Assert.Equal((EnumOperateID.ModifyTubeSampleID, "A", "S1", "S2"), (log.OperateID, log.RecordKey.ToString(), Value(log.OldValue), Value(log.NewValue)));
+            Assert.True(heard.Has(EnumSubjectMessage.SampleIDChange));
         }
 
         [Fact]
-        public void SortTubeOrdersTheListByName()
+        public void ModifyTubeAttributeLogsEachChangedValueUnderTheOldName()
         {
-            ITubeManage manage = TestTubes.Manager();
-            AddNamed(manage, "A");
-            AddNamed(manage, "B");
-            AddNamed(manage, "C");
-            ICommand_SortTube sort = CommandFactory.CreateSortTube();
-            sort.TubeManage = manage;
-            sort.ListTubeSort = new List<string> { "C", "A", "B" };
+            ITubeManage manage = Manager(out Heard heard, "A");
+            ITube tube = manage.Current;
+            int before = Trail.GetAuditTrailLogs().Count;
+            var modify = CommandFactory.CreateModifyTubeAttribute();
+            modify.Tube = tube; modify.TubeManage = manage;
+            modify.StrTubeName = "B"; modify.StrTubeRemarks = "note"; modify.SampleID = "S9";
+            modify.Do();
+
+            Assert.Equal(("B", "note", "S9"), (tube.Name, tube.TubeInfo.Remarks, tube.SampleNO));
+            var logs = Trail.GetAuditTrailLogs().Skip(before).ToList();
+            Assert.Equal(new[] { EnumOperateID.TubeRemarkChange, EnumOperateID.SampleIDChange, EnumOperateID.TubeAliasChange }, logs.Select(l => l.OperateID));
+            Assert.All(logs, l => Assert.Equal("A", l.RecordKey.ToString()));
+            Assert.Equal(("A", "B"), (Value(logs[2].OldValue), Value(logs[2].NewValue)));
+            Assert.True(heard.Has(MessageID.EM_TUBE_NAME_CHANGED));
+        }
+
+        [Fact]
+        public void SortTubeOrdersByNameList_AndIgnoresAListOfOtherLength()
+        {
+            ITubeManage manage = Manager(out Heard heard, "A", "B", "C");
+            var sort = CommandFactory.CreateSortTube();
+            sort.TubeManage = manage; sort.ListTubeSort = new List<string> { "c", "A", "b" };
             sort.Do();
-            Assert.Equal(new[] { "C", "A", "B" }, Names(manage));
+            Assert.Equal(new[] { "C", "A", "B" }, manage.CopyDataList().Select(t => t.Name));
+            Assert.True(heard.Has(MSG_DEFINE.MSG_CTG_TUBE_TUBEMANAGE_SORT));
+
+            sort.ListTubeSort = new List<string> { "B", "A" };
+            sort.Do();
+            Assert.Equal(new[] { "C", "A", "B" }, manage.CopyDataList().Select(t => t.Name));
         }
 
         [Fact]
-        public void SetCurrentTubeAndUndo_CollectTubeFollowsTheCurrentOne()
+        public void SetCurrentTubeSwitchesCurrent_UndoSwitchesBack()
         {
-            ITubeManage manage = TestTubes.Manager();
-            ITube a = AddNamed(manage, "A");
-            ITube b = AddNamed(manage, "B");
-            ICommand_SetCurrentTube current = CommandFactory.CreateSetCurrentTube();
-            current.TubeManage = manage;
-            current.Tube = a;
-            current.Do();
+            ITubeManage manage = Manager(out Heard heard, "A", "B");
+            ITube a = manage.GetDatabyIndex(0);
+            var set = CommandFactory.CreateSetCurrentTube();
+            set.TubeManage = manage; set.Tube = a;
+            set.Do();
             Assert.Same(a, manage.Current);
-            current.Undo();
-            Assert.Same(b, manage.Current);
+            Assert.Same(a, heard.Of(MSG_DEFINE.MSG_CTG_TUBE_CURRENT_CHANGE));
 
-            ICommand_SetCollectTube collect = CommandFactory.CreateSetCollectTube();
-            collect.TubeManage = manage;
-            collect.CollectTube = a;
+            set.Undo();
+            Assert.Equal("B", manage.Current.Name);
+        }
+
+        [Fact]
+        public void SetCollectTubeAndSetCollectTubeWithCurrentSetTheCollectTube()
+        {
+            ITubeManage manage = Manager(out Heard heard, "A", "B");
+            ITube a = manage.GetDatabyIndex(0);
+            var collect = CommandFactory.CreateSetCollectTube();
+            collect.TubeManage = manage; collect.CollectTube = a;
             collect.Do();
             Assert.Same(a, manage.CollectTube);
+            Assert.Same(a, heard.Of(MSG_DEFINE.MSG_CTG_TUBE_SPECIAL_TUBE));
 
-            ICommand_SetCollectTubeWithCurrent withCurrent = CommandFactory.CreateSetCollectTubeWithCurrent();
+            var withCurrent = CommandFactory.CreateSetCollectTubeWithCurrent();
             withCurrent.TubeManage = manage;
             withCurrent.Do();
-            Assert.Same(b, manage.CollectTube);
+            Assert.Equal("B", manage.CollectTube.Name);
         }
 
         [Fact]
         public void AutoNumberingRenamesTheTubesAfterTheEditedOne()
         {
-            ITubeManage manage = TestTubes.Manager();
-            AddNamed(manage, "A1");
-            ITube edited = AddNamed(manage, "X07");
-            AddNamed(manage, "C");
-            AddNamed(manage, "D");
-            ICommand_AutoNumberingTubeName numbering = CommandFactory.CreateAutoNumberingTubeName();
-            numbering.TubeManage = manage;
-            numbering.Tube = edited;
-            numbering.Do();
-            Assert.Equal(new[] { "A1", "X07", "X08", "X09" }, Names(manage));
+            ITubeManage manage = Manager(out Heard heard, "A1", "X07", "C", "X08");
+            var auto = CommandFactory.CreateAutoNumberingTubeName();
+            auto.TubeManage = manage; auto.Tube = manage.GetDatabyIndex(1);
+            auto.Do();
+            Assert.Equal(new[] { "A1", "X07", "X08", "X09" }, manage.CopyDataList().Select(t => t.Name));
+            Assert.Equal(new[] { "X08", "X09" }, ((List<ITube>)heard.Of(MSG_DEFINE.MSG_CTG_TUBE_TUBENAME_CHANGE)).Select(t => t.Name));
         }
 
         [Fact]
-        public void ShowFocusAndCatalogRelationTellTheManagersObservers()
+        public void ShowFouceTubeSendsShowFocusWithTheTube()
         {
-            ITubeManage manage = TestTubes.Manager();
-            ITube tube = AddNamed(manage, "A");
-            Recorder recorder = new Recorder();
-            manage.Attach(recorder);
-            ICommand_ShowFouceTube focus = CommandFactory.CreateShowFouceTube();
-            focus.TubeManage = manage;
-            focus.Tube = tube;
-            focus.Do();
-            Assert.Contains(recorder.Messages, m => m.Key == (int)EnumTubeEvent.ShowFocus && m.Value == tube);
-
-            tube.ParameterRelation = "Tube B";
-            ICommand_DeleteTubeCatalogRelation relation = CommandFactory.CreateDeleteTubeCatalogRelation();
-            relation.TubeManage = manage;
-            relation.Tube = tube;
-            relation.Do();
-            Assert.False(tube.HaveParameterRelation);
-            Assert.Contains(recorder.Messages, m => m.Key == (int)EnumTubeEvent.ParameterChanged);
+            ITubeManage manage = Manager(out Heard heard, "A");
+            var show = CommandFactory.CreateShowFouceTube();
+            show.TubeManage = manage; show.Tube = manage.Current;
+            show.Do();
+            Assert.Same(manage.Current, heard.Of(EnumTubeEvent.ShowFocus));
         }
 
         [Fact]
-        public void ReviewAndAnalysisTimeAreSignedAndUndone()
+        public void ReviewAndCancelReviewSetAndClearSignOff_UndoRestoresIt()
         {
-            ITubeManage manage = TestTubes.Manager();
-            ITube tube = AddNamed(manage, "A");
-            DateTime time = new DateTime(2026, 12, 24, 10, 30, 0);
-
-            ICommand_ReviewTubes review = CommandFactory.CreateReviewTubes();
-            review.TubeManage = manage;
-            review.TubeList.Add(tube);
-            review.Reviewer = "Bob";
-            review.Comment = "fine";
-            review.ReviewTime = time;
+            ITubeManage manage = Manager(out Heard heard, "A", "B");
+            var review = CommandFactory.CreateReviewTubes();
+            review.TubeManage = manage; review.TubeList.AddRange(manage.CopyDataList());
+            review.Reviewer = "bob"; review.Comment = "ok"; review.ReviewTime = new DateTime(2024, 5, 6, 7, 8, 9);
             review.Do();
-            Assert.Equal("Bob", tube.AuditInfo.Reviewer);
-            Assert.Equal("fine", tube.AuditInfo.ReviewComment);
-            review.Undo();
-            Assert.True(string.IsNullOrEmpty(tube.AuditInfo.Reviewer));
-            review.Do();
-            ICommand_CancelReviewTubes cancelReview = CommandFactory.CreateCancelReviewTubes();
-            cancelReview.TubeManage = manage;
-            cancelReview.TubeList.Add(tube);
-            cancelReview.Do();
-            Assert.True(string.IsNullOrEmpty(tube.AuditInfo.Reviewer));
-            cancelReview.Undo();
-            Assert.Equal("Bob", tube.AuditInfo.Reviewer);
+            AuditInfo info = manage.GetDatabyIndex(1).AuditInfo;
+            Assert.Equal(("bob", "ok", "2024-05-06 07:08:09"), (info.Reviewer, info.ReviewComment, info.ReviewTime));
+            Assert.Equal(2, ((Msg_Tube_ReviewInfoChanged_Parameter)heard.Of(EnumTubeEvent.Tube_ReviewInfoChanged)).TubeList.Count);
 
-            ICommand_SetAnalysisTime analysis = CommandFactory.CreateSetAnalysisTime();
-            analysis.TubeManage = manage;
-            analysis.TubeList.Add(tube);
-            analysis.Analyser = "Cy";
-            analysis.AnalysisTime = time;
-            analysis.Do();
-            Assert.Equal("Cy", tube.AuditInfo.Analyser);
-
-            ICommand_CancelAnalysisTime cancel = CommandFactory.CreateCancelAnalysisTime();
-            cancel.TubeManage = manage;
-            cancel.TubeList.Add(tube);
+            var cancel = CommandFactory.CreateCancelReviewTubes();
+            cancel.TubeManage = manage; cancel.TubeList.AddRange(manage.CopyDataList());
             cancel.Do();
-            Assert.True(string.IsNullOrEmpty(tube.AuditInfo.Analyser));
+            Assert.Equal("", info.Reviewer);
             cancel.Undo();
-            Assert.Equal("Cy", tube.AuditInfo.Analyser);
+            Assert.Equal("bob", info.Reviewer);
+            review.Undo();
+            Assert.Equal("", info.Reviewer);
+        }
+
+        [Fact]
+        public void SetAndCancelAnalysisTimeSetAndClearAnalysis_UndoRestoresIt()
+        {
+            ITubeManage manage = Manager(out Heard heard, "A");
+            var set = CommandFactory.CreateSetAnalysisTime();
+            set.TubeManage = manage; set.TubeList.Add(manage.Current);
+            set.Analyser = "eve"; set.AnalysisTime = new DateTime(2024, 1, 2, 3, 4, 5);
+            set.Do();
+            AuditInfo info = manage.Current.AuditInfo;
+            Assert.Equal(("eve", "2024-01-02 03:04:05"), (info.Analyser, info.AnalysisTime));
+            Assert.True(heard.Has(EnumTubeEvent.Tube_AnalysisInfoChanged));
+
+            var cancel = CommandFactory.CreateCancelAnalysisTime();
+            cancel.TubeManage = manage; cancel.TubeList.Add(manage.Current);
+            cancel.Do();
+            Assert.Equal(("", ""), (info.Analyser, info.AnalysisTime));
+            cancel.Undo();
+            Assert.Equal("eve", info.Analyser);
+            set.Undo();
+            Assert.Equal("", info.Analyser);
+        }
+
+        [Fact]
+        public void DeleteTubeCatalogRelationClearsRelationAndNotifiesOnlyWhenThereWasOne()
+        {
+            ITubeManage manage = Manager(out Heard heard, "A");
+            ITube tube = manage.Current;
+            tube.ParameterRelation = "rel";
+            var delete = CommandFactory.CreateDeleteTubeCatalogRelation();
+            delete.TubeManage = manage; delete.Tube = tube;
+            delete.Do();
+            Assert.False(tube.HaveParameterRelation);
+            delete.Do();
+            Assert.Single(heard.All, m => m.Id == (int)EnumTubeEvent.ParameterChanged);
+        }
+
+        [Fact]
+        public void UnstainedNamesMatchIgnoringCase()
+        {
+            Assert.Equal(("Unstained", "Unstained_Cell", "Unstained_Bead", "Cell", "Bead"), (CTG_Const_TubeName_Define.TubeName_Unstained,
+                CTG_Const_TubeName_Define.TubeName_Unstained_Cell, CTG_Const_TubeName_Define.TubeName_Unstained_Bead, CTG_Const_TubeName_Define.TubeType_Cell, CTG_Const_TubeName_Define.TubeType_Bead));
+            Assert.True(CTG_Const_TubeName_Define.IsUnstainedTubeName("unstained_bead"));
+            Assert.False(CTG_Const_TubeName_Define.IsUnstainedTubeName("Unstained 2"));
+            Assert.False(CTG_Const_TubeName_Define.IsUnstainedTubeName(null));
+        }
+
+        [Fact]
+        public void TubeNameRules_EmptyReservedAndDuplicateNames()
+        {
+            ITubeManage manage = Manager(out Heard heard, "Tube7", "Tube8", "COM0");
+            ITube tube7 = manage.GetDatabyIndex(0);
+            Assert.Equal("COM10", manage.GenerateNewTubeName()); // COM1..COM9 are reserved
+            manage.Current = tube7;
+            Assert.Equal("Tube9", manage.GenerateNewTubeName()); // Tube8 is taken
+            Assert.False(manage.IsHaveTubeName("tube8"));
+            Assert.True(manage.IsHaveTubeName("TUBE7")); // the current tube's own name
+            Assert.Null(manage.CopyTube(tube7, false, "tube8"));
+
+            manage.Current = null;
+            Assert.StartsWith(Properties.Resources.STRING_TUBENAME_FORMATE, manage.GenerateNewTubeName());
+
+            tube7.Name = "";
+            var auto = CommandFactory.CreateAutoNumberingTubeName();
+            auto.TubeManage = manage; auto.Tube = tube7;
+            auto.Do();
+            Assert.Equal(Properties.Resources.STRING_TUBENAME_FORMATE + "1", manage.GetDatabyIndex(1).Name);
+        }
+
+        [Fact]
+        public void ManagerKeepsGroupsApartAndTracksCurrentTube()
+        {
+            ITubeManage manage = Manager(out Heard heard, "A");
+            manage.GroupID = 2;
+            ITube inTwo = Add(manage, "A");
+            Assert.Same(inTwo, manage.Current);
+            Assert.Equal(2u, inTwo.GroupID);
+            Assert.Equal(new[] { inTwo }, manage.FindByGroupID(2));
+            Assert.True(manage.IsExistTube("a", 2) && manage.IsExistTube("a", 0) && !manage.IsExistTube("a", 3));
+            Assert.False(manage.IsHaveTubeName(inTwo.ObjectID, "a")); // the other "A" is in group 0
+            Assert.True(heard.Has(MSG_DEFINE.MSG_CTG_TUBE_CURRENT_CHANGE));
+
+            manage.Current = null;
+            Assert.Equal("A", manage.NextTube().Name); // no current tube: the first is next
+            manage.Current = inTwo;
+            Assert.Null(manage.NextTube());
         }
     }
 }

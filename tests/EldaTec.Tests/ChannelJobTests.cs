@@ -9,16 +9,6 @@ namespace EldaTec.Tests
 {
     public class ChannelJobTests
     {
-        private class Recorder : IObserver
-        {
-            public List<int> Messages = new List<int>();
-
-            public void Update(object subject, int nMsgNotify, object parameter)
-            {
-                Messages.Add(nMsgNotify);
-            }
-        }
-
         private static CytometerChannel Channel(ITube tube, string name)
         {
             return tube.TubeInfo.CytometerInfo.FindChannel(name);
@@ -78,8 +68,8 @@ namespace EldaTec.Tests
         {
             ITubeManage manage = TestTubes.Manager();
             ITube tube = TestTubes.AddTube(manage);
-            Recorder recorder = new Recorder();
-            manage.Attach(recorder);
+            Heard heard = new Heard();
+            manage.Attach(heard);
 
             ICommand_ModifyWidthChannel width = CommandFactory.CreateModifyWidthChannel();
             width.TubeManage = manage;
@@ -87,12 +77,12 @@ namespace EldaTec.Tests
             width.WidthChannelName = "SSC";
             width.Do();
             Assert.Equal("SSC", tube.TubeInfo.CytometerInfo.WidthChannelName);
-            Assert.Contains(recorder.Messages, m => m == (int)EnumSubjectMessage.CytometerInfoChanged);
+            Assert.True(heard.Has(EnumSubjectMessage.CytometerInfoChanged));
 
             ICommand_ChangeChannelDelay delay = CommandFactory.CreateChangeChannelDelay();
             delay.TubeManage = manage;
             delay.Do();
-            Assert.Contains(recorder.Messages, m => m == (int)Tube_NotifyType.TUBE_CHANNELDELAY_CHANGED);
+            Assert.True(heard.Has(Tube_NotifyType.TUBE_CHANNELDELAY_CHANGED));
 
             tube.IsTextChanged = false;
             ICommand_SetThreshold threshold = CommandFactory.CreateSetThreshold();

@@ -29,16 +29,6 @@ namespace EldaTec.Tests
             }
         }
 
-        private class Recorder : CMN_Patterns.Observer.IObserver
-        {
-            public Dictionary<int, object> Messages = new Dictionary<int, object>();
-
-            public void Update(object subject, int nMsgNotify, object parameter)
-            {
-                Messages[nMsgNotify] = parameter;
-            }
-        }
-
         private ITubeManage Manager()
         {
             ITubeManage manage = TestTubes.Manager();
@@ -147,8 +137,8 @@ namespace EldaTec.Tests
             ITube target = TestTubes.AddTube(manage);
             string file = Path.Combine(m_Folder, "notes.fcs");
             File.WriteAllText(file, "not a flow cytometry file");
-            Recorder recorder = new Recorder();
-            manage.Attach(recorder);
+            Heard heard = new Heard();
+            manage.Attach(heard);
 
             ICommand_ImportFCSToTube import = CommandFactory.CreateImportFCSToTube();
             import.TubeManage = manage;
@@ -156,7 +146,7 @@ namespace EldaTec.Tests
             import.FCSPath = file;
             import.Do();
 
-            List<string> errors = (List<string>)recorder.Messages[(int)CMN_Patterns.Observer.EnumSubjectMessage.FCSImportCompleted];
+            List<string> errors = (List<string>)heard.Of(CMN_Patterns.Observer.EnumSubjectMessage.FCSImportCompleted);
             Assert.Single(errors);
             Assert.Equal(EldaTec.Properties.Resources.STRING_FCSFILE_NOVALIDFILE, errors[0]);
             Assert.False(target.TubeInfo.IsFCSImport);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
@@ -48,12 +49,27 @@ namespace EldaTec.Tests
         public static ITube AddTube(ITubeManage manage)
         {
             ICommand_AddTube add = CommandFactory.CreateAddTube();
+            Prepare(add, manage);
+            add.Do();
+            return manage.Current;
+        }
+
+        /// <summary>Hands an add-tube command the manager, the cytometer and both compensations.</summary>
+        public static void Prepare(ICommand_AddTube add, ITubeManage manage)
+        {
             add.TubeManage = manage;
             add.CytometerInfo = Cytometer();
             add.CompensationInfoArea = new CompensationInfo(new List<string> { "FL1", "FL2" });
             add.CompensationInfoHeight = new CompensationInfo(new List<string> { "FL1", "FL2" });
-            add.Do();
-            return manage.Current;
         }
+    }
+
+    /// <summary>An observer that keeps every message it hears, with its parameter.</summary>
+    class Heard : CMN_Patterns.Observer.IObserver
+    {
+        public List<(int Id, object Parameter)> All = new List<(int, object)>();
+        public void Update(object subject, int nMsgNotify, object parameter) { All.Add((nMsgNotify, parameter)); }
+        public object Of(object id) { return All.Single(m => m.Id == System.Convert.ToInt32(id)).Parameter; }
+        public bool Has(object id) { return All.Exists(m => m.Id == System.Convert.ToInt32(id)); }
     }
 }

@@ -13,14 +13,6 @@ namespace EldaTec.Tests
 {
     public class TubeListJobTests
     {
-        class Heard : IObserver
-        {
-            public List<(int Id, object Parameter)> All = new List<(int, object)>();
-            public void Update(object subject, int nMsgNotify, object parameter) { All.Add((nMsgNotify, parameter)); }
-            public object Of(object id) { return All.Single(m => m.Id == Convert.ToInt32(id)).Parameter; }
-            public bool Has(object id) { return All.Exists(m => m.Id == Convert.ToInt32(id)); }
-        }
-
         static ITube Add(ITubeManage manage, string name)
         {
             ITube tube = TestTubes.AddTube(manage);
@@ -35,13 +27,6 @@ namespace EldaTec.Tests
             heard = new Heard();
             manage.Attach(heard);
             return manage;
-        }
-
-        static void Prepare(ICommand_AddTube add, ITubeManage manage)
-        {
-            add.TubeManage = manage; add.CytometerInfo = TestTubes.Cytometer();
-            add.CompensationInfoArea = new CompensationInfo(new List<string> { "FL1", "FL2" });
-            add.CompensationInfoHeight = new CompensationInfo(new List<string> { "FL1", "FL2" });
         }
 
         static string Value(object recordValue) { return ((RecordValueSingleValue<string>)recordValue).Value; }
@@ -92,7 +77,7 @@ namespace EldaTec.Tests
         {
             ITubeManage manage = Manager(out Heard heard, "S002");
             var add = CommandFactory.CreateAddMultipleTubse();
-            Prepare(add, manage);
+            TestTubes.Prepare(add, manage);
             add.NamePrefix = "S"; add.StartIndex = 1; add.IndexFormatStyle = "D3"; add.Count = 3;
             add.Do();
 
@@ -101,7 +86,7 @@ namespace EldaTec.Tests
             Assert.True(Subject.AllowNotify);
 
             add = CommandFactory.CreateAddMultipleTubse();
-            Prepare(add, manage);
+            TestTubes.Prepare(add, manage);
             add.NamePrefix = "COM"; add.StartIndex = 1; add.IndexFormatStyle = "D"; add.Count = 1;
             add.Do(); // COM1..COM9 are reserved
             Assert.Equal("COM10", manage.Current.Name);
@@ -126,7 +111,7 @@ namespace EldaTec.Tests
 
             manage.Current = b;
             next = CommandFactory.CreateNextTube();
-            Prepare(next, manage);
+            TestTubes.Prepare(next, manage);
             next.Do();
             Assert.Equal(3, manage.DataCount);
             Assert.Same(manage.GetDatabyIndex(2), manage.Current);

@@ -1,7 +1,9 @@
 /*
- * FCS 3.0/3.1 flow-cytometry data file: HEADER, TEXT (keyword/value pairs) and list-mode DATA.
+ * FCS 2.0/3.0/3.1 flow-cytometry data file: HEADER, TEXT (keyword/value pairs) and list-mode DATA.
  * Writes float32 little-endian event-major data; reads F, D and I data in either byte order.
- * Read and write methods return FCSErrorDefine codes as int and never let an exception escape.
+ * Read methods return FCSErrorDefine codes as int and never let an exception escape. Write
+ * methods return a code for a data set they cannot lay out; an exception of the file system
+ * (path too long, folder missing, disk full, no access) reaches their caller.
  */
 using System;
 using System.Collections.Generic;
@@ -66,11 +68,6 @@ namespace CMN_FCS
             return "$P" + n.ToString(CultureInfo.InvariantCulture) + "N";
         }
 
-        public static string PnS(int n)
-        {
-            return "$P" + n.ToString(CultureInfo.InvariantCulture) + "S";
-        }
-
         public static string PnB(int n)
         {
             return "$P" + n.ToString(CultureInfo.InvariantCulture) + "B";
@@ -94,7 +91,6 @@ namespace CMN_FCS
     {
         public const string O = "O";                    // data source: original (uncompensated) data
         public const string BYTEORD_LITTLE = "1,2,3,4";
-        public const string BYTEORD_BIG = "4,3,2,1";
         public const string DATATYPE_F = "F";
         public const string MODE_L = "L";
         public const string PnB_32 = "32";
@@ -112,38 +108,20 @@ namespace CMN_FCS
         private const int HeaderLength = 58;
         private const long MaxHeaderOffset = 99999999;
         private const int TextReserve = 4096;
-        private static readonly char[] DelimiterCandidates = { '|', '/', '\\', '!', '^', '~', '\x1E' };
+        private const char Delimiter = '|';
 
         private List<string> m_keys = new List<string>();
         private Dictionary<string, string> m_values = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         private float[] m_data = new float[0];
         private string m_version = FCSKeyWords.FCS3_1;
-        private string m_lastError = string.Empty;
 
         #region keywords, parameters, data
 
-        /// <summary>Header version, "FCS3.0" or "FCS3.1" on write; as found in the file on read.</summary>
+        /// <summary>Header version, "FCS2.0", "FCS3.0" or "FCS3.1" on write; as found in the file on read.</summary>
         public string Version
         {
             get { return m_version; }
             set { m_version = value; }
-        }
-
-        /// <summary>Text of the last failure of a read or write method, empty after success.</summary>
-        public string LastErrorMessage
-        {
-            get { return m_lastError; }
-        }
-
-        /// <summary>Keyword names in file / insertion order, spelled as first set.</summary>
-        public IList<string> KeywordNames
-        {
-            get { return m_keys.AsReadOnly(); }
-        }
-
-        public int KeywordCount
-        {
-            get { return m_keys.Count; }
         }
 
         /// <summary>Value of a keyword (case-insensitive), or null when absent.</summary>
@@ -163,22 +141,12 @@ namespace CMN_FCS
             return value != null;
         }
 
-        public bool ContainsKeyword(string keyword)
-        {
-            return keyword != null && m_values.ContainsKey(keyword);
-        }
-
-        /// <summary>Adds or replaces a keyword; a replaced keyword keeps its position. null value removes it.</summary>
+        /// <summary>Adds or replaces a keyword; a replaced keyword keeps its position.</summary>
         public void SetKeyword(string keyword, string value)
         {
             if (string.IsNullOrEmpty(keyword))
             {
                 throw new ArgumentException("keyword is empty", "keyword");
-            }
-            if (value == null)
-            {
-                RemoveKeyword(keyword);
-                return;
             }
             if (!m_values.ContainsKey(keyword))
             {
@@ -190,24 +158,6 @@ namespace CMN_FCS
         public void SetKeyword(string keyword, long value)
         {
             SetKeyword(keyword, value.ToString(CultureInfo.InvariantCulture));
-        }
-
-        public bool RemoveKeyword(string keyword)
-        {
-            if (keyword == null || !m_values.Remove(keyword))
-            {
-                return false;
-            }
-            int index = m_keys.FindIndex(k => string.Equals(k, keyword, StringComparison.OrdinalIgnoreCase));
-            m_keys.RemoveAt(index);
-            return true;
-        }
-
-        /// <summary>Same as GetKeyword / SetKeyword.</summary>
-        public string this[string keyword]
-        {
-            get { return GetKeyword(keyword); }
-            set { SetKeyword(keyword, value); }
         }
 
         /// <summary>Removes all keywords and events; Version returns to FCS3.1.</summary>
@@ -254,16 +204,6 @@ namespace CMN_FCS
             Data = data;
         }
 
-        public float GetValue(long eventIndex, int parameterIndex)
-        {
-            return m_data[eventIndex * ParameterCount + parameterIndex];
-        }
-
-        public void SetValue(long eventIndex, int parameterIndex, float value)
-        {
-            m_data[eventIndex * ParameterCount + parameterIndex] = value;
-        }
-
         /// <summary>$PnN of 1-based parameter n, or null.</summary>
         public string GetParameterName(int n)
         {
@@ -273,17 +213,6 @@ namespace CMN_FCS
         public void SetParameterName(int n, string name)
         {
             SetKeyword(FCSKeyWords.PnN(n), name);
-        }
-
-        /// <summary>$PnS of 1-based parameter n, or null.</summary>
-        public string GetParameterLabel(int n)
-        {
-            return GetKeyword(FCSKeyWords.PnS(n));
-        }
-
-        public void SetParameterLabel(int n, string label)
-        {
-            SetKeyword(FCSKeyWords.PnS(n), label);
         }
 
         #endregion
@@ -304,7 +233,6 @@ namespace CMN_FCS
 
         private int Read(string path, bool readData)
         {
-            m_lastError = string.Empty;
             Clear();
             FileStream fs = null;
             try
@@ -319,7 +247,7 @@ namespace CMN_FCS
                 }
                 catch (Exception e)
                 {
-                    return Fail(FCSErrorDefine.FCSError_FileOpenError, e.Message);
+                    return (int)FCSErrorDefine.FCSError_FileOpenError;
                 }
 
                 ParsedFile parsed;
@@ -340,17 +268,17 @@ namespace CMN_FCS
             catch (OutOfMemoryException e)
             {
                 Clear();
-                return Fail(FCSErrorDefine.FCSError_OutOfMemory, e.Message);
+                return (int)FCSErrorDefine.FCSError_OutOfMemory;
             }
             catch (IOException e)
             {
                 Clear();
-                return Fail(FCSErrorDefine.FCSError_FileDataError, e.Message);
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
             catch (Exception e)
             {
                 Clear();
-                return Fail(FCSErrorDefine.FCSError_FCSException, e.Message);
+                return (int)FCSErrorDefine.FCSError_FCSException;
             }
             finally
             {
@@ -380,7 +308,7 @@ namespace CMN_FCS
             long fileLength = fs.Length;
             if (fileLength < HeaderLength)
             {
-                return Fail(FCSErrorDefine.FCSError_NoValidFile, "file shorter than an FCS header");
+                return (int)FCSErrorDefine.FCSError_NoValidFile;
             }
 
             byte[] header = ReadBytes(fs, 0, HeaderLength);
@@ -388,7 +316,7 @@ namespace CMN_FCS
             if (!headerText.StartsWith("FCS", StringComparison.Ordinal) || !char.IsDigit(headerText[3])
                 || headerText[4] != '.' || !char.IsDigit(headerText[5]) || headerText.Substring(6, 4) != "    ")
             {
-                return Fail(FCSErrorDefine.FCSError_NoValidFile, "no FCS version in header");
+                return (int)FCSErrorDefine.FCSError_NoValidFile;
             }
             parsed.Version = headerText.Substring(0, 6);
 
@@ -402,7 +330,7 @@ namespace CMN_FCS
                 }
                 else if (!long.TryParse(field, NumberStyles.None, CultureInfo.InvariantCulture, out offsets[i]))
                 {
-                    return Fail(FCSErrorDefine.FCSError_NoValidFile, "header offset is not a number");
+                    return (int)FCSErrorDefine.FCSError_NoValidFile;
                 }
             }
 
@@ -410,13 +338,13 @@ namespace CMN_FCS
             long textEnd = offsets[1];
             if (textBegin < HeaderLength || textEnd < textBegin || textEnd >= fileLength)
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "TEXT segment outside the file");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
 
             byte[] textBytes = ReadBytes(fs, textBegin, (int)(textEnd - textBegin + 1));
             if (!ParseText(textBytes, parsed.Keywords))
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "TEXT segment cannot be parsed");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
 
             Dictionary<string, string> kw = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -432,12 +360,12 @@ namespace CMN_FCS
             {
                 if (stextBegin < HeaderLength || stextEnd < stextBegin || stextEnd >= fileLength || stextEnd - stextBegin >= int.MaxValue)
                 {
-                    return Fail(FCSErrorDefine.FCSError_FileDataError, "supplemental TEXT outside the file");
+                    return (int)FCSErrorDefine.FCSError_FileDataError;
                 }
                 List<KeyValuePair<string, string>> supplemental = new List<KeyValuePair<string, string>>();
                 if (!ParseText(ReadBytes(fs, stextBegin, (int)(stextEnd - stextBegin + 1)), supplemental))
                 {
-                    return Fail(FCSErrorDefine.FCSError_FileDataError, "supplemental TEXT cannot be parsed");
+                    return (int)FCSErrorDefine.FCSError_FileDataError;
                 }
                 foreach (KeyValuePair<string, string> kv in supplemental)
                 {
@@ -453,22 +381,22 @@ namespace CMN_FCS
             long tot = ParseLong(Lookup(kw, FCSKeyWords.TOT), -1);
             if (par < 1 || par > 100000)
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "$PAR missing or invalid");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
             if (tot < 0)
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "$TOT missing or invalid");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
             string mode = (Lookup(kw, FCSKeyWords.MODE) ?? FCSKeyValue.MODE_L).Trim();
             if (!string.Equals(mode, FCSKeyValue.MODE_L, StringComparison.OrdinalIgnoreCase))
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "only list mode ($MODE L) is supported");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
 
             string dataType = (Lookup(kw, FCSKeyWords.DATATYPE) ?? string.Empty).Trim().ToUpperInvariant();
             if (dataType != "F" && dataType != "D" && dataType != "I")
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "unsupported $DATATYPE");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
             string byteOrd = (Lookup(kw, FCSKeyWords.BYTEORD) ?? string.Empty).Replace(" ", string.Empty);
             bool bigEndian;
@@ -482,7 +410,7 @@ namespace CMN_FCS
             }
             else
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "unsupported $BYTEORD");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
 
             int[] bits = new int[par];
@@ -496,7 +424,7 @@ namespace CMN_FCS
                 {
                     if (b != 32 && b != -1)
                     {
-                        return Fail(FCSErrorDefine.FCSError_FileDataError, "$PnB must be 32 for float data");
+                        return (int)FCSErrorDefine.FCSError_FileDataError;
                     }
                     b = 32;
                 }
@@ -510,7 +438,7 @@ namespace CMN_FCS
                     allFloat32 = false;
                     if (b != 8 && b != 16 && b != 32 && b != 64)
                     {
-                        return Fail(FCSErrorDefine.FCSError_FileDataError, "unsupported $PnB for integer data");
+                        return (int)FCSErrorDefine.FCSError_FileDataError;
                     }
                     masks[p] = b == 64 ? ulong.MaxValue : (1UL << (int)b) - 1;
                     double range;
@@ -541,11 +469,11 @@ namespace CMN_FCS
             {
                 if (dataBegin < HeaderLength || dataEnd < dataBegin || dataEnd >= fileLength)
                 {
-                    return Fail(FCSErrorDefine.FCSError_FileDataError, "DATA segment outside the file");
+                    return (int)FCSErrorDefine.FCSError_FileDataError;
                 }
                 if (dataEnd - dataBegin + 1 < dataLength)
                 {
-                    return Fail(FCSErrorDefine.FCSError_FileDataError, "DATA segment shorter than $TOT events");
+                    return (int)FCSErrorDefine.FCSError_FileDataError;
                 }
             }
 
@@ -703,21 +631,18 @@ namespace CMN_FCS
         /// <summary>Writes HEADER, TEXT and all events in Data to a new file (overwrites).</summary>
         public int WriteFcs(string path)
         {
-            return Guard(() =>
+            int par;
+            int ret = CheckLayout(out par);
+            if (ret != (int)FCSErrorDefine.FCSError_OK)
             {
-                int par;
-                int ret = CheckLayout(out par);
-                if (ret != (int)FCSErrorDefine.FCSError_OK)
-                {
-                    return ret;
-                }
-                float[] data = m_data;
-                using (FileStream fs = OpenForWrite(path, FileMode.Create))
-                {
-                    WriteWhole(fs, data.LongLength / par, 0, s => WriteFloats(s, data, 0, data.Length));
-                }
-                return (int)FCSErrorDefine.FCSError_OK;
-            });
+                return ret;
+            }
+            float[] data = m_data;
+            using (FileStream fs = OpenForWrite(path, FileMode.Create))
+            {
+                WriteWhole(fs, data.LongLength / par, 0, s => WriteFloats(s, data, 0, data.Length));
+            }
+            return (int)FCSErrorDefine.FCSError_OK;
         }
 
         /// <summary>
@@ -728,86 +653,81 @@ namespace CMN_FCS
         /// </summary>
         public int WriteFcsText(string path)
         {
-            return Guard(() =>
+            int par;
+            int ret = CheckLayout(out par, true);
+            if (ret != (int)FCSErrorDefine.FCSError_OK)
             {
-                int par;
-                int ret = CheckLayout(out par, true);
-                if (ret != (int)FCSErrorDefine.FCSError_OK)
-                {
-                    return ret;
-                }
+                return ret;
+            }
 
-                ParsedFile old = null;
-                FileStream oldStream = null;
-                if (File.Exists(path))
-                {
-                    try
-                    {
-                        oldStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
-                        string savedError = m_lastError;
-                        if (ParseFile(oldStream, false, out old) != (int)FCSErrorDefine.FCSError_OK)
-                        {
-                            old = null;
-                        }
-                        m_lastError = savedError;
-                    }
-                    catch (IOException)
-                    {
-                        old = null;
-                    }
-                    catch (UnauthorizedAccessException)
-                    {
-                        old = null;
-                    }
-                }
-
+            ParsedFile old = null;
+            FileStream oldStream = null;
+            if (File.Exists(path))
+            {
                 try
                 {
-                    if (old == null || old.EventCount == 0)
+                    oldStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read);
+                    if (ParseFile(oldStream, false, out old) != (int)FCSErrorDefine.FCSError_OK)
                     {
-                        if (oldStream != null)
-                        {
-                            oldStream.Dispose();
-                            oldStream = null;
-                        }
-                        using (FileStream fs = OpenForWrite(path, FileMode.Create))
-                        {
-                            WriteWhole(fs, 0, 0, s => { });
-                        }
-                        return (int)FCSErrorDefine.FCSError_OK;
+                        old = null;
                     }
-                    if (old.ParameterCount != par)
-                    {
-                        return Fail(FCSErrorDefine.FCSError_FileDataError, "file has a different $PAR, its events cannot be kept");
-                    }
-
-                    string tempPath = path + ".fcstmp";
-                    using (FileStream fs = OpenForWrite(tempPath, FileMode.Create))
-                    {
-                        if (old.IsFloat32Little)
-                        {
-                            WriteWhole(fs, old.EventCount, 0, s => CopyBytes(oldStream, old.DataBegin, old.DataLength, s));
-                        }
-                        else
-                        {
-                            ParsedFile full;
-                            ParseFile(oldStream, true, out full);
-                            WriteWhole(fs, full.EventCount, 0, s => WriteFloats(s, full.Data, 0, full.Data.Length));
-                        }
-                    }
-                    oldStream.Dispose();
-                    oldStream = null;
-                    File.Move(tempPath, path, true);
-                    return (int)FCSErrorDefine.FCSError_OK;
                 }
-                finally
+                catch (IOException)
+                {
+                    old = null;
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    old = null;
+                }
+            }
+
+            try
+            {
+                if (old == null || old.EventCount == 0)
                 {
                     if (oldStream != null)
                     {
                         oldStream.Dispose();
+                        oldStream = null;
+                    }
+                    using (FileStream fs = OpenForWrite(path, FileMode.Create))
+                    {
+                        WriteWhole(fs, 0, 0, s => { });
+                    }
+                    return (int)FCSErrorDefine.FCSError_OK;
+                }
+                if (old.ParameterCount != par)
+                {
+                    return (int)FCSErrorDefine.FCSError_FileDataError;
+                }
+
+                string tempPath = path + ".fcstmp";
+                using (FileStream fs = OpenForWrite(tempPath, FileMode.Create))
+                {
+                    if (old.IsFloat32Little)
+                    {
+                        WriteWhole(fs, old.EventCount, 0, s => CopyBytes(oldStream, old.DataBegin, old.DataLength, s));
+                    }
+                    else
+                    {
+                        ParsedFile full;
+                        ParseFile(oldStream, true, out full);
+                        WriteWhole(fs, full.EventCount, 0, s => WriteFloats(s, full.Data, 0, full.Data.Length));
                     }
                 }
-            });
+                oldStream.Dispose();
+                oldStream = null;
+                File.Move(tempPath, path, true);
+                return (int)FCSErrorDefine.FCSError_OK;
+            }
+            finally
+            {
+                if (oldStream != null)
+                {
+                    oldStream.Dispose();
+                }
+            }
         }
 
         /// <summary>
@@ -823,84 +743,81 @@ namespace CMN_FCS
                 fcsPara = new Compute.FCSPara();
             }
             Compute.FCSPara para = fcsPara;
-            return Guard(() =>
+            int par;
+            int ret = CheckLayout(out par);
+            if (ret != (int)FCSErrorDefine.FCSError_OK)
             {
-                int par;
-                int ret = CheckLayout(out par);
-                if (ret != (int)FCSErrorDefine.FCSError_OK)
-                {
-                    return ret;
-                }
-                float[] data = m_data;
-                long newEvents = data.LongLength / par;
-                long eventBytes = 4L * par;
+                return ret;
+            }
+            float[] data = m_data;
+            long newEvents = data.LongLength / par;
+            long eventBytes = 4L * par;
 
-                if (para.DataBegin <= 0 || !File.Exists(path))
+            if (para.DataBegin <= 0 || !File.Exists(path))
+            {
+                long dataBegin;
+                using (FileStream fs = OpenForWrite(path, FileMode.Create))
                 {
-                    long dataBegin;
-                    using (FileStream fs = OpenForWrite(path, FileMode.Create))
-                    {
-                        dataBegin = WriteWhole(fs, newEvents, TextReserve, s => WriteFloats(s, data, 0, data.Length));
-                    }
-                    para.ParameterCount = par;
-                    para.DataBegin = dataBegin;
-                    para.EventCount = newEvents;
-                    return (int)FCSErrorDefine.FCSError_OK;
+                    dataBegin = WriteWhole(fs, newEvents, TextReserve, s => WriteFloats(s, data, 0, data.Length));
                 }
-
-                if (para.ParameterCount != par || para.EventCount < 0)
-                {
-                    return Fail(FCSErrorDefine.FCSError_FileDataError, "FCSPara does not match the parameters being written");
-                }
-
-                long total = para.EventCount + newEvents;
-                bool relocate = false;
-                using (FileStream fs = OpenForWrite(path, FileMode.Open))
-                {
-                    long oldEnd = para.DataBegin + para.EventCount * eventBytes;
-                    if (fs.Length < oldEnd)
-                    {
-                        return Fail(FCSErrorDefine.FCSError_FileDataError, "file is shorter than the events already saved");
-                    }
-                    fs.Seek(oldEnd, SeekOrigin.Begin);
-                    WriteFloats(fs, data, 0, data.Length);
-                    WriteCrc(fs);
-                    fs.SetLength(fs.Position);
-
-                    long dataEnd = total > 0 ? para.DataBegin + total * eventBytes - 1 : 0;
-                    byte[] text = BuildText(par, total, total > 0 ? para.DataBegin : 0, dataEnd);
-                    if (HeaderLength + text.Length <= para.DataBegin)
-                    {
-                        byte[] header = BuildHeader(HeaderLength, HeaderLength + text.Length - 1,
-                            total > 0 ? para.DataBegin : 0, dataEnd);
-                        fs.Seek(0, SeekOrigin.Begin);
-                        fs.Write(header, 0, header.Length);
-                        fs.Write(text, 0, text.Length);
-                        WritePadding(fs, para.DataBegin - HeaderLength - text.Length);
-                    }
-                    else
-                    {
-                        relocate = true;
-                    }
-                }
-
-                if (relocate)
-                {
-                    // TEXT outgrew its reserved space: copy into a new file with a larger reserve.
-                    string tempPath = path + ".fcstmp";
-                    long dataBegin;
-                    using (FileStream src = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
-                    using (FileStream fs = OpenForWrite(tempPath, FileMode.Create))
-                    {
-                        long begin = para.DataBegin;
-                        dataBegin = WriteWhole(fs, total, TextReserve, s => CopyBytes(src, begin, total * eventBytes, s));
-                    }
-                    File.Move(tempPath, path, true);
-                    para.DataBegin = dataBegin;
-                }
-                para.EventCount = total;
+                para.ParameterCount = par;
+                para.DataBegin = dataBegin;
+                para.EventCount = newEvents;
                 return (int)FCSErrorDefine.FCSError_OK;
-            });
+            }
+
+            if (para.ParameterCount != par || para.EventCount < 0)
+            {
+                return (int)FCSErrorDefine.FCSError_FileDataError;
+            }
+
+            long total = para.EventCount + newEvents;
+            bool relocate = false;
+            using (FileStream fs = OpenForWrite(path, FileMode.Open))
+            {
+                long oldEnd = para.DataBegin + para.EventCount * eventBytes;
+                if (fs.Length < oldEnd)
+                {
+                    return (int)FCSErrorDefine.FCSError_FileDataError;
+                }
+                fs.Seek(oldEnd, SeekOrigin.Begin);
+                WriteFloats(fs, data, 0, data.Length);
+                WriteCrc(fs);
+                fs.SetLength(fs.Position);
+
+                long dataEnd = total > 0 ? para.DataBegin + total * eventBytes - 1 : 0;
+                byte[] text = BuildText(par, total, total > 0 ? para.DataBegin : 0, dataEnd);
+                if (HeaderLength + text.Length <= para.DataBegin)
+                {
+                    byte[] header = BuildHeader(HeaderLength, HeaderLength + text.Length - 1,
+                        total > 0 ? para.DataBegin : 0, dataEnd);
+                    fs.Seek(0, SeekOrigin.Begin);
+                    fs.Write(header, 0, header.Length);
+                    fs.Write(text, 0, text.Length);
+                    WritePadding(fs, para.DataBegin - HeaderLength - text.Length);
+                }
+                else
+                {
+                    relocate = true;
+                }
+            }
+
+            if (relocate)
+            {
+                // TEXT outgrew its reserved space: copy into a new file with a larger reserve.
+                string tempPath = path + ".fcstmp";
+                long dataBegin;
+                using (FileStream src = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
+                using (FileStream fs = OpenForWrite(tempPath, FileMode.Create))
+                {
+                    long begin = para.DataBegin;
+                    dataBegin = WriteWhole(fs, total, TextReserve, s => CopyBytes(src, begin, total * eventBytes, s));
+                }
+                File.Move(tempPath, path, true);
+                para.DataBegin = dataBegin;
+            }
+            para.EventCount = total;
+            return (int)FCSErrorDefine.FCSError_OK;
         }
 
         /// <summary>
@@ -924,11 +841,11 @@ namespace CMN_FCS
             par = ParameterCount;
             if (par < 1)
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "$PAR missing or invalid");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
             if (!textOnly && m_data.LongLength % par != 0)
             {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, "Data length is not a multiple of $PAR");
+                return (int)FCSErrorDefine.FCSError_FileDataError;
             }
             return (int)FCSErrorDefine.FCSError_OK;
         }
@@ -981,7 +898,7 @@ namespace CMN_FCS
         /// </summary>
         private byte[] BuildText(int par, long events, long dataBegin, long dataEnd)
         {
-            if (m_version != FCSKeyWords.FCS3_0 && m_version != FCSKeyWords.FCS3_1)
+            if (m_version != FCSKeyWords.FCS2_0 && m_version != FCSKeyWords.FCS3_0 && m_version != FCSKeyWords.FCS3_1)
             {
                 m_version = FCSKeyWords.FCS3_1;
             }
@@ -1011,7 +928,7 @@ namespace CMN_FCS
                 }
             }
 
-            char delimiter = ChooseDelimiter();
+            char delimiter = Delimiter;
             string d = delimiter.ToString();
             string dd = d + d;
             StringBuilder sb = new StringBuilder();
@@ -1025,27 +942,6 @@ namespace CMN_FCS
                 sb.Append(delimiter);
             }
             return Encoding.UTF8.GetBytes(sb.ToString());
-        }
-
-        private char ChooseDelimiter()
-        {
-            foreach (char c in DelimiterCandidates)
-            {
-                bool used = false;
-                foreach (string key in m_keys)
-                {
-                    if (key.IndexOf(c) >= 0 || m_values[key].IndexOf(c) >= 0)
-                    {
-                        used = true;
-                        break;
-                    }
-                }
-                if (!used)
-                {
-                    return c;
-                }
-            }
-            return DelimiterCandidates[0];
         }
 
         private byte[] BuildHeader(long textBegin, long textEnd, long dataBegin, long dataEnd)
@@ -1127,53 +1023,9 @@ namespace CMN_FCS
             return new FileStream(path, mode, FileAccess.ReadWrite, FileShare.Read);
         }
 
-        /// <summary>Runs a write and turns exceptions into FCSErrorDefine codes.</summary>
-        private int Guard(Func<int> action)
-        {
-            m_lastError = string.Empty;
-            try
-            {
-                return action();
-            }
-            catch (OutOfMemoryException e)
-            {
-                return Fail(FCSErrorDefine.FCSError_OutOfMemory, e.Message);
-            }
-            catch (InvalidDataException e)
-            {
-                return Fail(FCSErrorDefine.FCSError_FileDataError, e.Message);
-            }
-            catch (IOException e)
-            {
-                return Fail(FCSErrorDefine.FCSError_FileOpenError, e.Message);
-            }
-            catch (UnauthorizedAccessException e)
-            {
-                return Fail(FCSErrorDefine.FCSError_FileOpenError, e.Message);
-            }
-            catch (ArgumentException e)
-            {
-                return Fail(FCSErrorDefine.FCSError_FileOpenError, e.Message);
-            }
-            catch (NotSupportedException e)
-            {
-                return Fail(FCSErrorDefine.FCSError_FileOpenError, e.Message);
-            }
-            catch (Exception e)
-            {
-                return Fail(FCSErrorDefine.FCSError_FCSException, e.Message);
-            }
-        }
-
         #endregion
 
         #region helpers
-
-        private int Fail(FCSErrorDefine code, string message)
-        {
-            m_lastError = message ?? string.Empty;
-            return (int)code;
-        }
 
         private static string Lookup(Dictionary<string, string> kw, string key)
         {

@@ -63,7 +63,7 @@ namespace CTG_FCSConvert
             ExportToOther = false;
         }
 
-        /// <summary>FCSKeyWords.FCS2_0, FCS3_0 or FCS3_1. The FCS writer knows 3.0 and 3.1 only, so 2.0 is written as 3.0.</summary>
+        /// <summary>FCSKeyWords.FCS2_0, FCS3_0 or FCS3_1: the version of the file written.</summary>
         public string Version { get; set; }
 
         /// <summary>FCSKeyValue.O exports the original (uncompensated) events; recorded as keyword "DATA SOURCE".</summary>
@@ -110,7 +110,6 @@ namespace CTG_FCSConvert
         public const string TUBE_BEGINTIME = "TUBE BEGINTIME";
         public const string TUBE_ENDTIME = "TUBE ENDTIME";
         public const string TUBE_DURATION = "TUBE DURATION";
-        public const string TUBE_TOTAL = "TUBE TOTAL";
         public const string TUBE_CONCENTRATION = "TUBE CONCENTRATION";
         public const string TUBE_ISFCSIMPORT = "TUBE ISFCSIMPORT";
         public const string TUBE_ISRECORD = "TUBE ISRECORD";
@@ -168,15 +167,8 @@ namespace CTG_FCSConvert
             {
                 return ret;
             }
-            if (string.Equals(config.Version, FCSKeyWords.FCS3_1, StringComparison.Ordinal))
-            {
-                fcs.Version = FCSKeyWords.FCS3_1;
-            }
-            else if (string.Equals(config.Version, FCSKeyWords.FCS3_0, StringComparison.Ordinal)
-                || string.Equals(config.Version, FCSKeyWords.FCS2_0, StringComparison.Ordinal))
-            {
-                fcs.Version = FCSKeyWords.FCS3_0;
-            }
+            // The writer takes FCS2.0, FCS3.0 and FCS3.1 and writes any other version as FCS3.1.
+            fcs.Version = config.Version;
             SetText(fcs, FCSConvertKeyWords.DATA_SOURCE, config.DataSource);
             return ret;
         }
@@ -275,7 +267,6 @@ namespace CTG_FCSConvert
             SetTime(fcs, FCSConvertKeyWords.TUBE_BEGINTIME, t.BeginTime);
             SetTime(fcs, FCSConvertKeyWords.TUBE_ENDTIME, t.EndTime);
             fcs.SetKeyword(FCSConvertKeyWords.TUBE_DURATION, FormatFloat(t.DurationTimeS));
-            fcs.SetKeyword(FCSConvertKeyWords.TUBE_TOTAL, t.Total);
             fcs.SetKeyword(FCSConvertKeyWords.TUBE_CONCENTRATION, FormatFloat(t.Concentration));
             SetBool(fcs, FCSConvertKeyWords.TUBE_ISFCSIMPORT, t.IsFCSImport);
             SetBool(fcs, FCSConvertKeyWords.TUBE_ISRECORD, t.IsRecord);
@@ -369,6 +360,7 @@ namespace CTG_FCSConvert
                 SignalInfo signal = new SignalInfo();
                 string name = fcs.GetParameterName(n);
                 signal.SignalName = string.IsNullOrEmpty(name) ? "P" + n.ToString(Inv) : name;
+                SetChannelFromName(signal);
                 signals.Add(signal);
             }
             tubeInfo.ListSignal = signals;
@@ -404,6 +396,47 @@ namespace CTG_FCSConvert
             }
             tubeInfo.Total = total;
             return (int)FCSErrorDefine.FCSError_OK;
+        }
+
+        /// <summary>
+        /// Channel and signal type from a name given as the tube names its signals: "Time",
+        /// "<width channel>-Width", "<channel>-A" / "<channel>-H", each maybe followed by
+        /// "(<label>)". Other names keep the defaults.
+        /// </summary>
+        private static void SetChannelFromName(SignalInfo signal)
+        {
+            string name = signal.SignalName;
+            int bracket = name.IndexOf('(');
+            if (bracket > 0)
+            {
+                name = name.Substring(0, bracket);
+            }
+            if (string.Equals(name, "Time", StringComparison.OrdinalIgnoreCase))
+            {
+                signal.ChannelID = EnumChannelDefine.CHANNEL_TIME;
+                return;
+            }
+            string suffix = SignalInfo.GetTypeSuffix(EnumChannelSignalType.CHANNELSIGNALTYPE_WIDTH);
+            if (name.EndsWith(suffix, StringComparison.OrdinalIgnoreCase))
+            {
+                signal.ChannelID = EnumChannelDefine.CHANNEL_WIDTH;
+                signal.ChannelSignalType = EnumChannelSignalType.CHANNELSIGNALTYPE_WIDTH;
+                return;
+            }
+            foreach (EnumChannelSignalType type in new[] { EnumChannelSignalType.CHANNELSIGNALTYPE_AREA, EnumChannelSignalType.CHANNELSIGNALTYPE_HEIGHT })
+            {
+                suffix = SignalInfo.GetTypeSuffix(type);
+                EnumChannelDefine channelID;
+                if (name.EndsWith(suffix, StringComparison.OrdinalIgnoreCase)
+                    && Enum.TryParse("CHANNEL_" + name.Substring(0, name.Length - suffix.Length), true, out channelID)
+                    && channelID >= EnumChannelDefine.CHANNEL_FSC)
+                {
+                    signal.ChannelID = channelID;
+                    signal.ChannelSignalType = type;
+                    signal.ChannelName = name.Substring(0, name.Length - suffix.Length);
+                    return;
+                }
+            }
         }
 
         /// <summary>Splits fcs.Data into sections of MemoryManage.GetCapacity() events.</summary>

@@ -22,6 +22,12 @@ namespace CTG_Tube_RDC
 
         public FormulaInfo()
         {
+            Reset();
+        }
+
+        /// <summary>Empty signal names, "+" operators, constant 0.</summary>
+        private void Reset()
+        {
             SignalNameA = string.Empty;
             SignalNameB = string.Empty;
             OperatorAB = OperatorType.OPERATORTYPE_ADD;
@@ -46,10 +52,11 @@ namespace CTG_Tube_RDC
         /// Reads "(A op B) opC const". Spaces around the operators are optional; without them a
         /// '-' inside signal names (FL1-A) is told from the operator by taking, in "A-B", the '-'
         /// nearest the middle. A missing "opC const" part means "+ 0". Returns false, leaving the
-        /// object unchanged, when the text does not have this form.
+        /// object as a new one (no signal names), when the text does not have this form.
         /// </summary>
         public bool ConvertFromString(string formula)
         {
+            Reset();
             if (string.IsNullOrWhiteSpace(formula))
             {
                 return false;

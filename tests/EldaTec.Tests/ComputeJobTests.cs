@@ -143,6 +143,13 @@ namespace EldaTec.Tests
             set.Do();
             Assert.Equal(new[] { "FL9-A" }, blocked[tube]);
             Assert.Equal(2, tube.TubeInfo.ListCustomSignal.Count);
+
+            // An unreadable formula after a valid one is refused too: it keeps no signal of the other.
+            blocked = null;
+            set.ListCustomSignal = new List<CustomSignalInfo> { new CustomSignalInfo("Total", "(FL1-A + FL2-A)"), new CustomSignalInfo("Junk", "not a formula") };
+            set.Do();
+            Assert.True(blocked.ContainsKey(tube));
+            Assert.Equal(new[] { "Diff", "Ratio" }, tube.TubeInfo.ListCustomSignal.ConvertAll(c => c.SignalName));
         }
 
         /// <summary>

@@ -76,7 +76,7 @@ namespace EldaTec.Tests
                 Assert.Equal(2, read.EventCount);
                 Assert.Equal("FL1-A", read.GetParameterName(3));
                 Assert.Equal("S|1", read.GetKeyword("$SMNO"));
-                Assert.Equal(4.5f, read.GetValue(1, 0));
+                Assert.Equal(4.5f, read.Data[3]);
             }
             finally
             {

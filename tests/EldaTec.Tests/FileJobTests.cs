@@ -54,14 +54,14 @@ namespace EldaTec.Tests
             return tube;
         }
 
-        private string Export(ITubeManage manage, ITube tube, string name)
+        private string Export(ITubeManage manage, ITube tube, string name, string version = CMN_FCS.FCSKeyWords.FCS3_0)
         {
             string file = Path.Combine(m_Folder, name);
             ICommand_ExportFCS export = CommandFactory.CreateExportFCS();
             export.TubeManage = manage;
             export.Tube = tube.TubeInfo;
             export.FCSFilePath = file;
-            export.FCSConvertConfig = new FCSConvertConfig();
+            export.FCSConvertConfig = new FCSConvertConfig { Version = version };
             export.Do();
             return file;
         }
@@ -128,6 +128,68 @@ namespace EldaTec.Tests
             EventSection read = target.TubeInfo.ListEventSection[0];
             Assert.Equal(21f, read[2, 0]);
             Assert.Equal(10f * 1 + source.TubeInfo.ListSignal.Count, read[1, source.TubeInfo.ListSignal.Count - 1]);
+        }
+
+        [Fact]
+        public void ImportOfAnotherProgramsFcsFileFindsEachChannelByItsName()
+        {
+            ITubeManage manage = Manager();
+            ITube target = AddNamed(manage, "Target");
+            List<string> names = target.TubeInfo.ListSignal.ConvertAll(s => s.SignalName);
+            // Event e of parameter p has the value 100 * p + e.
+            float[] data = new float[6 * names.Count];
+            for (int i = 0; i < data.Length; i++)
+            {
+                data[i] = 100 * (i % names.Count) + i / names.Count;
+            }
+            CMN_FCS.FCS fcs = new CMN_FCS.FCS();
+            fcs.SetData(data, names.Count);
+            for (int p = 0; p < names.Count; p++)
+            {
+                fcs.SetParameterName(p + 1, names[p]);
+            }
+            string file = Path.Combine(m_Folder, "other.fcs");
+            fcs.WriteFcs(file);
+
+            ICommand_ImportFCSToTube import = CommandFactory.CreateImportFCSToTube();
+            import.TubeManage = manage;
+            import.TubeTarget = target;
+            import.FCSPath = file;
+            import.Do();
+
+            Assert.Equal(6, target.TubeInfo.EventCount);
+            EventSection read = target.TubeInfo.ListEventSection[0];
+            for (int p = 0; p < names.Count; p++)
+            {
+                Assert.Equal(100f * p + 5, read[5, target.FindSignalIndex(names[p])]);
+            }
+        }
+
+        [Fact]
+        public void SaveThatCannotBeWrittenIsReportedAndLeavesTheTubeUnsaved()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, new string('x', 300));
+            manage.ListTubeSaveError.Clear();
+            Save(manage, tube);
+            Assert.False(tube.IsSaved);
+            Assert.Single(manage.ListTubeSaveError);
+
+            manage.ListTubeSaveError.Clear();
+            manage.Serialize(new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(), new MemoryStream());
+            Assert.False(tube.IsSaved);
+            Assert.Single(manage.ListTubeSaveError);
+        }
+
+        [Fact]
+        public void ExportAsFcs2WritesAnFcs2File()
+        {
+            ITubeManage manage = Manager();
+            string file = Export(manage, TubeWithEvents(manage, "Source"), "old.fcs", CMN_FCS.FCSKeyWords.FCS2_0);
+            CMN_FCS.FCS read = new CMN_FCS.FCS();
+            Assert.Equal(0, read.ReadFCS(file));
+            Assert.Equal(CMN_FCS.FCSKeyWords.FCS2_0, read.Version);
+            Assert.Equal(3, read.EventCount);
         }
 
         [Fact]

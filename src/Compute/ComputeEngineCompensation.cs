@@ -14,8 +14,13 @@ using System;
 
 namespace Compute
 {
+    /// <summary>
+    /// Applies compensation matrices to event sections.
+    /// </summary>
     public class ComputeEngineCompensation
     {
+        #region "member function"
+
         /// <summary>
         /// Compensates every section pair (compensation[i], source[i]) for i below the smaller of
         /// the two list counts.
@@ -52,6 +57,10 @@ namespace Compute
             Apply(eventSectionCompensation, eventSection, matrixA, listBackGroundA, listSignalIndexA);
             Apply(eventSectionCompensation, eventSection, matrixH, listBackGroundH, listSignalIndexH);
         }
+
+        #endregion
+
+        #region "private method"
 
         private static void Apply(EventSection dest, EventSection source, Matrix matrix, VListFloat listBackGround, VListInt listSignalIndex)
         {
@@ -111,5 +120,7 @@ namespace Compute
                 }
             }
         }
+
+        #endregion
     }
 }

@@ -14,6 +14,9 @@ using System;
 
 namespace Compute
 {
+    /// <summary>
+    /// Computes custom signals of the form (X op Y) op C over event sections.
+    /// </summary>
     public class ComputeEngineCustomSignal
     {
         private enum Op
@@ -24,7 +27,7 @@ namespace Compute
             Divide
         }
 
-        #region A op B op C
+        #region "A op B op C"
 
         /// <summary>
         /// dest = (A + B) + C
@@ -156,7 +159,7 @@ namespace Compute
 
         #endregion
 
-        #region E op B op C
+        #region "E op B op C"
 
         /// <summary>
         /// dest = (E + B) + C
@@ -288,7 +291,7 @@ namespace Compute
 
         #endregion
 
-        #region A op E op C
+        #region "A op E op C"
 
         /// <summary>
         /// dest = (A + E) + C
@@ -420,7 +423,7 @@ namespace Compute
 
         #endregion
 
-        #region E op E op C
+        #region "E op E op C"
 
         /// <summary>
         /// dest = (E + E) + C
@@ -552,6 +555,8 @@ namespace Compute
 
         #endregion
 
+        #region "private method"
+
         /// <summary>
         /// idxA / idxB of -1 mean the constant valueA / valueB (the event count) instead of a signal.
         /// </summary>
@@ -607,5 +612,7 @@ namespace Compute
                     return left / right;
             }
         }
+
+        #endregion
     }
 }

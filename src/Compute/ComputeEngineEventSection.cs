@@ -13,9 +13,12 @@ using System.Collections.Generic;
 
 namespace Compute
 {
+    /// <summary>
+    /// Operations on lists of event sections: counts, append, copy, extract and signal values.
+    /// </summary>
     public class ComputeEngineEventSection
     {
-        #region counts and release
+        #region "counts and release"
 
         /// <summary>
         /// Sum of Count over all sections; 0 for a null list.
@@ -134,7 +137,7 @@ namespace Compute
 
         #endregion
 
-        #region append and remove
+        #region "append and remove"
 
         /// <summary>
         /// Copies all events of listEventSectionAdd, in order, to the end of listEventSection.
@@ -301,7 +304,7 @@ namespace Compute
 
         #endregion
 
-        #region compensation layout
+        #region "compensation layout"
 
         /// <summary>
         /// Rebuilds listEventSectionCompensation to match listEventSection: section i gets the
@@ -335,7 +338,7 @@ namespace Compute
 
         #endregion
 
-        #region copy
+        #region "copy"
 
         /// <summary>
         /// Fills eventSection with the events of listEventSection starting at global index
@@ -602,7 +605,7 @@ namespace Compute
 
         #endregion
 
-        #region signal values
+        #region "signal values"
 
         /// <summary>
         /// Clears listSignalSection, then adds per section a float array of the Count values of
@@ -780,7 +783,7 @@ namespace Compute
 
         #endregion
 
-        #region private
+        #region "private method"
 
         /// <summary>
         /// A section shaped like source; flagged (or unflagged) signals are shared with it, the

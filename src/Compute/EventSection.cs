@@ -11,9 +11,14 @@ using System;
 
 namespace Compute
 {
+    /// <summary>
+    /// A block of events by signals; each signal is own or shared with another section.
+    /// </summary>
     [Serializable]
     public class EventSection
     {
+        #region "private variable"
+
         private int m_SignalCount;
         private int m_Count;
         private int m_Capacity;
@@ -24,6 +29,10 @@ namespace Compute
         private EventSection[] m_RefSection;
         // Per signal: the signal index inside m_RefSection[s].
         private int[] m_RefSignal;
+
+        #endregion
+
+        #region "contruction and destruction"
 
         /// <summary>
         /// An empty section (Count 0) with room for MemoryManage.GetCapacity() events.
@@ -50,6 +59,10 @@ namespace Compute
             m_RefSection = new EventSection[signalCount];
             m_RefSignal = new int[signalCount];
         }
+
+        #endregion
+
+        #region "member property"
 
         /// <summary>
         /// Number of valid events. Setting more than Capacity grows Capacity to match.
@@ -153,6 +166,10 @@ namespace Compute
             }
         }
 
+        #endregion
+
+        #region "member function"
+
         /// <summary>
         /// Makes signal signalIndex of this section refer to signal signalIndexSource of source.
         /// </summary>
@@ -233,7 +250,9 @@ namespace Compute
             }
         }
 
-        #region internal
+        #endregion
+
+        #region "internal member"
 
         internal bool IsShare
         {
@@ -329,7 +348,7 @@ namespace Compute
 
         #endregion
 
-        #region private
+        #region "private method"
 
         private void CheckIndex(int eventIndex, int signalIndex)
         {

@@ -8,13 +8,25 @@ using System;
 
 namespace Compute
 {
+    /// <summary>
+    /// Matrix of doubles, used for spillover and compensation.
+    /// </summary>
     [Serializable]
     public class Matrix
     {
+        #region "private variable"
+
         private int m_Rows;
         private int m_Columns;
         private double[,] m_Values;
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// A rows x columns matrix of zeros.
+        /// </summary>
         public Matrix(int rows, int columns)
         {
             if (rows < 0)
@@ -30,6 +42,13 @@ namespace Compute
             m_Values = new double[rows, columns];
         }
 
+        #endregion
+
+        #region "member property"
+
+        /// <summary>
+        /// Number of rows.
+        /// </summary>
         public int Rows
         {
             get
@@ -38,6 +57,9 @@ namespace Compute
             }
         }
 
+        /// <summary>
+        /// Number of columns.
+        /// </summary>
         public int Columns
         {
             get
@@ -46,6 +68,9 @@ namespace Compute
             }
         }
 
+        /// <summary>
+        /// Value at [row, column].
+        /// </summary>
         public double this[int row, int column]
         {
             get
@@ -57,6 +82,10 @@ namespace Compute
                 m_Values[row, column] = value;
             }
         }
+
+        #endregion
+
+        #region "member function"
 
         /// <summary>
         /// Determinant of a square matrix; 1 for a 0 x 0 matrix.
@@ -149,6 +178,10 @@ namespace Compute
             return result;
         }
 
+        #endregion
+
+        #region "private method"
+
         private void CheckSquare()
         {
             if (m_Rows != m_Columns)
@@ -182,5 +215,7 @@ namespace Compute
                 a[r2, j] = t;
             }
         }
+
+        #endregion
     }
 }

@@ -26,16 +26,25 @@ namespace Compute
     [Serializable]
     public class FCSPara
     {
-        // $PAR of the file being written.
+        /// <summary>
+        /// $PAR of the file being written.
+        /// </summary>
         public int ParameterCount { get; set; }
 
-        // Events already in the file.
+        /// <summary>
+        /// Events already in the file.
+        /// </summary>
         public long EventCount { get; set; }
 
-        // Byte offset of DATA; 0 when no file has been started yet.
+        /// <summary>
+        /// Byte offset of DATA; 0 when no file has been started yet.
+        /// </summary>
         public long DataBegin { get; set; }
     }
 
+    /// <summary>
+    /// List of floats.
+    /// </summary>
     [Serializable]
     public class VListFloat : List<float>
     {
@@ -47,17 +56,26 @@ namespace Compute
     [Serializable]
     public class VListInt : List<int>, IDisposable
     {
+        /// <summary>
+        /// Empties the list.
+        /// </summary>
         public void Dispose()
         {
             Clear();
         }
     }
 
+    /// <summary>
+    /// List of bools.
+    /// </summary>
     [Serializable]
     public class VListBool : List<bool>
     {
     }
 
+    /// <summary>
+    /// Event sections read as one run of events.
+    /// </summary>
     [Serializable]
     public class VListEventSection : List<EventSection>
     {

@@ -68,16 +68,19 @@ namespace CMN_FCS
             return "$P" + n.ToString(CultureInfo.InvariantCulture) + "N";
         }
 
+        /// <summary>"$PnB" (bits of parameter n).</summary>
         public static string PnB(int n)
         {
             return "$P" + n.ToString(CultureInfo.InvariantCulture) + "B";
         }
 
+        /// <summary>"$PnE" (amplification of parameter n).</summary>
         public static string PnE(int n)
         {
             return "$P" + n.ToString(CultureInfo.InvariantCulture) + "E";
         }
 
+        /// <summary>"$PnR" (range of parameter n).</summary>
         public static string PnR(int n)
         {
             return "$P" + n.ToString(CultureInfo.InvariantCulture) + "R";
@@ -105,6 +108,8 @@ namespace CMN_FCS
     [Serializable]
     public class FCS
     {
+        #region "private variable"
+
         private const int HeaderLength = 58;
         private const long MaxHeaderOffset = 99999999;
         private const int TextReserve = 4096;
@@ -115,7 +120,9 @@ namespace CMN_FCS
         private float[] m_data = new float[0];
         private string m_version = FCSKeyWords.FCS3_1;
 
-        #region keywords, parameters, data
+        #endregion
+
+        #region "keywords, parameters, data"
 
         /// <summary>Header version, "FCS2.0", "FCS3.0" or "FCS3.1" on write; as found in the file on read.</summary>
         public string Version
@@ -135,6 +142,7 @@ namespace CMN_FCS
             return null;
         }
 
+        /// <summary>Value of a keyword (case-insensitive); false when absent.</summary>
         public bool TryGetKeyword(string keyword, out string value)
         {
             value = GetKeyword(keyword);
@@ -155,6 +163,7 @@ namespace CMN_FCS
             m_values[keyword] = value;
         }
 
+        /// <summary>SetKeyword with the number as invariant-culture text.</summary>
         public void SetKeyword(string keyword, long value)
         {
             SetKeyword(keyword, value.ToString(CultureInfo.InvariantCulture));
@@ -210,6 +219,7 @@ namespace CMN_FCS
             return GetKeyword(FCSKeyWords.PnN(n));
         }
 
+        /// <summary>Sets $PnN of 1-based parameter n.</summary>
         public void SetParameterName(int n, string name)
         {
             SetKeyword(FCSKeyWords.PnN(n), name);
@@ -217,7 +227,7 @@ namespace CMN_FCS
 
         #endregion
 
-        #region read
+        #region "read"
 
         /// <summary>Reads HEADER, TEXT and DATA. On failure the object is left empty.</summary>
         public int ReadFCS(string path)
@@ -626,7 +636,7 @@ namespace CMN_FCS
 
         #endregion
 
-        #region write
+        #region "write"
 
         /// <summary>Writes HEADER, TEXT and all events in Data to a new file (overwrites).</summary>
         public int WriteFcs(string path)
@@ -1025,7 +1035,7 @@ namespace CMN_FCS
 
         #endregion
 
-        #region helpers
+        #region "helpers"
 
         private static string Lookup(Dictionary<string, string> kw, string key)
         {

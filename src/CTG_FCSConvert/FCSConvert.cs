@@ -56,6 +56,7 @@ namespace CTG_FCSConvert
     [Serializable]
     public class FCSConvertConfig
     {
+        /// <summary>FCS 3.0, no data source, not for other software.</summary>
         public FCSConvertConfig()
         {
             Version = FCSKeyWords.FCS3_0;
@@ -126,8 +127,12 @@ namespace CTG_FCSConvert
         public const string DATA_SOURCE = "DATA SOURCE";
     }
 
+    /// <summary>
+    /// Hands out the converter.
+    /// </summary>
     public static class CTG_FCSConvert_Factory
     {
+        /// <summary>A new converter with Range 0.</summary>
         public static IFCSConvert CreateFCSConvert()
         {
             return new FCSConvert();
@@ -139,16 +144,22 @@ namespace CTG_FCSConvert
     /// </summary>
     public class FCSConvert : IFCSConvert
     {
+        #region "private variable"
+
         private const string FcsDateFormat = "dd-MMM-yyyy";
         private const string FcsTimeFormat = "HH:mm:ss";
         private const string RoundTripFormat = "o";
 
-        private static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+        private static readonly CultureInfo m_Inv = CultureInfo.InvariantCulture;
 
+        #endregion
+
+        /// <summary>Channel range written as $PnR of every parameter; 0 or less keeps the FCS default.</summary>
         public int Range { get; set; }
 
-        #region tube -> FCS
+        #region "tube -> FCS"
 
+        /// <summary>Clears fcs and fills it with the text, signals and all events of tubeInfo.</summary>
         public int ConvertTubeToFcs(FCS fcs, TubeInfo tubeInfo)
         {
             if (fcs == null || tubeInfo == null)
@@ -160,6 +171,7 @@ namespace CTG_FCSConvert
             return (int)FCSErrorDefine.FCSError_OK;
         }
 
+        /// <summary>As ConvertTubeToFcs, with the version and data source of config.</summary>
         public int ConvertTubeToFcsByConfig(FCS fcs, TubeInfo tubeInfo, FCSConvertConfig config)
         {
             int ret = ConvertTubeToFcs(fcs, tubeInfo);
@@ -173,6 +185,7 @@ namespace CTG_FCSConvert
             return ret;
         }
 
+        /// <summary>Text and signals of tubeInfo, but only the events of eventSection.</summary>
         public int ConvertTubeToFcs_AddData(FCS fcs, TubeInfo tubeInfo, EventSection eventSection)
         {
             if (fcs == null || tubeInfo == null)
@@ -189,6 +202,7 @@ namespace CTG_FCSConvert
             return (int)FCSErrorDefine.FCSError_OK;
         }
 
+        /// <summary>Text and signals of tubeInfo, but only the events of listEventSection.</summary>
         public int ConvertTubeToFcs_AddData(FCS fcs, TubeInfo tubeInfo, VListEventSection listEventSection)
         {
             if (fcs == null || tubeInfo == null)
@@ -214,7 +228,7 @@ namespace CTG_FCSConvert
                 string name = signal == null ? null : signal.SignalName;
                 if (string.IsNullOrEmpty(name))
                 {
-                    name = "P" + (p + 1).ToString(Inv);
+                    name = "P" + (p + 1).ToString(m_Inv);
                 }
                 fcs.SetParameterName(p + 1, name);
                 if (Range > 0)
@@ -241,15 +255,15 @@ namespace CTG_FCSConvert
             DateTime date = t.Date != DateTime.MinValue ? t.Date : t.BeginTime;
             if (date != DateTime.MinValue)
             {
-                fcs.SetKeyword(FCSConvertKeyWords.DATE, date.ToString(FcsDateFormat, Inv).ToUpperInvariant());
+                fcs.SetKeyword(FCSConvertKeyWords.DATE, date.ToString(FcsDateFormat, m_Inv).ToUpperInvariant());
             }
             if (t.BeginTime != DateTime.MinValue)
             {
-                fcs.SetKeyword(FCSConvertKeyWords.BTIM, t.BeginTime.ToString(FcsTimeFormat, Inv));
+                fcs.SetKeyword(FCSConvertKeyWords.BTIM, t.BeginTime.ToString(FcsTimeFormat, m_Inv));
             }
             if (t.EndTime != DateTime.MinValue)
             {
-                fcs.SetKeyword(FCSConvertKeyWords.ETIM, t.EndTime.ToString(FcsTimeFormat, Inv));
+                fcs.SetKeyword(FCSConvertKeyWords.ETIM, t.EndTime.ToString(FcsTimeFormat, m_Inv));
             }
 
             // private keywords: exact values for the way back
@@ -338,8 +352,9 @@ namespace CTG_FCSConvert
 
         #endregion
 
-        #region FCS -> tube
+        #region "FCS -> tube"
 
+        /// <summary>Fills tubeInfo from fcs: text, signals, settings, events and Total.</summary>
         public int ConvertFcsToTube(FCS fcs, TubeInfo tubeInfo)
         {
             if (fcs == null || tubeInfo == null)
@@ -359,7 +374,7 @@ namespace CTG_FCSConvert
             {
                 SignalInfo signal = new SignalInfo();
                 string name = fcs.GetParameterName(n);
-                signal.SignalName = string.IsNullOrEmpty(name) ? "P" + n.ToString(Inv) : name;
+                signal.SignalName = string.IsNullOrEmpty(name) ? "P" + n.ToString(m_Inv) : name;
                 SetChannelFromName(signal);
                 signals.Add(signal);
             }
@@ -535,7 +550,7 @@ namespace CTG_FCSConvert
 
         #endregion
 
-        #region keyword helpers
+        #region "keyword helpers"
 
         private static void SetText(FCS fcs, string keyword, string value)
         {
@@ -554,13 +569,13 @@ namespace CTG_FCSConvert
         {
             if (value != DateTime.MinValue)
             {
-                fcs.SetKeyword(keyword, value.ToString(RoundTripFormat, Inv));
+                fcs.SetKeyword(keyword, value.ToString(RoundTripFormat, m_Inv));
             }
         }
 
         private static string FormatFloat(float value)
         {
-            return value.ToString("R", Inv);
+            return value.ToString("R", m_Inv);
         }
 
         private static string GetText(FCS fcs, string keyword, string fallback)
@@ -572,7 +587,7 @@ namespace CTG_FCSConvert
         private static long ParseLong(string text, long fallback)
         {
             long value;
-            if (text != null && long.TryParse(text.Trim(), NumberStyles.Integer, Inv, out value))
+            if (text != null && long.TryParse(text.Trim(), NumberStyles.Integer, m_Inv, out value))
             {
                 return value;
             }
@@ -583,7 +598,7 @@ namespace CTG_FCSConvert
         {
             string text = fcs.GetKeyword(keyword);
             float value;
-            if (text != null && float.TryParse(text.Trim(), NumberStyles.Float, Inv, out value))
+            if (text != null && float.TryParse(text.Trim(), NumberStyles.Float, m_Inv, out value))
             {
                 return value;
             }
@@ -613,7 +628,7 @@ namespace CTG_FCSConvert
         {
             string text = fcs.GetKeyword(keyword);
             DateTime value;
-            if (text != null && DateTime.TryParseExact(text.Trim(), RoundTripFormat, Inv, DateTimeStyles.RoundtripKind, out value))
+            if (text != null && DateTime.TryParseExact(text.Trim(), RoundTripFormat, m_Inv, DateTimeStyles.RoundtripKind, out value))
             {
                 return value;
             }
@@ -642,7 +657,7 @@ namespace CTG_FCSConvert
                     normalized = normalized.Substring(0, dash + 1) + month + normalized.Substring(dash2);
                 }
             }
-            return DateTime.TryParseExact(normalized, formats, Inv, DateTimeStyles.None, out date);
+            return DateTime.TryParseExact(normalized, formats, m_Inv, DateTimeStyles.None, out date);
         }
 
         /// <summary>$BTIM / $ETIM (hh:mm:ss, optional [.:]fraction) on the $DATE day.</summary>
@@ -655,9 +670,9 @@ namespace CTG_FCSConvert
             string[] parts = text.Trim().Split(':', '.');
             int h, m, sec = 0;
             if (parts.Length < 2
-                || !int.TryParse(parts[0], NumberStyles.Integer, Inv, out h)
-                || !int.TryParse(parts[1], NumberStyles.Integer, Inv, out m)
-                || (parts.Length > 2 && !int.TryParse(parts[2], NumberStyles.Integer, Inv, out sec)))
+                || !int.TryParse(parts[0], NumberStyles.Integer, m_Inv, out h)
+                || !int.TryParse(parts[1], NumberStyles.Integer, m_Inv, out m)
+                || (parts.Length > 2 && !int.TryParse(parts[2], NumberStyles.Integer, m_Inv, out sec)))
             {
                 return fallback;
             }

@@ -7,6 +7,9 @@ using System.Globalization;
 
 namespace CTG_Tube_RDC
 {
+    /// <summary>
+    /// Operator of a formula: +, -, *, /.
+    /// </summary>
     public enum OperatorType
     {
         OPERATORTYPE_ADD,
@@ -15,11 +18,19 @@ namespace CTG_Tube_RDC
         OPERATORTYPE_DIVIDE
     }
 
+    /// <summary>
+    /// A custom signal's formula: (SignalNameA OperatorAB SignalNameB) OperatorC ConstNumber.
+    /// </summary>
     [Serializable]
     public class FormulaInfo
     {
+        #region "private variable"
+
         private const string OperatorChars = "+-*/";
 
+        #endregion
+
+        /// <summary>Empty signal names, "+" operators, constant 0.</summary>
         public FormulaInfo()
         {
             Reset();
@@ -35,13 +46,18 @@ namespace CTG_Tube_RDC
             ConstNumber = "0";
         }
 
+        /// <summary>First signal of the bracket.</summary>
         public string SignalNameA { get; set; }
+        /// <summary>Second signal of the bracket.</summary>
         public string SignalNameB { get; set; }
+        /// <summary>Operator between the two signals.</summary>
         public OperatorType OperatorAB { get; set; }
+        /// <summary>Operator between the bracket and the constant.</summary>
         public OperatorType OperatorC { get; set; }
         /// <summary>Constant as invariant-culture text.</summary>
         public string ConstNumber { get; set; }
 
+        /// <summary>The text form, "(A op B) opC const".</summary>
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "({0} {1} {2}) {3} {4}",

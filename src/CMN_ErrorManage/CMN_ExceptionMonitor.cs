@@ -1,22 +1,21 @@
 /*
- * Keeps the exceptions that the library caught and could not report to a caller, in the order
- * they happened, and logs each one.
+ * Logs the exceptions that the library caught and could not report to a caller.
  */
 using System;
-using System.Collections.Generic;
 using log4net;
 
+/// <summary>
+/// Where the library hands the exceptions it caught and could not report.
+/// </summary>
 public static class CMN_ExceptionMonitor
 {
-    private static readonly ILog s_log = LogManager.GetLogger(typeof(CMN_ExceptionMonitor));
-    private static readonly List<Exception> s_listException = new List<Exception>();
+    private static readonly ILog m_log = LogManager.GetLogger(typeof(CMN_ExceptionMonitor));
 
+    /// <summary>
+    /// Logs the exception at Error level.
+    /// </summary>
     public static void AddException(Exception e)
     {
-        lock (s_listException)
-        {
-            s_listException.Add(e);
-        }
-        s_log.Error("Exception caught", e);
+        m_log.Error("Exception caught", e);
     }
 }

@@ -1,6 +1,6 @@
 /*
  * Tube-related settings (write side). The factory hands out one shared settings object whose
- * analysis memory upper limit defaults to 2048 MB.
+ * analysis memory upper limit is 2048 MB.
  */
 using System;
 
@@ -20,34 +20,37 @@ namespace CTG_Tube_WDC
     [Serializable]
     internal class TubeSettings : ITubeSettings
     {
-        internal const int DefaultAnalysisTubeMemoryUpperLimit_MB = 2048;
+        private int m_AnalysisTubeMemoryUpperLimit_MB = 2048;
 
-        private int m_AnalysisTubeMemoryUpperLimit_MB = DefaultAnalysisTubeMemoryUpperLimit_MB;
-
+        /// <summary>
+        /// Memory upper limit, in megabytes, for the event data of analysed tubes; 2048.
+        /// </summary>
         public int AnalysisTubeMemoryUpperLimit_MB
         {
             get { return m_AnalysisTubeMemoryUpperLimit_MB; }
-            set { m_AnalysisTubeMemoryUpperLimit_MB = value > 0 ? value : DefaultAnalysisTubeMemoryUpperLimit_MB; }
         }
     }
 
+    /// <summary>
+    /// Hands out the tube settings.
+    /// </summary>
     public static class CTG_Tube_WDC_Factory
     {
-        private static readonly object s_Sync = new object();
-        private static TubeSettings s_TubeSettings;
+        private static readonly object m_Sync = new object();
+        private static TubeSettings m_TubeSettings;
 
         /// <summary>
         /// Returns the shared settings, created with defaults on first use.
         /// </summary>
         public static ITubeSettings CreateTubeSettings()
         {
-            lock (s_Sync)
+            lock (m_Sync)
             {
-                if (s_TubeSettings == null)
+                if (m_TubeSettings == null)
                 {
-                    s_TubeSettings = new TubeSettings();
+                    m_TubeSettings = new TubeSettings();
                 }
-                return s_TubeSettings;
+                return m_TubeSettings;
             }
         }
     }

@@ -1,8 +1,7 @@
 /*
  * Stand-in for the Win32 CreateFile call (kernel32.dll), so the library runs on Linux.
  *
- * CTG_LockTube and CTG_TubeManage P/Invoke CreateFile only to hold a tube file open as a
- * lock. Here the file is opened read-only and a non-blocking flock is taken on it:
+ * CTG_LockTube P/Invokes CreateFile only to hold a tube file open as a lock. Here the file is opened read-only and a non-blocking flock is taken on it:
  * LOCK_SH normally, LOCK_EX when dwShareMode is 0. .NET's FileStream takes the same kind
  * of advisory flock (LOCK_EX for FileShare.None), so while our handle lives such an open
  * fails with IOException. The other arguments are ignored; the file must already exist.
@@ -27,27 +26,43 @@ static char *utf16_to_utf8(const uint16_t *s)
     char *out, *p;
 
     while (s[n])
+    {
         n++;
+    }
     out = malloc(n * 3 + 1);    /* at most 3 bytes per UTF-16 unit */
     if (!out)
+    {
         return NULL;
+    }
     p = out;
-    while (i < n) {
+    while (i < n)
+    {
         uint32_t c = s[i++];
         if (c >= 0xD800 && c <= 0xDBFF && i < n && s[i] >= 0xDC00 && s[i] <= 0xDFFF)
+        {
             c = 0x10000 + ((c - 0xD800) << 10) + (s[i++] - 0xDC00);
+        }
         else if (c >= 0xD800 && c <= 0xDFFF)
+        {
             c = 0xFFFD;
-        if (c < 0x80) {
+        }
+        if (c < 0x80)
+        {
             *p++ = (char)c;
-        } else if (c < 0x800) {
+        }
+        else if (c < 0x800)
+        {
             *p++ = (char)(0xC0 | (c >> 6));
             *p++ = (char)(0x80 | (c & 0x3F));
-        } else if (c < 0x10000) {
+        }
+        else if (c < 0x10000)
+        {
             *p++ = (char)(0xE0 | (c >> 12));
             *p++ = (char)(0x80 | ((c >> 6) & 0x3F));
             *p++ = (char)(0x80 | (c & 0x3F));
-        } else {
+        }
+        else
+        {
             *p++ = (char)(0xF0 | (c >> 18));
             *p++ = (char)(0x80 | ((c >> 12) & 0x3F));
             *p++ = (char)(0x80 | ((c >> 6) & 0x3F));
@@ -71,35 +86,31 @@ intptr_t CreateFile(const uint16_t *lpFileName, uint32_t dwDesiredAccess, uint32
     (void)dwFlagsAndAttributes;
     (void)hTemplateFile;
 
-    if (!lpFileName) {
+    if (!lpFileName)
+    {
         errno = EINVAL;
         return -1;
     }
     path = utf16_to_utf8(lpFileName);
-    if (!path) {
+    if (!path)
+    {
         errno = ENOMEM;
         return -1;
     }
     fd = open(path, O_RDONLY | O_CLOEXEC);
     err = errno;
     free(path);
-    if (fd < 0) {
+    if (fd < 0)
+    {
         errno = err;
         return -1;
     }
-    if (flock(fd, (dwShareMode == 0 ? LOCK_EX : LOCK_SH) | LOCK_NB) < 0) {
+    if (flock(fd, (dwShareMode == 0 ? LOCK_EX : LOCK_SH) | LOCK_NB) < 0)
+    {
         err = errno;
         close(fd);
         errno = err;
         return -1;
     }
     return fd;
-}
-
-intptr_t CreateFileW(const uint16_t *lpFileName, uint32_t dwDesiredAccess, uint32_t dwShareMode,
-                     void *lpSecurityAttributes, uint32_t dwCreationDisposition,
-                     uint32_t dwFlagsAndAttributes, void *hTemplateFile)
-{
-    return CreateFile(lpFileName, dwDesiredAccess, dwShareMode, lpSecurityAttributes,
-                      dwCreationDisposition, dwFlagsAndAttributes, hTemplateFile);
 }

@@ -13,7 +13,6 @@ using CTG_Cytometer_RDC;
 
 namespace EldaTec
 {
-
     /// <summary>
     /// For the commands shown, the concrete classes have no access modifier and so are internal.
     /// These public methods are how other assemblies obtain them, and those assemblies see only the

@@ -22,7 +22,7 @@ namespace EldaTec
             this.IsNeedBlockUserInput = true;
         }
 
-        #region CTG_Command_ReconstructTube接口
+        #region DALVEVIK_Command_ReconstructTube接口
         public CytometerInfo CytometerInfo
         { get { return m_CytometerInfo; } set { m_CytometerInfo = value; } }
         private CytometerInfo m_CytometerInfo;
@@ -43,8 +43,8 @@ namespace EldaTec
 
             if (m_CytometerInfo == null)
             {
-                throw new Exception("CTG_Command_AddTube need m_CytometerInfo," +
-                    "Please add it in CTG_CommandCenter.PreExcute()!");
+                throw new Exception("DALVEVIK_Command_AddTube need m_CytometerInfo," +
+                    "Please add it in DALVEVIK_CommandCenter.PreExcute()!");
             }
             // Name and UID come from the tube itself, so TubeInfo matches the tube before the
             // cytometer settings are put in.

@@ -8,7 +8,7 @@
 using System;
 using CMN_Command;
 using CTG_AuditTrail_EDC;
-using CTG_AuditTrail_EDC.RecordInfo;
+using static CTG_AuditTrail_EDC.RecordInfo;
 using CTG_MessageNotify;
 
 namespace EldaTec

@@ -11,7 +11,7 @@ using System;
 using System.Collections.Generic;
 using CMN_Command;
 using CTG_AuditTrail_EDC;
-using CTG_AuditTrail_EDC.RecordInfo;
+using static CTG_AuditTrail_EDC.RecordInfo;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 

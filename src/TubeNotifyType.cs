@@ -3,6 +3,9 @@
  */
 namespace EldaTec
 {
+    /// <summary>
+    /// Messages a tube sends after a command changed it.
+    /// </summary>
     public enum Tube_NotifyType
     {
         TUBE_APPLYPARAM_TO = 2301,
@@ -11,6 +14,9 @@ namespace EldaTec
         TUBE_RECONSTRUCT,
     }
 
+    /// <summary>
+    /// Messages the tube manager sends after a command changed several tubes.
+    /// </summary>
     public enum TubeManager_NotifyType
     {
         TUBEMANAGE_BATCHTUBE_HAVECOMPENSATION = 2401,

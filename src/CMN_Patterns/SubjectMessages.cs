@@ -4,6 +4,9 @@
  */
 namespace CMN_Patterns.Observer
 {
+    /// <summary>
+    /// Messages of a tube or the tube manager about its data.
+    /// </summary>
     public enum EnumSubjectMessage
     {
         Add = 2001,
@@ -15,6 +18,9 @@ namespace CMN_Patterns.Observer
         FCSImportCompleted,
     }
 
+    /// <summary>
+    /// Messages of a tube about its settings and sign-offs.
+    /// </summary>
     public enum EnumTubeEvent
     {
         ParameterChanged = 2101,
@@ -25,6 +31,9 @@ namespace CMN_Patterns.Observer
         Tube_ReviewInfoChanged,
     }
 
+    /// <summary>
+    /// Messages about the acquisition settings and signal values.
+    /// </summary>
     public enum CollectMessage
     {
         COLLECT_CYTOMETERINFOCHANGE_MRI = 2201,

@@ -9,7 +9,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using CTG_AuditTrail_EDC.RecordInfo;
+using static CTG_AuditTrail_EDC.RecordInfo;
 using log4net;
 
 namespace CTG_AuditTrail_EDC
@@ -64,15 +64,39 @@ namespace CTG_AuditTrail_EDC
     /// </summary>
     public interface IAuditTrailLog
     {
+        /// <summary>
+        /// The audited action.
+        /// </summary>
         EnumOperateID OperateID { get; }
+        /// <summary>
+        /// Who did it.
+        /// </summary>
         string Operator { get; }
+        /// <summary>
+        /// When the entry was made (local time).
+        /// </summary>
         DateTime Time { get; }
+        /// <summary>
+        /// Index of what was changed, filled in by the caller.
+        /// </summary>
         List<string> Index { get; }
+        /// <summary>
+        /// Key that names what was changed.
+        /// </summary>
         object RecordKey { get; }
+        /// <summary>
+        /// Value before the change; null when the action has none.
+        /// </summary>
         object OldValue { get; }
+        /// <summary>
+        /// Value after the change; null when the action has none.
+        /// </summary>
         object NewValue { get; }
     }
 
+    /// <summary>
+    /// Makes audit trail entries and keeps them.
+    /// </summary>
     public static class CTG_AuditTrail_EDC_Factory
     {
         /// <summary>
@@ -194,18 +218,30 @@ namespace CTG_AuditTrail_EDC
         /// </summary>
         public static class AuditTrailManage
         {
-            private static readonly ILog s_log = LogManager.GetLogger(typeof(AuditTrailManage));
-            private static readonly object s_lock = new object();
-            private static readonly List<IAuditTrailLog> s_listLogs = new List<IAuditTrailLog>();
+            #region "private variable"
 
+            private static readonly ILog m_log = LogManager.GetLogger(typeof(AuditTrailManage));
+            private static readonly object m_lock = new object();
+            private static readonly List<IAuditTrailLog> m_listLogs = new List<IAuditTrailLog>();
+
+            #endregion
+
+            #region "public method"
+
+            /// <summary>
+            /// Keeps the entry and logs it.
+            /// </summary>
             public static void AddAuditTrailLog(IAuditTrailLog log)
             {
-                if (log == null) throw new ArgumentNullException(nameof(log));
-
-                lock (s_lock)
+                if (log == null)
                 {
-                    s_listLogs.Add(log);
-                    s_log.Info(log.ToString());
+                    throw new ArgumentNullException(nameof(log));
+                }
+
+                lock (m_lock)
+                {
+                    m_listLogs.Add(log);
+                    m_log.Info(log.ToString());
                 }
             }
 
@@ -214,17 +250,23 @@ namespace CTG_AuditTrail_EDC
             /// </summary>
             public static void AddAuditTrailLogs(IEnumerable<IAuditTrailLog> logs)
             {
-                if (logs == null) throw new ArgumentNullException(nameof(logs));
+                if (logs == null)
+                {
+                    throw new ArgumentNullException(nameof(logs));
+                }
 
                 List<IAuditTrailLog> batch = new List<IAuditTrailLog>(logs);
-                if (batch.Contains(null)) throw new ArgumentException("The list holds a null entry.", nameof(logs));
+                if (batch.Contains(null))
+                {
+                    throw new ArgumentException("The list holds a null entry.", nameof(logs));
+                }
 
-                lock (s_lock)
+                lock (m_lock)
                 {
                     foreach (IAuditTrailLog log in batch)
                     {
-                        s_listLogs.Add(log);
-                        s_log.Info(log.ToString());
+                        m_listLogs.Add(log);
+                        m_log.Info(log.ToString());
                     }
                 }
             }
@@ -234,11 +276,13 @@ namespace CTG_AuditTrail_EDC
             /// </summary>
             public static IReadOnlyList<IAuditTrailLog> GetAuditTrailLogs()
             {
-                lock (s_lock)
+                lock (m_lock)
                 {
-                    return s_listLogs.ToArray();
+                    return m_listLogs.ToArray();
                 }
             }
+
+            #endregion
         }
 
         private sealed class AuditTrailLog : IAuditTrailLog

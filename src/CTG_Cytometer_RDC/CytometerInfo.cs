@@ -26,32 +26,53 @@ namespace CTG_Cytometer_RDC
     [Serializable]
     public class TriggerLogicInfo
     {
+        #region "private variable"
+
         private string m_PrimaryChannelName = string.Empty;
         private string m_SecondChannelName = string.Empty;
         private EnumTriggerLogicDefine m_TriggerLogic = EnumTriggerLogicDefine.Single;
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Primary threshold channel; null is stored as empty.
+        /// </summary>
         public string PrimaryChannelName
         {
             get { return m_PrimaryChannelName; }
             set { m_PrimaryChannelName = value ?? string.Empty; }
         }
 
+        /// <summary>
+        /// Second threshold channel, used unless the logic is Single; null is stored as empty.
+        /// </summary>
         public string SecondChannelName
         {
             get { return m_SecondChannelName; }
             set { m_SecondChannelName = value ?? string.Empty; }
         }
 
+        /// <summary>
+        /// How the two channels combine.
+        /// </summary>
         public EnumTriggerLogicDefine TriggerLogic
         {
             get { return m_TriggerLogic; }
             set { m_TriggerLogic = value; }
         }
 
+        #endregion
+
+        #region "internal method"
+
         internal TriggerLogicInfo Clone()
         {
             return (TriggerLogicInfo)MemberwiseClone();
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -60,6 +81,8 @@ namespace CTG_Cytometer_RDC
     [Serializable]
     public class CytometerChannel
     {
+        #region "private variable"
+
         private Channel m_Channel = new Channel();
         private string m_Label = string.Empty;
         private int m_Gain;
@@ -71,9 +94,20 @@ namespace CTG_Cytometer_RDC
         private float m_HAutoFluo;
         private List<string> m_FluorescenceNames = new List<string>();
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// A channel with an empty detector, no label and fluorescence in use.
+        /// </summary>
         public CytometerChannel()
         {
         }
+
+        #endregion
+
+        #region "property"
 
         /// <summary>
         /// The detector (id and current name).
@@ -93,6 +127,9 @@ namespace CTG_Cytometer_RDC
             set { m_Label = value ?? string.Empty; }
         }
 
+        /// <summary>
+        /// Detector gain.
+        /// </summary>
         public int Gain
         {
             get { return m_Gain; }
@@ -162,10 +199,21 @@ namespace CTG_Cytometer_RDC
             set { m_FluorescenceNames = value; }
         }
 
+        #endregion
+
+        #region "public method"
+
+        /// <summary>
+        /// True for a fluorescence detector (FL1 and up).
+        /// </summary>
         public bool IsFluorescence()
         {
             return m_Channel != null && m_Channel.ChannelID >= EnumChannelDefine.CHANNEL_FL1;
         }
+
+        #endregion
+
+        #region "internal method"
 
         /// <summary>
         /// True for a non-fluorescence channel, or a fluorescence channel that is used.
@@ -203,6 +251,8 @@ namespace CTG_Cytometer_RDC
             copy.m_FluorescenceNames = m_FluorescenceNames == null ? null : new List<string>(m_FluorescenceNames);
             return copy;
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -211,6 +261,8 @@ namespace CTG_Cytometer_RDC
     [Serializable]
     public class CytometerInfo
     {
+        #region "private variable"
+
         private const string TimeSignalName = "Time";
 
         private List<CytometerChannel> m_ListChannels = new List<CytometerChannel>();
@@ -218,6 +270,13 @@ namespace CTG_Cytometer_RDC
         private TriggerLogicInfo m_CytometerTriggerLogic = new TriggerLogicInfo();
         private string m_WidthChannelName = string.Empty;
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// A setup without channels or signals.
+        /// </summary>
         public CytometerInfo()
         {
         }
@@ -245,18 +304,31 @@ namespace CTG_Cytometer_RDC
             m_WidthChannelName = other.m_WidthChannelName;
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// The detector channels; null is stored as an empty list.
+        /// </summary>
         public List<CytometerChannel> ListChannels
         {
             get { return m_ListChannels; }
             set { m_ListChannels = value ?? new List<CytometerChannel>(); }
         }
 
+        /// <summary>
+        /// The signals made from the channels; null is stored as an empty list.
+        /// </summary>
         public List<SignalInfo> ListSignal
         {
             get { return m_ListSignal; }
             set { m_ListSignal = value ?? new List<SignalInfo>(); }
         }
 
+        /// <summary>
+        /// The threshold channels and their combination; null is stored as a new one.
+        /// </summary>
         public TriggerLogicInfo CytometerTriggerLogic
         {
             get { return m_CytometerTriggerLogic; }
@@ -271,6 +343,10 @@ namespace CTG_Cytometer_RDC
             get { return m_WidthChannelName; }
             set { m_WidthChannelName = value ?? string.Empty; }
         }
+
+        #endregion
+
+        #region "public method"
 
         /// <summary>
         /// Finds a channel by name ignoring case; failing that, the channel whose
@@ -544,6 +620,10 @@ namespace CTG_Cytometer_RDC
             }
         }
 
+        #endregion
+
+        #region "private method"
+
         private CytometerChannel FindSourceChannel(CytometerInfo source, CytometerChannel channel)
         {
             if (channel == null || channel.Channel == null)
@@ -585,5 +665,7 @@ namespace CTG_Cytometer_RDC
             }
             return null;
         }
+
+        #endregion
     }
 }

@@ -54,6 +54,9 @@ namespace CTG_MessageNotify
     /// </summary>
     public class Msg_Current_Tube_Parameter
     {
+        /// <summary>
+        /// The new current tube.
+        /// </summary>
         public ITube Tube { get; set; }
     }
 
@@ -62,6 +65,9 @@ namespace CTG_MessageNotify
     /// </summary>
     public class Msg_Tube_Add_Parameter
     {
+        /// <summary>
+        /// True for a copy made for automatic recording.
+        /// </summary>
         public bool CopyTubeForAutoRecord { get; set; }
     }
 
@@ -70,6 +76,9 @@ namespace CTG_MessageNotify
     /// </summary>
     public class Msg_Tube_AnalysisInfoChanged_Parameter
     {
+        /// <summary>
+        /// The tubes concerned.
+        /// </summary>
         public List<ITube> TubeList { get; set; }
     }
 
@@ -78,6 +87,9 @@ namespace CTG_MessageNotify
     /// </summary>
     public class Msg_Tube_ReviewInfoChanged_Parameter
     {
+        /// <summary>
+        /// The tubes concerned.
+        /// </summary>
         public List<ITube> TubeList { get; set; }
     }
 
@@ -87,8 +99,17 @@ namespace CTG_MessageNotify
     /// </summary>
     public class Msg_Tube_CustomSignalChange_Parameter
     {
+        /// <summary>
+        /// Renamed signals, old name to new name.
+        /// </summary>
         public Dictionary<string, string> ModifyCustomSignalNameList { get; } = new Dictionary<string, string>();
+        /// <summary>
+        /// Names of the deleted signals.
+        /// </summary>
         public List<string> DeletedCustomSignalNameList { get; } = new List<string>();
+        /// <summary>
+        /// Names of the added signals.
+        /// </summary>
         public List<string> AddedCustomSignalNameList { get; } = new List<string>();
     }
 }

@@ -59,9 +59,18 @@ namespace CTG_Signal_RDC
     [Serializable]
     public class Channel
     {
+        #region "private variable"
+
         private EnumChannelDefine m_ChannelID;
         private string m_ChannelName = string.Empty;
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// The time channel with an empty name.
+        /// </summary>
         public Channel()
         {
         }
@@ -72,17 +81,31 @@ namespace CTG_Signal_RDC
             m_ChannelName = channelName ?? string.Empty;
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Fixed id of the detector.
+        /// </summary>
         public EnumChannelDefine ChannelID
         {
             get { return m_ChannelID; }
             set { m_ChannelID = value; }
         }
 
+        /// <summary>
+        /// Name of the detector; null is stored as empty.
+        /// </summary>
         public string ChannelName
         {
             get { return m_ChannelName; }
             set { m_ChannelName = value ?? string.Empty; }
         }
+
+        #endregion
+
+        #region "internal method"
 
         internal Channel Clone()
         {
@@ -93,6 +116,8 @@ namespace CTG_Signal_RDC
         {
             return channelID >= EnumChannelDefine.CHANNEL_FL1;
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -102,16 +127,32 @@ namespace CTG_Signal_RDC
     [Serializable]
     public class SignalInfo
     {
+        #region "private variable"
+
         private EnumChannelDefine m_ChannelID;
         private string m_ChannelName = string.Empty;
         private EnumChannelSignalType m_ChannelSignalType;
         private string m_SignalName = string.Empty;
         private string m_SignalNameWithoutLable = string.Empty;
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// An area signal of the time channel, without names.
+        /// </summary>
         public SignalInfo()
         {
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Id of the channel the signal is measured on.
+        /// </summary>
         public EnumChannelDefine ChannelID
         {
             get { return m_ChannelID; }
@@ -138,12 +179,18 @@ namespace CTG_Signal_RDC
             }
         }
 
+        /// <summary>
+        /// Kind of the signal.
+        /// </summary>
         public EnumChannelSignalType ChannelSignalType
         {
             get { return m_ChannelSignalType; }
             set { m_ChannelSignalType = value; }
         }
 
+        /// <summary>
+        /// Name of the signal; setting it sets the name without label too.
+        /// </summary>
         public string SignalName
         {
             get { return m_SignalName; }
@@ -154,11 +201,21 @@ namespace CTG_Signal_RDC
             }
         }
 
+        /// <summary>
+        /// Name of the signal without the channel label.
+        /// </summary>
         public string SignalNameWithoutLable
         {
             get { return m_SignalNameWithoutLable; }
         }
 
+        #endregion
+
+        #region "public method"
+
+        /// <summary>
+        /// True when the signal is measured on a fluorescence channel.
+        /// </summary>
         public bool IsFluorescenceChannel()
         {
             return Channel.IsFluorescenceID(m_ChannelID);
@@ -184,6 +241,10 @@ namespace CTG_Signal_RDC
             }
             return true;
         }
+
+        #endregion
+
+        #region "internal method"
 
         internal SignalInfo Clone()
         {
@@ -229,6 +290,10 @@ namespace CTG_Signal_RDC
             }
         }
 
+        #endregion
+
+        #region "private method"
+
         private static string ReplacePrefix(string text, string oldPrefix, string newPrefix)
         {
             if (text != null && text.StartsWith(oldPrefix, StringComparison.Ordinal))
@@ -237,6 +302,8 @@ namespace CTG_Signal_RDC
             }
             return text;
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -246,9 +313,18 @@ namespace CTG_Signal_RDC
     [Serializable]
     public class CustomSignalInfo
     {
+        #region "private variable"
+
         private string m_Formula = string.Empty;
         private SignalInfo m_SignalInfo = new SignalInfo();
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// A custom signal with the name and the formula text (null is stored as empty).
+        /// </summary>
         public CustomSignalInfo(string signalName, string formula)
         {
             m_SignalInfo.ChannelSignalType = EnumChannelSignalType.CustomSignal;
@@ -256,12 +332,22 @@ namespace CTG_Signal_RDC
             m_Formula = formula ?? string.Empty;
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Name of the signal.
+        /// </summary>
         public string SignalName
         {
             get { return m_SignalInfo.SignalName; }
             set { m_SignalInfo.SignalName = value; }
         }
 
+        /// <summary>
+        /// Formula text; null is stored as empty.
+        /// </summary>
         public string Formula
         {
             get { return m_Formula; }
@@ -277,6 +363,13 @@ namespace CTG_Signal_RDC
             get { return m_SignalInfo; }
         }
 
+        #endregion
+
+        #region "public method"
+
+        /// <summary>
+        /// True when the signal is this custom signal (same name, ignoring case).
+        /// </summary>
         public bool IsEqual(SignalInfo signal)
         {
             return m_SignalInfo.IsEqual(signal);
@@ -294,5 +387,7 @@ namespace CTG_Signal_RDC
             return string.Equals(SignalName, other.SignalName, StringComparison.OrdinalIgnoreCase)
                 && string.Equals(m_Formula, other.m_Formula, StringComparison.OrdinalIgnoreCase);
         }
+
+        #endregion
     }
 }

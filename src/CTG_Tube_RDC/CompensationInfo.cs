@@ -9,9 +9,14 @@ using Compute;
 
 namespace CTG_Tube_RDC
 {
+    /// <summary>
+    /// Compensation settings of one signal type over a list of fluorescence channels.
+    /// </summary>
     [Serializable]
     public class CompensationInfo
     {
+        #region "private variable"
+
         private string[] m_ArrayChannelName;
         private int[] m_ArrayGain;
         private float[] m_ArrayBackGroundValue;
@@ -20,6 +25,10 @@ namespace CTG_Tube_RDC
         private float[,] m_CompensationMatrix;
         // inverse of the spillover matrix, rebuilt by CalcCompensationData / UpdateCompensationMatrix
         private Matrix m_MatrixCompensation;
+
+        #endregion
+
+        #region "contruction and destruction"
 
         /// <summary>
         /// Identity spillover over the given fluorescence channels; gains, backgrounds and
@@ -56,6 +65,13 @@ namespace CTG_Tube_RDC
             }
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// The channel names, in matrix order.
+        /// </summary>
         public string[] ArrayChannelName
         {
             get
@@ -64,6 +80,9 @@ namespace CTG_Tube_RDC
             }
         }
 
+        /// <summary>
+        /// Gain of each channel; a set array is cut or padded with 0 to the channel count.
+        /// </summary>
         public int[] ArrayGain
         {
             get
@@ -76,6 +95,9 @@ namespace CTG_Tube_RDC
             }
         }
 
+        /// <summary>
+        /// Autofluorescence background of each channel; a set array is cut or padded with 0 to the channel count.
+        /// </summary>
         public float[] ArrayBackGroundValue
         {
             get
@@ -88,6 +110,9 @@ namespace CTG_Tube_RDC
             }
         }
 
+        /// <summary>
+        /// Autofluorescence ratio of each channel.
+        /// </summary>
         public float[] ArrayAutoFluoRadio
         {
             get
@@ -106,6 +131,10 @@ namespace CTG_Tube_RDC
                 return m_CompensationMatrix;
             }
         }
+
+        #endregion
+
+        #region "public method"
 
         /// <summary>
         /// True when the matrix covers exactly these channels in this order (names compared
@@ -129,6 +158,9 @@ namespace CTG_Tube_RDC
             return true;
         }
 
+        /// <summary>
+        /// Index of the channel (name compared ignoring case); -1 when not found.
+        /// </summary>
         public int FindChannelIdx(string channelName)
         {
             for (int i = 0; i < m_ArrayChannelName.Length; i++)
@@ -142,6 +174,9 @@ namespace CTG_Tube_RDC
             return -1;
         }
 
+        /// <summary>
+        /// True when the matrix covers the channel.
+        /// </summary>
         public bool IsMatrixContainChannelName(string channelName)
         {
             return FindChannelIdx(channelName) != -1;
@@ -289,6 +324,10 @@ namespace CTG_Tube_RDC
             }
         }
 
+        #endregion
+
+        #region "private method"
+
         private Matrix BuildCompensationMatrix()
         {
             int n = m_ArrayChannelName.Length;
@@ -319,5 +358,7 @@ namespace CTG_Tube_RDC
             }
             return result;
         }
+
+        #endregion
     }
 }

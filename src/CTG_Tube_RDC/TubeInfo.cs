@@ -43,8 +43,17 @@ namespace CTG_Tube_RDC
     [Serializable]
     public class TubeInfo
     {
+        #region "private variable"
+
         private TimeStamp m_TimeStamp = new TimeStamp();
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// A tube with a new UID, empty texts, no signals, events or compensation channels.
+        /// </summary>
         public TubeInfo()
         {
             UID = Guid.NewGuid().ToString();
@@ -80,64 +89,226 @@ namespace CTG_Tube_RDC
             CompensationInfoArea = new CompensationInfo(new List<string>());
         }
 
-        // identity and descriptive text
+        #endregion
+
+        #region "identity and descriptive text"
+
+        /// <summary>
+        /// Unique id of the tube.
+        /// </summary>
         public string UID { get; set; }
+        /// <summary>
+        /// Tube name.
+        /// </summary>
         public string Name { get; set; }
+        /// <summary>
+        /// Experiment name.
+        /// </summary>
         public string Experiment { get; set; }
+        /// <summary>
+        /// Project name.
+        /// </summary>
         public string Project { get; set; }
+        /// <summary>
+        /// Operator who made the tube.
+        /// </summary>
         public string Operator { get; set; }
+        /// <summary>
+        /// Institution.
+        /// </summary>
         public string Institution { get; set; }
+        /// <summary>
+        /// Name of the tube's data file.
+        /// </summary>
         public string DataFile { get; set; }
+        /// <summary>
+        /// Name of the cytometer.
+        /// </summary>
         public string Cytometer { get; set; }
+        /// <summary>
+        /// Sample number.
+        /// </summary>
         public string SampleNo { get; set; }
+        /// <summary>
+        /// Source or type of the sample.
+        /// </summary>
         public string SampleSource { get; set; }
+        /// <summary>
+        /// Name of the system.
+        /// </summary>
         public string System { get; set; }
+        /// <summary>
+        /// Cells or comment text of the sample.
+        /// </summary>
         public string Cells { get; set; }
+        /// <summary>
+        /// Trigger description.
+        /// </summary>
         public string Trigger { get; set; }
+        /// <summary>
+        /// Comment text.
+        /// </summary>
         public string Comment { get; set; }
+        /// <summary>
+        /// Number of gates.
+        /// </summary>
         public int Gate { get; set; }
+        /// <summary>
+        /// Gating description.
+        /// </summary>
         public string Gating { get; set; }
+        /// <summary>
+        /// Remarks text.
+        /// </summary>
         public string Remarks { get; set; }
+        /// <summary>
+        /// Where the sample is kept.
+        /// </summary>
         public string Location { get; set; }
+        /// <summary>
+        /// Bar code of the 96-well plate.
+        /// </summary>
         public string PlateID { get; set; }
+        /// <summary>
+        /// Number of parameters in the data file.
+        /// </summary>
         public int Parameters { get; set; }
 
-        // acquisition
+        #endregion
+
+        #region "acquisition"
+
+        /// <summary>
+        /// Start of the acquisition.
+        /// </summary>
         public DateTime BeginTime { get; set; }
+        /// <summary>
+        /// End of the acquisition.
+        /// </summary>
         public DateTime EndTime { get; set; }
+        /// <summary>
+        /// Date of the acquisition.
+        /// </summary>
         public DateTime Date { get; set; }
+        /// <summary>
+        /// Acquisition time in seconds.
+        /// </summary>
         public float DurationTimeS { get; set; }
+        /// <summary>
+        /// Number of events acquired.
+        /// </summary>
         public long Total { get; set; }
+        /// <summary>
+        /// Number of events lost.
+        /// </summary>
         public long Lost { get; set; }
+        /// <summary>
+        /// Number of events aborted.
+        /// </summary>
         public long Abort { get; set; }
+        /// <summary>
+        /// Sample volume acquired.
+        /// </summary>
         public float Volume { get; set; }
+        /// <summary>
+        /// Events per volume; see CalcConcentration.
+        /// </summary>
         public float Concentration { get; set; }
+        /// <summary>
+        /// The data came from an imported FCS file.
+        /// </summary>
         public bool IsFCSImport { get; set; }
+        /// <summary>
+        /// The tube has been acquired.
+        /// </summary>
         public bool IsRecord { get; set; }
+        /// <summary>
+        /// Earlier acquisitions of an appended tube.
+        /// </summary>
         public List<AppendInfo> ListAppendHistory { get; set; }
 
-        // stopping rules
+        #endregion
+
+        #region "stopping rules"
+
+        /// <summary>
+        /// Event count that stops the acquisition.
+        /// </summary>
         public int RecordCriteriaEventCount { get; set; }
+        /// <summary>
+        /// The event count rule is on.
+        /// </summary>
         public bool UseRecordCriteriaEventCount { get; set; }
+        /// <summary>
+        /// Gate whose events the count rule counts.
+        /// </summary>
         public string CriteriaGateName { get; set; }
+        /// <summary>
+        /// Unique id of that gate.
+        /// </summary>
         public string CriteriaGateNameUID { get; set; }
+        /// <summary>
+        /// Acquisition time, in seconds, that stops the acquisition.
+        /// </summary>
         public int RecordCriteriaTime_Second { get; set; }
+        /// <summary>
+        /// The time rule is on.
+        /// </summary>
         public bool UseRecordCriteriaTime { get; set; }
 
-        // signals, cytometer and compensation
+        #endregion
+
+        #region "signals, cytometer and compensation"
+
+        /// <summary>
+        /// Signals of the tube.
+        /// </summary>
         public List<SignalInfo> ListSignal { get; set; }
+        /// <summary>
+        /// Custom (formula) signals of the tube.
+        /// </summary>
         public List<CustomSignalInfo> ListCustomSignal { get; set; }
+        /// <summary>
+        /// Acquisition settings of the tube.
+        /// </summary>
         public CytometerInfo CytometerInfo { get; set; }
+        /// <summary>
+        /// Compensation is applied to the data.
+        /// </summary>
         public bool UseCompensation { get; set; }
+        /// <summary>
+        /// Area and height compensation are kept in step.
+        /// </summary>
         public bool AHCompSync { get; set; }
-        /// <summary>Gain changes of this tube are carried into its compensation matrices.</summary>
+        /// <summary>
+        /// Gain changes of this tube are carried into its compensation matrices.
+        /// </summary>
         public bool IsFollow { get; set; }
+        /// <summary>
+        /// Compensation of the height signals.
+        /// </summary>
         public CompensationInfo CompensationInfoHeight { get; set; }
+        /// <summary>
+        /// Compensation of the area signals.
+        /// </summary>
         public CompensationInfo CompensationInfoArea { get; set; }
 
-        // event data
+        #endregion
+
+        #region "event data"
+
+        /// <summary>
+        /// The event data.
+        /// </summary>
         public VListEventSection ListEventSection { get; set; }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Time stamp of the last change made through CalcConcentration, CopyAttribute or Copy.
+        /// </summary>
         public TimeStamp TimeStamp
         {
             get
@@ -191,6 +362,10 @@ namespace CTG_Tube_RDC
                 return capacity;
             }
         }
+
+        #endregion
+
+        #region "public method"
 
         /// <summary>
         /// Concentration = events / volume (0 without volume). Uses the loaded events, or Total
@@ -311,6 +486,8 @@ namespace CTG_Tube_RDC
 
             m_TimeStamp.Modify();
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -319,6 +496,11 @@ namespace CTG_Tube_RDC
     [Serializable]
     public class TubeSummaryInfo
     {
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// A summary with empty texts and a new AuditInfo.
+        /// </summary>
         public TubeSummaryInfo()
         {
             UID = string.Empty;
@@ -330,20 +512,66 @@ namespace CTG_Tube_RDC
             AuditInfo = new AuditInfo();
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Unique id of the tube.
+        /// </summary>
         public string UID { get; set; }
+        /// <summary>
+        /// Tube name.
+        /// </summary>
         public string Name { get; set; }
+        /// <summary>
+        /// Sample number.
+        /// </summary>
         public string SampleNO { get; set; }
+        /// <summary>
+        /// Name of the tube's data file.
+        /// </summary>
         public string FileName { get; set; }
+        /// <summary>
+        /// Date of the acquisition.
+        /// </summary>
         public DateTime DateTime { get; set; }
+        /// <summary>
+        /// Number of events acquired.
+        /// </summary>
         public long EventCount { get; set; }
+        /// <summary>
+        /// Sample volume acquired.
+        /// </summary>
         public float Volume { get; set; }
+        /// <summary>
+        /// The tube has no events.
+        /// </summary>
         public bool IsEmptyEvent { get; set; }
+        /// <summary>
+        /// The data came from an imported FCS file.
+        /// </summary>
         public bool IsFCSImport { get; set; }
+        /// <summary>
+        /// The tube has been acquired.
+        /// </summary>
         public bool IsRecord { get; set; }
-        /// <summary>Serialized parameter relation of the tube; empty when it has none.</summary>
+        /// <summary>
+        /// Serialized parameter relation of the tube; empty when it has none.
+        /// </summary>
         public string ParameterRelation { get; set; }
+        /// <summary>
+        /// Time stamp of the parameter relation.
+        /// </summary>
         public long ParameterTimeStamp { get; set; }
+        /// <summary>
+        /// Analysis and review sign-offs.
+        /// </summary>
         public AuditInfo AuditInfo { get; private set; }
+
+        #endregion
+
+        #region "public method"
 
         /// <summary>
         /// Copies everything but the identity of the tube (UID and FileName); AuditInfo is
@@ -383,6 +611,8 @@ namespace CTG_Tube_RDC
             ParameterRelation = string.Empty;
             ParameterTimeStamp = 0;
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -392,32 +622,73 @@ namespace CTG_Tube_RDC
     [Serializable]
     public class AuditInfo
     {
+        #region "private variable"
+
         private const string TimeFormat = "yyyy-MM-dd HH:mm:ss";
 
+        #endregion
+
+        #region "contruction and destruction"
+
+        /// <summary>
+        /// Neither analysed nor reviewed.
+        /// </summary>
         public AuditInfo()
         {
             ClearAnalysisInfo();
             ClearReviewInfo();
         }
 
+        #endregion
+
+        #region "property"
+
+        /// <summary>
+        /// Who analysed the tube.
+        /// </summary>
         public string Analyser { get; private set; }
+        /// <summary>
+        /// When it was analysed.
+        /// </summary>
         public string AnalysisTime { get; private set; }
+        /// <summary>
+        /// Who reviewed the tube.
+        /// </summary>
         public string Reviewer { get; private set; }
+        /// <summary>
+        /// When it was reviewed.
+        /// </summary>
         public string ReviewTime { get; private set; }
+        /// <summary>
+        /// Comment of the review.
+        /// </summary>
         public string ReviewComment { get; private set; }
 
+        #endregion
+
+        #region "public method"
+
+        /// <summary>
+        /// Records who analysed the tube and when.
+        /// </summary>
         public void SetAnalysisInfo(string analyser, DateTime analysisTime)
         {
             Analyser = analyser ?? string.Empty;
             AnalysisTime = analysisTime.ToString(TimeFormat, global::System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Clears the analysis sign-off.
+        /// </summary>
         public void ClearAnalysisInfo()
         {
             Analyser = string.Empty;
             AnalysisTime = string.Empty;
         }
 
+        /// <summary>
+        /// Takes the analysis sign-off of another one; null clears it.
+        /// </summary>
         public void CopyAnalysisInfo(AuditInfo source)
         {
             if (source == null)
@@ -430,6 +701,9 @@ namespace CTG_Tube_RDC
             AnalysisTime = source.AnalysisTime;
         }
 
+        /// <summary>
+        /// Records who reviewed the tube, the comment and when.
+        /// </summary>
         public void SetReviewInfo(string reviewer, string comment, DateTime reviewTime)
         {
             Reviewer = reviewer ?? string.Empty;
@@ -437,6 +711,9 @@ namespace CTG_Tube_RDC
             ReviewTime = reviewTime.ToString(TimeFormat, global::System.Globalization.CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Clears the review sign-off.
+        /// </summary>
         public void ClearReviewInfo()
         {
             Reviewer = string.Empty;
@@ -444,6 +721,9 @@ namespace CTG_Tube_RDC
             ReviewComment = string.Empty;
         }
 
+        /// <summary>
+        /// Takes the review sign-off of another one; null clears it.
+        /// </summary>
         public void CopyReviewInfo(AuditInfo source)
         {
             if (source == null)
@@ -456,6 +736,8 @@ namespace CTG_Tube_RDC
             ReviewTime = source.ReviewTime;
             ReviewComment = source.ReviewComment;
         }
+
+        #endregion
     }
 
     /// <summary>
@@ -467,12 +749,18 @@ namespace CTG_Tube_RDC
         private DateTime m_BeginTime;
         private float m_DurationTime;
 
+        /// <summary>
+        /// An acquisition that began at beginTime and ran durationTime seconds.
+        /// </summary>
         public AppendInfo(DateTime beginTime, float durationTime)
         {
             m_BeginTime = beginTime;
             m_DurationTime = durationTime;
         }
 
+        /// <summary>
+        /// How long the acquisition ran, in seconds.
+        /// </summary>
         public float DurationTime
         {
             get
@@ -482,6 +770,9 @@ namespace CTG_Tube_RDC
         }
     }
 
+    /// <summary>
+    /// Which tubes a worksheet item takes.
+    /// </summary>
     public enum SetTubeType
     {
         AllFollowTubes,
@@ -495,13 +786,22 @@ namespace CTG_Tube_RDC
     [Serializable]
     public class SetTubeInfo
     {
+        /// <summary>
+        /// The listed tubes, none listed yet.
+        /// </summary>
         public SetTubeInfo()
         {
             Type = SetTubeType.SpecifyTubes;
             SetTubeObjectID = new List<UInt32>();
         }
 
+        /// <summary>
+        /// Which tubes are taken.
+        /// </summary>
         public SetTubeType Type { get; set; }
+        /// <summary>
+        /// Object ids of the listed tubes.
+        /// </summary>
         public List<UInt32> SetTubeObjectID { get; set; }
     }
 }

@@ -2,5 +2,11 @@ using System;
 
 namespace CommonDefinition
 {
-    public enum OperateMode { Summit }
+    /// <summary>
+    /// Operating mode of the tube manager.
+    /// </summary>
+    public enum OperateMode
+    {
+        Summit
+    }
 }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using CMN_Patterns.Observer;
 using CTG_AuditTrail_EDC;
-using CTG_AuditTrail_EDC.RecordInfo;
+using static CTG_AuditTrail_EDC.RecordInfo;
 using CTG_MessageNotify;
 using CTG_Tube_RDC;
 using Xunit;

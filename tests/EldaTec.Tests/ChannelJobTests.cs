@@ -170,12 +170,7 @@ namespace EldaTec.Tests
             Assert.Equal("SSC", target.TubeInfo.CytometerInfo.WidthChannelName);
             Assert.True(Subject.AllowNotify);
 
-            ICommand_AddCustomSignal signal = CommandFactory.CreateAddCustomSignal();
-            signal.Tube = source;
-            signal.TubeManage = manage;
-            signal.SignalName = "Sum";
-            signal.Formula = "FL1-A+FL2-A";
-            signal.Do();
+            source.TubeInfo.ListCustomSignal.Add(new CustomSignalInfo("Sum", "FL1-A+FL2-A"));
             ICommand_ApplyTubeCustomizedParametersTo custom = CommandFactory.CreateApplyTubeCustomizedParametersToCommand();
             custom.Tube = source;
             custom.ApplyTubeList = new List<ITube> { target };

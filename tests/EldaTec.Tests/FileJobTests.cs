@@ -131,7 +131,7 @@ namespace EldaTec.Tests
         }
 
         [Fact]
-        public void ImportOfAFileThatIsNotFcsReportsItsErrorAndKeepsTheTube()
+        public void ImportOfATextFileOrACutFcsFileReportsItsErrorAndKeepsTheTube()
         {
             ITubeManage manage = Manager();
             ITube target = TestTubes.AddTube(manage);
@@ -149,6 +149,20 @@ namespace EldaTec.Tests
             List<string> errors = (List<string>)heard.Of(CMN_Patterns.Observer.EnumSubjectMessage.FCSImportCompleted);
             Assert.Single(errors);
             Assert.Equal(EldaTec.Properties.Resources.STRING_FCSFILE_NOVALIDFILE, errors[0]);
+            Assert.False(target.TubeInfo.IsFCSImport);
+
+            // An exported file cut short is an FCS file with damaged data.
+            file = Export(manage, TubeWithEvents(manage, "Source"), "cut.fcs");
+            byte[] bytes = File.ReadAllBytes(file);
+            File.WriteAllBytes(file, bytes[..(bytes.Length - 16)]);
+            heard.All.Clear();
+            import = CommandFactory.CreateImportFCSToTube();
+            import.TubeManage = manage;
+            import.TubeTarget = target;
+            import.FCSPath = file;
+            import.Do();
+            errors = (List<string>)heard.Of(CMN_Patterns.Observer.EnumSubjectMessage.FCSImportCompleted);
+            Assert.Equal(EldaTec.Properties.Resources.OPEN_FCS_FILE_DATAERROR, Assert.Single(errors));
             Assert.False(target.TubeInfo.IsFCSImport);
         }
 

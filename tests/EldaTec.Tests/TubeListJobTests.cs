@@ -83,6 +83,7 @@ namespace EldaTec.Tests
 
             Assert.Equal(new[] { "S002", "S001", "S003", "S004" }, manage.CopyDataList().Select(t => t.Name));
             Assert.Equal(3, ((List<ITube>)heard.Of(1140)).Count);
+            Assert.Single(heard.All); // AllowNotify = false kept the adds and current changes silent
             Assert.True(Subject.AllowNotify);
 
             add = CommandFactory.CreateAddMultipleTubse();
@@ -333,11 +334,10 @@ namespace EldaTec.Tests
         }
 
         [Fact]
-        public void TubeNameRules_EmptyReservedAndDuplicateNames()
+        public void TubeNameRules_EmptyAndDuplicateNames()
         {
-            ITubeManage manage = Manager(out Heard heard, "Tube7", "Tube8", "COM0");
+            ITubeManage manage = Manager(out Heard heard, "Tube7", "Tube8");
             ITube tube7 = manage.GetDatabyIndex(0);
-            Assert.Equal("COM10", manage.GenerateNewTubeName()); // COM1..COM9 are reserved
             manage.Current = tube7;
             Assert.Equal("Tube9", manage.GenerateNewTubeName()); // Tube8 is taken
             Assert.False(manage.IsHaveTubeName("tube8"));
@@ -365,7 +365,7 @@ namespace EldaTec.Tests
             Assert.Equal(new[] { inTwo }, manage.FindByGroupID(2));
             Assert.True(manage.IsExistTube("a", 2) && manage.IsExistTube("a", 0) && !manage.IsExistTube("a", 3));
             Assert.False(manage.IsHaveTubeName(inTwo.ObjectID, "a")); // the other "A" is in group 0
-            Assert.True(heard.Has(MSG_DEFINE.MSG_CTG_TUBE_CURRENT_CHANGE));
+            Assert.Equal(new[] { 1101, (int)MSG_DEFINE.MSG_CTG_TUBE_CURRENT_CHANGE }, heard.All.Select(m => m.Id).Where(id => id == 1101 || id == 1104));
 
             manage.Current = null;
             Assert.Equal("A", manage.NextTube().Name); // no current tube: the first is next

@@ -7,6 +7,7 @@ using Xunit;
 
 namespace EldaTec.Tests
 {
+    /// <summary>Channel, label, width, delay, threshold, gain, apply and reconstruct commands.</summary>
     public class ChannelJobTests
     {
         private static CytometerChannel Channel(ITube tube, string name)

@@ -8,6 +8,7 @@ using Xunit;
 
 namespace EldaTec.Tests
 {
+    /// <summary>Compensation, custom signals and the memory limits of a tube.</summary>
     public class ComputeJobTests
     {
         /// <summary>

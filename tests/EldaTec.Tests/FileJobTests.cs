@@ -7,6 +7,7 @@ using Xunit;
 
 namespace EldaTec.Tests
 {
+    /// <summary>Saving, loading, exporting, importing and locking tube files; the load and file managers.</summary>
     public class FileJobTests : IDisposable
     {
         private readonly string m_Folder = Path.Combine(Path.GetTempPath(), "eldatec-" + Guid.NewGuid().ToString("N"));

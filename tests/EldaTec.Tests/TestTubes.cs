@@ -68,8 +68,19 @@ namespace EldaTec.Tests
     class Heard : CMN_Patterns.Observer.IObserver
     {
         public List<(int Id, object Parameter)> All = new List<(int, object)>();
-        public void Update(object subject, int nMsgNotify, object parameter) { All.Add((nMsgNotify, parameter)); }
-        public object Of(object id) { return All.Single(m => m.Id == System.Convert.ToInt32(id)).Parameter; }
-        public bool Has(object id) { return All.Exists(m => m.Id == System.Convert.ToInt32(id)); }
+        public void Update(object subject, int nMsgNotify, object parameter)
+        {
+            All.Add((nMsgNotify, parameter));
+        }
+
+        public object Of(object id)
+        {
+            return All.Single(m => m.Id == System.Convert.ToInt32(id)).Parameter;
+        }
+
+        public bool Has(object id)
+        {
+            return All.Exists(m => m.Id == System.Convert.ToInt32(id));
+        }
     }
 }

@@ -2,6 +2,7 @@ using Xunit;
 
 namespace EldaTec.Tests
 {
+    /// <summary>The tube the factory makes.</summary>
     public class TubeJobTests
     {
         [Fact]

@@ -11,6 +11,7 @@ using Trail = CTG_AuditTrail_EDC.CTG_AuditTrail_EDC_Factory.AuditTrailManage;
 
 namespace EldaTec.Tests
 {
+    /// <summary>The tube list commands and the audit trail they write.</summary>
     public class TubeListJobTests
     {
         static ITube Add(ITubeManage manage, string name)
@@ -23,13 +24,19 @@ namespace EldaTec.Tests
         static ITubeManage Manager(out Heard heard, params string[] names)
         {
             ITubeManage manage = TestTubes.Manager();
-            foreach (string name in names) Add(manage, name);
+            foreach (string name in names)
+            {
+                Add(manage, name);
+            }
             heard = new Heard();
             manage.Attach(heard);
             return manage;
         }
 
-        static string Value(object recordValue) { return ((RecordValueSingleValue<string>)recordValue).Value; }
+        static string Value(object recordValue)
+        {
+            return ((RecordValueSingleValue<string>)recordValue).Value;
+        }
 
         [Fact]
         public void ModifyTubeNameLogsOldAndNewNameAndTellsManagerObservers()

@@ -255,7 +255,7 @@ namespace CMN_FCS
                 {
                     throw;
                 }
-                catch (Exception e)
+                catch (Exception)
                 {
                     return (int)FCSErrorDefine.FCSError_FileOpenError;
                 }
@@ -275,17 +275,17 @@ namespace CMN_FCS
                 m_data = parsed.Data ?? new float[0];
                 return (int)FCSErrorDefine.FCSError_OK;
             }
-            catch (OutOfMemoryException e)
+            catch (OutOfMemoryException)
             {
                 Clear();
                 return (int)FCSErrorDefine.FCSError_OutOfMemory;
             }
-            catch (IOException e)
+            catch (IOException)
             {
                 Clear();
                 return (int)FCSErrorDefine.FCSError_FileDataError;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Clear();
                 return (int)FCSErrorDefine.FCSError_FCSException;
@@ -752,7 +752,6 @@ namespace CMN_FCS
             {
                 fcsPara = new Compute.FCSPara();
             }
-            Compute.FCSPara para = fcsPara;
             int par;
             int ret = CheckLayout(out par);
             if (ret != (int)FCSErrorDefine.FCSError_OK)
@@ -763,29 +762,29 @@ namespace CMN_FCS
             long newEvents = data.LongLength / par;
             long eventBytes = 4L * par;
 
-            if (para.DataBegin <= 0 || !File.Exists(path))
+            if (fcsPara.DataBegin <= 0 || !File.Exists(path))
             {
                 long dataBegin;
                 using (FileStream fs = OpenForWrite(path, FileMode.Create))
                 {
                     dataBegin = WriteWhole(fs, newEvents, TextReserve, s => WriteFloats(s, data, 0, data.Length));
                 }
-                para.ParameterCount = par;
-                para.DataBegin = dataBegin;
-                para.EventCount = newEvents;
+                fcsPara.ParameterCount = par;
+                fcsPara.DataBegin = dataBegin;
+                fcsPara.EventCount = newEvents;
                 return (int)FCSErrorDefine.FCSError_OK;
             }
 
-            if (para.ParameterCount != par || para.EventCount < 0)
+            if (fcsPara.ParameterCount != par || fcsPara.EventCount < 0)
             {
                 return (int)FCSErrorDefine.FCSError_FileDataError;
             }
 
-            long total = para.EventCount + newEvents;
+            long total = fcsPara.EventCount + newEvents;
             bool relocate = false;
             using (FileStream fs = OpenForWrite(path, FileMode.Open))
             {
-                long oldEnd = para.DataBegin + para.EventCount * eventBytes;
+                long oldEnd = fcsPara.DataBegin + fcsPara.EventCount * eventBytes;
                 if (fs.Length < oldEnd)
                 {
                     return (int)FCSErrorDefine.FCSError_FileDataError;
@@ -795,16 +794,16 @@ namespace CMN_FCS
                 WriteCrc(fs);
                 fs.SetLength(fs.Position);
 
-                long dataEnd = total > 0 ? para.DataBegin + total * eventBytes - 1 : 0;
-                byte[] text = BuildText(par, total, total > 0 ? para.DataBegin : 0, dataEnd);
-                if (HeaderLength + text.Length <= para.DataBegin)
+                long dataEnd = total > 0 ? fcsPara.DataBegin + total * eventBytes - 1 : 0;
+                byte[] text = BuildText(par, total, total > 0 ? fcsPara.DataBegin : 0, dataEnd);
+                if (HeaderLength + text.Length <= fcsPara.DataBegin)
                 {
                     byte[] header = BuildHeader(HeaderLength, HeaderLength + text.Length - 1,
-                        total > 0 ? para.DataBegin : 0, dataEnd);
+                        total > 0 ? fcsPara.DataBegin : 0, dataEnd);
                     fs.Seek(0, SeekOrigin.Begin);
                     fs.Write(header, 0, header.Length);
                     fs.Write(text, 0, text.Length);
-                    WritePadding(fs, para.DataBegin - HeaderLength - text.Length);
+                    WritePadding(fs, fcsPara.DataBegin - HeaderLength - text.Length);
                 }
                 else
                 {
@@ -820,13 +819,13 @@ namespace CMN_FCS
                 using (FileStream src = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (FileStream fs = OpenForWrite(tempPath, FileMode.Create))
                 {
-                    long begin = para.DataBegin;
+                    long begin = fcsPara.DataBegin;
                     dataBegin = WriteWhole(fs, total, TextReserve, s => CopyBytes(src, begin, total * eventBytes, s));
                 }
                 File.Move(tempPath, path, true);
-                para.DataBegin = dataBegin;
+                fcsPara.DataBegin = dataBegin;
             }
-            para.EventCount = total;
+            fcsPara.EventCount = total;
             return (int)FCSErrorDefine.FCSError_OK;
         }
 

@@ -66,24 +66,31 @@ namespace EldaTec
             //生成新Tube
             CMN_Patterns.Observer.Subject.AllowNotify = false;
             List<ITube> newTubeList = new List<ITube>();
-            for (int i = 0; i < Count; i++)
+            // Notifications come back on even when a tube of the batch throws.
+            try
             {
-                // m_newTube is reset to null after each pass, so every base.Do call creates and
-                // adds a fresh tube instead of taking its reselect branch. The audit entry written
-                // inside base.Do carries the generated name, because the rename happens
-                // afterwards.
-                base.Do();
-                if (m_newTube != null)
+                for (int i = 0; i < Count; i++)
                 {
-                    string newTubeName = CreateTubeName(i, m_newTube.Name);
-                    m_newTube.Name = newTubeName;
-                    newTubesNameList.Add(m_newTube.Name);
-                }
+                    // m_newTube is reset to null after each pass, so every base.Do call creates and
+                    // adds a fresh tube instead of taking its reselect branch. The audit entry written
+                    // inside base.Do carries the generated name, because the rename happens
+                    // afterwards.
+                    base.Do();
+                    if (m_newTube != null)
+                    {
+                        string newTubeName = CreateTubeName(i, m_newTube.Name);
+                        m_newTube.Name = newTubeName;
+                        newTubesNameList.Add(m_newTube.Name);
+                    }
 
-                newTubeList.Add(m_newTube);
-                m_newTube = null;
+                    newTubeList.Add(m_newTube);
+                    m_newTube = null;
+                }
             }
-            CMN_Patterns.Observer.Subject.AllowNotify = true;
+            finally
+            {
+                CMN_Patterns.Observer.Subject.AllowNotify = true;
+            }
 
             // Count must be at least one; with no tubes the index is -1 and this line throws.
             m_lastNewTube = newTubeList[newTubeList.Count - 1];

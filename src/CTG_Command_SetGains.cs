@@ -71,7 +71,7 @@ namespace EldaTec
 
             if (!CheckParam())
             {
-                m_TubeManage.SetTubeTextChangedFlag(Tube);
+                m_TubeManage?.SetTubeTextChangedFlag(Tube);
                 return;
             }
 

@@ -69,6 +69,13 @@ namespace EldaTec
                                                   OPEN_EXISTING,
                                                   FILE_FLAG_NO_BUFFERING,
                                                   IntPtr.Zero);
+                    // A file that is missing or open for writing elsewhere gives an invalid
+                    // handle: none is kept, so a later call tries again.
+                    if (tube.HandleValue.IsInvalid)
+                    {
+                        tube.HandleValue.Dispose();
+                        tube.HandleValue = null;
+                    }
                 }
             }
         }

@@ -168,15 +168,15 @@ namespace EldaTec
         /// <param name="listChannelsRef">实验管参考的通道</param>
         public static List<CytometerChannel> GetExcludeFluorescenceChannel(CytometerInfo info, List<CytometerChannel> listChannelsRef)
         {
-            // Reference channels come from another setup, so they are first mapped by name to this
-            // setup's own channel objects; Contains at the next loop then compares objects of the
-            // same setup.
+            // Reference channels come from another setup, so they are first mapped by channel ID
+            // to this setup's own channel objects; Contains at the next loop then compares objects
+            // of the same setup.
             List<CytometerChannel> listChannels = new List<CytometerChannel>();
             List<CytometerChannel> refChannels = new List<CytometerChannel>();
 
             foreach (CytometerChannel cc in listChannelsRef)
             {
-                CytometerChannel tempCC = info.FindChannel(cc.Channel.ChannelName);
+                CytometerChannel tempCC = info.ListChannels.Find(c => c.Channel.ChannelID == cc.Channel.ChannelID);
                 if (tempCC != null)
                 {
                     refChannels.Add(tempCC);

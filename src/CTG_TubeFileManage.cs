@@ -3,7 +3,7 @@
  * deleted tubes. A saved tube gets a timestamp snapshot in a dictionary; IsNeedSave compares that
  * snapshot with the tube's current TimeStamp. Deleting a tube drops its snapshot and queues it,
  * and DeleteTubeFile later removes its file unless a still-tracked tube uses the same file name.
- * The dictionary is locked on most access; the delete queue is not.
+ * The dictionary is locked on every access; the delete queue is not.
  */
 using CMN_Patterns.TimeStamp;
 using CTG_Tube_RDC;
@@ -101,12 +101,15 @@ namespace EldaTec
             // Returns true for untracked tubes, a null snapshot, or a snapshot older than the
             // tube; e.g. recorded at 5 and then edited to 6, 5 >= 6 fails, so the tube needs
             // saving.
-            if (m_dicSaveTubeTimeStamp.ContainsKey(tube))
+            lock (m_dicSaveTubeTimeStamp)
             {
-                TimeStamp ts = m_dicSaveTubeTimeStamp[tube];
-                if (ts != null && ts >= tube.TimeStamp)
+                if (m_dicSaveTubeTimeStamp.ContainsKey(tube))
                 {
-                    return false;
+                    TimeStamp ts = m_dicSaveTubeTimeStamp[tube];
+                    if (ts != null && ts >= tube.TimeStamp)
+                    {
+                        return false;
+                    }
                 }
             }
             return true;

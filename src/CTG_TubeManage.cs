@@ -972,8 +972,12 @@ namespace EldaTec
             {
                 ThreadPool.QueueUserWorkItem(new WaitCallback(Work_SaveTube), ListSaveTubePara[i]);
             }
-            // The caller, normally Serialize, blocks here until the last worker calls Set.
-            m_EventWaitHandleSaveTubeDone.WaitOne();//直到多线程操作的tube的文件被保存完毕
+            // The caller, normally Serialize, blocks here until the last worker calls Set; with no
+            // tube queued there is nothing to wait for.
+            if (size > 0)
+            {
+                m_EventWaitHandleSaveTubeDone.WaitOne();//直到多线程操作的tube的文件被保存完毕
+            }
 
             // After the folder was recreated, tubes whose text was never loaded could not be
             // written, so each one is reported with the save-failed message.
@@ -1313,7 +1317,7 @@ namespace EldaTec
             {
                 ITube tube = GetDatabyIndex(i);
                 // Notifications are turned off around each tube's serialization and turned on
-                // again even when it throws, because the catch sits between them.
+                // again even when it throws.
                 Subject.AllowNotify = false;
                 try
                 {
@@ -1323,6 +1327,10 @@ namespace EldaTec
                 catch (Exception e)
                 {
                     CMN_ExceptionMonitor.AddException(e);
+                    // The stream holds part of this tube, so the caller is told instead of
+                    // writing the rest after it.
+                    Subject.AllowNotify = true;
+                    throw;
                 }
                 Subject.AllowNotify = true;
             }
@@ -1998,7 +2006,7 @@ namespace EldaTec
                                             tube.Name, ((FCSErrorDefine)retCode).ToString());
                                     }
                                 }
-                                if (!m_listLoadTubeTextOKFile.Contains(strFilePath))
+                                if (tube.IsLoadText && !m_listLoadTubeTextOKFile.Contains(strFilePath))
                                 {
                                     m_listLoadTubeTextOKFile.Add(strFilePath.ToLower());
                                 }
@@ -2576,10 +2584,15 @@ namespace EldaTec
                 bSuccess = false;
             }
 
-            // Relocks under the summary path when a file exists there after the attempt.
+            // Relocks under the summary path when a file is still there after the attempt, else
+            // under the new name the file was moved to.
             if (File.Exists(strSaveUIDFile))
             {
                 LockTubeFile(tube, strSaveUIDFile);
+            }
+            else if (File.Exists(strSaveFile))
+            {
+                LockTubeFile(tube, strSaveFile);
             }
 
             return bSuccess;
@@ -4640,6 +4653,10 @@ namespace EldaTec
                 catch (Exception e)
                 {
                     CMN_ExceptionMonitor.AddException(e);
+                    // The stream holds part of this tube, so the caller is told instead of
+                    // writing the rest after it.
+                    Subject.AllowNotify = true;
+                    throw;
                 }
                 Subject.AllowNotify = true;
             }
@@ -4924,7 +4941,7 @@ namespace EldaTec
             // n is the count of matching entries plus one. If that name is already taken, the
             // first free number from 1 is used, so "u_3.fcs" being taken leads to trying u_1, u_2
             // and so on.
-            String[] backupedFiles = Directory.GetDirectories(backupPath,
+            String[] backupedFiles = Directory.GetFiles(backupPath,
                 searchPattern, SearchOption.TopDirectoryOnly);
             int newTubeId = backupedFiles.Length + 1;
             string newFile = String.Format(@"{0}\{1}_{2}.fcs", backupPath, tube.UID, newTubeId);

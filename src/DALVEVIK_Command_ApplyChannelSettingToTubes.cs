@@ -83,11 +83,12 @@ namespace EldaTec
 
                 #region 应用设置正在使用中的通道
                 // First pass: each channel in the source's used set is matched on the target by
-                // name through FindChannel; a name the target lacks returns null and is skipped.
+                // channel ID, so a target channel under another name takes the source's name; an
+                // ID the target lacks gives null and is skipped.
                 foreach (CytometerChannel channel in listUsedChannel)
                 {
                     //修改对应通道状态
-                    CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.FindChannel(channel.Channel.ChannelName);
+                    CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.ListChannels.Find(c => c.Channel.ChannelID == channel.Channel.ChannelID);
                     if (cytometerChannel != null)
                     {
                         // signalChannel is the target's own Channel object, renamed in place; each
@@ -123,8 +124,8 @@ namespace EldaTec
                     if (!listUsedChannel.Contains(channel))
                     {
                         //修改对应通道状态
-                        CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.FindChannel(channel.Channel.ChannelName);
-                        // Both conditions must hold: the target has a channel of that name, and
+                        CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.ListChannels.Find(c => c.Channel.ChannelID == channel.Channel.ChannelID);
+                        // Both conditions must hold: the target has a channel of that ID, and
                         // that channel is one GetExcludeFluorescenceChannel returned for this
                         // tube.
                         if (cytometerChannel != null && listUnusedChannel.Contains(cytometerChannel))

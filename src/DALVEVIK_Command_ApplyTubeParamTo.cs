@@ -71,33 +71,39 @@ namespace EldaTec
             // Collects the targets that gained or lost a parameter relation through the copy.
             List<ITube> listNewTube = new List<ITube>();
 
-            // AllowNotify stays false while the targets are changed and is set back to true before
-            // the batch notification to the manager.
+            // AllowNotify stays false while the targets are changed and is set back to true, even
+            // when one of them throws, before the batch notification to the manager.
             Subject.AllowNotify = false;
-            for (int i = 0; i < m_ApplyTubeList.Count; i++)
+            try
             {
-                ITube tube = m_ApplyTubeList[i];
-                // Built from the target's current CytometerInfo before CopyParam runs.
-                // AddAuditTrailLogs uses it as the old side of every comparison.
-                CytometerInfo preCytometerInfo = new CytometerInfo(tube.TubeInfo.CytometerInfo);
-                // Example: false before and true after the copy means the relation presence
-                // changed, so the tube is added to listNewTube.
-                bool preHaveParameterRelation = tube.HaveParameterRelation;
-                tube.CopyParam(m_Tube);
-                tube.ParameterRelation = m_Tube.ParameterRelation;
-                tube.ParameterTimeStamp = m_Tube.ParameterTimeStamp;//内部已进行了dirty设置
-                if (tube.HaveParameterRelation != preHaveParameterRelation)
+                for (int i = 0; i < m_ApplyTubeList.Count; i++)
                 {
-                    listNewTube.Add(tube);
-                }
-                m_TubeManage.SetTubeTextChangedFlag(tube);
-                tube.Notify((int)Tube_NotifyType.TUBE_APPLYPARAM_TO);
+                    ITube tube = m_ApplyTubeList[i];
+                    // Built from the target's current CytometerInfo before CopyParam runs.
+                    // AddAuditTrailLogs uses it as the old side of every comparison.
+                    CytometerInfo preCytometerInfo = new CytometerInfo(tube.TubeInfo.CytometerInfo);
+                    // Example: false before and true after the copy means the relation presence
+                    // changed, so the tube is added to listNewTube.
+                    bool preHaveParameterRelation = tube.HaveParameterRelation;
+                    tube.CopyParam(m_Tube);
+                    tube.ParameterRelation = m_Tube.ParameterRelation;
+                    tube.ParameterTimeStamp = m_Tube.ParameterTimeStamp;//内部已进行了dirty设置
+                    if (tube.HaveParameterRelation != preHaveParameterRelation)
+                    {
+                        listNewTube.Add(tube);
+                    }
+                    m_TubeManage.SetTubeTextChangedFlag(tube);
+                    tube.Notify((int)Tube_NotifyType.TUBE_APPLYPARAM_TO);
 
-                // Auditing runs after the copy and the notification, so the target's CytometerInfo
-                // already holds the new values.
-                AddAuditTrailLogs(tube, preCytometerInfo);
+                    // Auditing runs after the copy and the notification, so the target's CytometerInfo
+                    // already holds the new values.
+                    AddAuditTrailLogs(tube, preCytometerInfo);
+                }
             }
-            Subject.AllowNotify = true;
+            finally
+            {
+                Subject.AllowNotify = true;
+            }
             // The manager is notified only when at least one tube's relation presence changed, and
             // all such tubes are sent in one call.
             if (listNewTube.Count > 0)

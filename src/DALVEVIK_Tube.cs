@@ -918,6 +918,10 @@ namespace EldaTec
 
             if (listCount >= m_SectionCountUpperLimit)
             {
+                if (TubeInfo.ListEventSection.Count == 0)
+                {
+                    return false;
+                }
                 long addCount = m_ceEventSection.GetTotalCount(listEventSectionAdd);
                 EventSection eventSectionLast = TubeInfo.ListEventSection[TubeInfo.ListEventSection.Count - 1];
                 long remindCount = eventSectionLast.Capacity - eventSectionLast.Count;
@@ -1232,7 +1236,7 @@ namespace EldaTec
                     }
                     catch (OutOfMemoryException)
                     {
-                        throw;
+                        bSucceed = false;
                     }
                     finally
                     {
@@ -1550,7 +1554,7 @@ namespace EldaTec
             foreach (KeyValuePair<ChannelDefine, List<object>> item in dicFluorescent)
             {
                 List<object> listItem = item.Value;
-                if (listItem != null && listItem.Count >= 2)
+                if (listItem != null && listItem.Count >= 3)
                 {
                     string strChannelName = (string)listItem[0];
                     string strLabel = (string)listItem[1];
@@ -4004,6 +4008,10 @@ namespace EldaTec
 
                 int nA = FindSignalIndex(formulaInfo.SignalNameA);
                 int nB = FindSignalIndex(formulaInfo.SignalNameB);
+                if (nA == -1 || nB == -1)
+                {
+                    continue;
+                }
 
                 SignalInfo signalA = this.ListSignalCompose[nA];
 
@@ -4876,9 +4884,9 @@ namespace EldaTec
             {
                 formulaInfo.ConvertFromString(customSignalInfo.Formula);
 
-                if (FindSignalIndex(formulaInfo.SignalNameA) != -1 || string.Equals(formulaInfo.SignalNameA, "Width", StringComparison.OrdinalIgnoreCase))
+                if (FindSignalIndex(tubeInfo, formulaInfo.SignalNameA) != -1 || string.Equals(formulaInfo.SignalNameA, "Width", StringComparison.OrdinalIgnoreCase))
                 {
-                    if (FindSignalIndex(formulaInfo.SignalNameB) != -1 || string.Equals(formulaInfo.SignalNameB, "Width", StringComparison.OrdinalIgnoreCase))
+                    if (FindSignalIndex(tubeInfo, formulaInfo.SignalNameB) != -1 || string.Equals(formulaInfo.SignalNameB, "Width", StringComparison.OrdinalIgnoreCase))
                     {
                         listValidSignal.Add(customSignalInfo);
                     }
@@ -5281,14 +5289,14 @@ namespace EldaTec
 
                     editAutofluorescence.Index.Add(this.UID);
 
-                    string strChannelIndex = string.Empty;
+                    string strChannelIndex = strChannelName;
                     CytometerChannel channel = TubeInfo.CytometerInfo.FindChannel(strChannelName);
                     if (channel != null)
                     {
                         strChannelIndex = channel.Channel.ChannelID.ToString();
                     }
 
-                    editAutofluorescence.Index.Add(strChannelName);
+                    editAutofluorescence.Index.Add(strChannelIndex);
 
                     AuditTrailInfo.RecordInfo.RecordKeyDoubleString key = editAutofluorescence.RecordKey as AuditTrailInfo.RecordInfo.RecordKeyDoubleString;
                     if (key != null)

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using CMN_Patterns.Observer;
+using Compute;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
 using CTG_Tube_RDC;
@@ -134,12 +135,22 @@ namespace EldaTec.Tests
             Assert.Equal("CD4", Channel(target, "FL1").Label);
             Assert.True(Channel(target, "FL2").UseFluorescence);
 
+            // A tube added after the cytometer's FL1 was renamed: the settings reach its FL1, with the source's name.
+            ICommand_AddTube add = CommandFactory.CreateAddTube();
+            TestTubes.Prepare(add, manage);
+            add.CytometerInfo.ListChannels[2].Channel.ChannelName = "Green";
+            add.CytometerInfo.UpdateListSignal();
+            add.Do();
+            ITube renamed = manage.Current;
+
             ICommand_ApplyChannelSettingToTubes channels = CommandFactory.CreateApplyChannelSettingToTubes();
             channels.TubeManage = manage;
             channels.TubeSource = source;
-            channels.ListTargetTubes = new List<ITube> { target };
+            channels.ListTargetTubes = new List<ITube> { target, renamed };
             channels.Do();
             Assert.False(Channel(target, "FL2").UseFluorescence);
+            Assert.True(Channel(renamed, "FL1").UseFluorescence);
+            Assert.Equal("CD4", Channel(renamed, "FL1").Label);
         }
 
         [Fact]
@@ -184,6 +195,16 @@ namespace EldaTec.Tests
         {
             ITubeManage manage = TestTubes.Manager();
             ITube tube = TestTubes.AddTube(manage);
+            EventSection events = new EventSection(tube.TubeInfo.ListSignal.Count);
+            events.Count = 2;
+            tube.AddSignalValue(new VListEventSection { events }, new VListEventSection());
+            // A custom signal over FL2, which the new cytometer lacks.
+            ICommand_AddCustomSignal sum = CommandFactory.CreateAddCustomSignal();
+            sum.TubeManage = manage;
+            sum.Tube = tube;
+            sum.SignalName = "Sum";
+            sum.Formula = "FL2-A+FL1-A";
+            sum.Do();
             CytometerInfo cytometer = TestTubes.Cytometer();
             cytometer.ListChannels.RemoveAt(3);
             cytometer.UpdateListSignal();

@@ -173,6 +173,18 @@ namespace EldaTec.Tests
             tube.AddSignalValue(Events(tube, new float[] { 1, 2 }, new float[] { 1, 2 }), new VListEventSection());
             Assert.Equal(560000, CTG_CalcTubeUpperLimit.CalcTubeMemorySize(tube));
 
+            // An appended acquisition after full sections that alone reach the limit adds nothing.
+            VListEventSection full = new VListEventSection();
+            for (int i = 0; i < 1917; i++)
+            {
+                EventSection section = new EventSection(tube.TubeInfo.ListSignal.Count);
+                section.Count = section.Capacity;
+                full.Add(section);
+            }
+            tube.TubeInfo.ListEventSection = full;
+            tube.BackupEventSectionOrigin();
+            Assert.False(tube.AddSignalValue(Events(tube, new float[] { 1 }, new float[] { 1 }), new VListEventSection()));
+
             // An unused fluorescence channel is not counted: 10 signals, 2684 sections.
             tube.TubeInfo.CytometerInfo.ListChannels[3].UseFluorescence = false;
             Assert.Equal(2684, CTG_CalcTubeUpperLimit.CalcUpperLimitSectionCount(tube));

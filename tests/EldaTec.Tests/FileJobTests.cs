@@ -183,6 +183,48 @@ namespace EldaTec.Tests
         }
 
         [Fact]
+        public void ExportOfSomeSignalsDropsTheCustomSignalsOverTheOthers()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, "Source");
+            ICommand_AddCustomSignal ratio = CommandFactory.CreateAddCustomSignal();
+            ratio.Tube = tube;
+            ratio.TubeManage = manage;
+            ratio.SignalName = "Ratio";
+            ratio.Formula = "FL1-A/FL2-A";
+            ratio.Do();
+
+            List<CTG_Signal_RDC.SignalInfo> signals = tube.TubeInfo.ListSignal.FindAll(s => s.SignalName == "FSC-A" || s.SignalName == "FL1-A");
+            VListInt indexes = new VListInt();
+            indexes.AddRange(signals.ConvertAll(s => tube.FindSignalIndex(s)));
+            // The export lets notifications through for its own message only: a batch export runs with them off.
+            CMN_Patterns.Observer.Subject.AllowNotify = false;
+            manage.ExportTubeToFCSFile(tube, m_Folder, new CMN_FCS.FCS(), signals, indexes, null, new FCSConvertConfig { Version = CMN_FCS.FCSKeyWords.FCS3_0 }, true);
+            CMN_Patterns.Observer.Subject.AllowNotify = true;
+
+            CTG_Tube_RDC.TubeInfo read = tube.LoadTubeInfo(m_Folder + "\\" + tube.GetTubeFileName(false));
+            Assert.Equal(2, read.ListSignal.Count);
+            Assert.Empty(read.ListCustomSignal);
+        }
+
+        [Fact]
+        public void SaveOfAChangedTubeWhoseFolderIsGoneReportsItAndReturns()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, "Tube A");
+            Save(manage, tube);
+            // The tube's text is not in memory and the save folder was removed.
+            tube.IsLoadText = false;
+            manage.SetTubeTextChangedFlag(tube);
+            Directory.Delete(m_Folder, true);
+            manage.ListTubeSaveError.Clear();
+
+            System.Threading.Tasks.Task save = System.Threading.Tasks.Task.Run(() => manage.Serialize(new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter(), new MemoryStream()));
+            Assert.True(save.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Single(manage.ListTubeSaveError);
+        }
+
+        [Fact]
         public void ExportAsFcs2WritesAnFcs2File()
         {
             ITubeManage manage = Manager();
@@ -388,6 +430,31 @@ namespace EldaTec.Tests
 
             CTG_LockTube.UnlockTubeFile(tube);
             new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
+
+            // A lock tried before the file exists holds nothing, and a later one locks it.
+            string later = Path.Combine(m_Folder, "later.fcs");
+            CTG_LockTube.LockTubeFile(tube, later);
+            File.WriteAllText(later, "data");
+            CTG_LockTube.LockTubeFile(tube, later);
+            Assert.Throws<IOException>(() => new FileStream(later, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose());
+        }
+
+        [Fact]
+        public void RenamedTubeKeepsItsFileLockedUnderTheNewName()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = TubeWithEvents(manage, "Tube A");
+            Save(manage, tube);
+
+            ICommand_ModifyTubeName rename = CommandFactory.CreateModifyTubeName();
+            rename.TubeManage = manage;
+            rename.Tube = tube;
+            rename.TubeName = "Tube B";
+            rename.Do();
+
+            string file = m_Folder + "\\Tube B.fcs";
+            Assert.True(File.Exists(file));
+            Assert.Throws<IOException>(() => new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose());
         }
     }
 }

@@ -98,6 +98,13 @@ namespace EldaTec.Tests
             add.NamePrefix = "COM"; add.StartIndex = 1; add.IndexFormatStyle = "D"; add.Count = 1;
             add.Do(); // COM1..COM9 are reserved
             Assert.Equal("COM10", manage.Current.Name);
+
+            // A number format the batch cannot use stops it, and notifications come back on.
+            add = CommandFactory.CreateAddMultipleTubse();
+            TestTubes.Prepare(add, manage);
+            add.NamePrefix = "T"; add.StartIndex = 1; add.IndexFormatStyle = "Q"; add.Count = 2;
+            Assert.Throws<FormatException>(() => add.Do());
+            Assert.True(Subject.AllowNotify);
         }
 
         [Fact]

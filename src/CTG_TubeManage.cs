@@ -3784,23 +3784,29 @@ namespace EldaTec
                     UnloadUsedTube = true;
                     Subject.AllowNotify = false;
 
-                    if (LoadTubeData(tube))
+                    // Notifications come back on even when the file cannot be written.
+                    try
                     {
-                        tubeInfo = tube.TubeInfo;
-                        CMN_FCS.FCS fcs = new CMN_FCS.FCS();
-                        IFCSConvert cvt = CTG_FCSConvert_Factory.CreateFCSConvert();
-                        tubeInfo.DataFile = Path.GetFileName(strFilePath);
-                        cvt.ConvertTubeToFcsByConfig(fcs, tubeInfo, fCSConvertConfig);
-                        fcs.WriteFcs(strFilePath);
-
-                        if (tube.TubeInfo.EventCount > 0)
+                        if (LoadTubeData(tube))
                         {
-                            UnloadTubeData(tube);
+                            tubeInfo = tube.TubeInfo;
+                            CMN_FCS.FCS fcs = new CMN_FCS.FCS();
+                            IFCSConvert cvt = CTG_FCSConvert_Factory.CreateFCSConvert();
+                            tubeInfo.DataFile = Path.GetFileName(strFilePath);
+                            cvt.ConvertTubeToFcsByConfig(fcs, tubeInfo, fCSConvertConfig);
+                            fcs.WriteFcs(strFilePath);
+
+                            if (tube.TubeInfo.EventCount > 0)
+                            {
+                                UnloadTubeData(tube);
+                            }
                         }
                     }
-
-                    Subject.AllowNotify = true;
-                    UnloadUsedTube = false;
+                    finally
+                    {
+                        Subject.AllowNotify = true;
+                        UnloadUsedTube = false;
+                    }
                     // The handler is detached while the earlier tubes reload and restored
                     // afterwards.
                     ShowLoadTubeErrorHandle loadTubeErrorHandle = this.ShowLoadTubeError;
@@ -3945,6 +3951,7 @@ namespace EldaTec
             }
             catch (Exception e)
             {
+                m_tubeLoadManage.TubeExporting = null;
                 m_listTubeSaveError.Add(string.Format(m_MessageSaveError, tube.Name));
                 if (m_log.IsFatalEnabled)
                 {
@@ -4403,6 +4410,7 @@ namespace EldaTec
             }
             catch (Exception e)
             {
+                m_tubeLoadManage.TubeExporting = null;
                 DeleteFCSFile(tube.Name, strSaveFile);
 
                 string strMessage = string.Format(m_MessageSaveError, tube.Name);
@@ -4510,6 +4518,7 @@ namespace EldaTec
             }
             catch (Exception e)
             {
+                m_tubeLoadManage.TubeExporting = null;
                 DeleteFCSFile(GetTubeName(tube), strSaveFile);
 
                 string strMessage = string.Format(m_MessageSaveError, GetTubeName(tube));

@@ -936,7 +936,7 @@ namespace EldaTec
                 else
                 {
                     EventSection eventSectionOriginLast = m_ListEventSectionOrigin[m_ListEventSectionOrigin.Count - 1];
-                    if (eventSectionLast.Count != eventSectionLast.Capacity)
+                    if (eventSectionOriginLast.Count != eventSectionOriginLast.Capacity)
                     {
                         if (listCount < m_SectionCountUpperLimit + 1)
                         {

@@ -187,6 +187,14 @@ namespace Compute
             {
                 throw new ArgumentOutOfRangeException("signalIndexSource");
             }
+            // A source signal that is itself shared is followed to the section that owns the
+            // values, so this section stays valid when the source view is released.
+            while (source.m_RefSection[signalIndexSource] != null)
+            {
+                int next = source.m_RefSignal[signalIndexSource];
+                source = source.m_RefSection[signalIndexSource];
+                signalIndexSource = next;
+            }
             m_RefSection[signalIndex] = source;
             m_RefSignal[signalIndex] = signalIndexSource;
         }

@@ -31,6 +31,20 @@ namespace EldaTec.Tests
             return new VListEventSection { section };
         }
 
+        /// <summary>A tube that was acquired up to count full sections gets a further acquisition appended.</summary>
+        private static void AppendAfterFullSections(ITube tube, int count)
+        {
+            VListEventSection full = new VListEventSection();
+            for (int i = 0; i < count; i++)
+            {
+                EventSection section = new EventSection(tube.TubeInfo.ListSignal.Count);
+                section.Count = section.Capacity;
+                full.Add(section);
+            }
+            tube.TubeInfo.ListEventSection = full;
+            tube.BackupEventSectionOrigin();
+        }
+
         private static float[] Values(ITube tube, string signal)
         {
             return tube.GetListSignalValue(tube.FindSignalIndex(signal))[0];
@@ -174,16 +188,18 @@ namespace EldaTec.Tests
             Assert.Equal(560000, CTG_CalcTubeUpperLimit.CalcTubeMemorySize(tube));
 
             // An appended acquisition after full sections that alone reach the limit adds nothing.
-            VListEventSection full = new VListEventSection();
-            for (int i = 0; i < 1917; i++)
-            {
-                EventSection section = new EventSection(tube.TubeInfo.ListSignal.Count);
-                section.Count = section.Capacity;
-                full.Add(section);
-            }
-            tube.TubeInfo.ListEventSection = full;
-            tube.BackupEventSectionOrigin();
+            AppendAfterFullSections(tube, 1917);
             Assert.False(tube.AddSignalValue(Events(tube, new float[] { 1 }, new float[] { 1 }), new VListEventSection()));
+
+            // After 1900 full sections, 5000 events and then 10000 at a time stop at 1917 sections.
+            ITube appended = TestTubes.AddTube(TestTubes.Manager());
+            AppendAfterFullSections(appended, 1900);
+            appended.AddSignalValue(Events(appended, new float[5000], new float[5000]), new VListEventSection());
+            for (int i = 0; i < 20; i++)
+            {
+                appended.AddSignalValue(Events(appended, new float[10000], new float[10000]), new VListEventSection());
+            }
+            Assert.Equal(17, appended.TubeInfo.ListEventSection.Count);
 
             // An unused fluorescence channel is not counted: 10 signals, 2684 sections.
             tube.TubeInfo.CytometerInfo.ListChannels[3].UseFluorescence = false;

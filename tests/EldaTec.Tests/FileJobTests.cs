@@ -187,6 +187,7 @@ namespace EldaTec.Tests
         {
             ITubeManage manage = Manager();
             ITube tube = TubeWithEvents(manage, "Source");
+            tube.UseCompensation = true;
             ICommand_AddCustomSignal ratio = CommandFactory.CreateAddCustomSignal();
             ratio.Tube = tube;
             ratio.TubeManage = manage;
@@ -199,12 +200,35 @@ namespace EldaTec.Tests
             indexes.AddRange(signals.ConvertAll(s => tube.FindSignalIndex(s)));
             // The export lets notifications through for its own message only: a batch export runs with them off.
             CMN_Patterns.Observer.Subject.AllowNotify = false;
-            manage.ExportTubeToFCSFile(tube, m_Folder, new CMN_FCS.FCS(), signals, indexes, null, new FCSConvertConfig { Version = CMN_FCS.FCSKeyWords.FCS3_0 }, true);
+            manage.ExportTubeToFCSFile(tube, m_Folder, new CMN_FCS.FCS(), signals, indexes, null, new FCSConvertConfig { Version = CMN_FCS.FCSKeyWords.FCS3_0, ExportToOther = true }, true);
             CMN_Patterns.Observer.Subject.AllowNotify = true;
 
             CTG_Tube_RDC.TubeInfo read = tube.LoadTubeInfo(m_Folder + "\\" + tube.GetTubeFileName(false));
             Assert.Equal(2, read.ListSignal.Count);
             Assert.Empty(read.ListCustomSignal);
+            // Compensated for other programs, FSC-A keeps its values: event 2 of signal 0 is 21.
+            CMN_FCS.FCS fcs = new CMN_FCS.FCS();
+            Assert.Equal(0, fcs.ReadFCS(m_Folder + "\\" + tube.GetTubeFileName(false)));
+            CTG_FCSConvert_Factory.CreateFCSConvert().ConvertFcsToTube(fcs, read);
+            Assert.Equal(21f, read.ListEventSection[0][2, 0]);
+
+            // A tube without events is refused, and the load manager may release it again.
+            ITube empty = AddNamed(manage, "Empty");
+            manage.ListTubeSaveError.Clear();
+            CMN_Patterns.Observer.Subject.AllowNotify = false;
+            manage.ExportTubeToFCSFile(empty, m_Folder, new CMN_FCS.FCS(), signals, indexes, null, new FCSConvertConfig { Version = CMN_FCS.FCSKeyWords.FCS3_0 }, true);
+            CMN_Patterns.Observer.Subject.AllowNotify = true;
+            Assert.Single(manage.ListTubeSaveError);
+            Assert.Null(manage.TubeLoadManage.TubeExporting);
+        }
+
+        [Fact]
+        public void ExportOfAnUnloadedTubeThatCannotBeWrittenLeavesNotificationsOn()
+        {
+            ITubeManage manage = Manager();
+            ITube tube = SavedAndUnloaded(manage, "Tube A");
+            Assert.ThrowsAny<IOException>(() => Export(manage, tube, Path.Combine("missing", "x.fcs")));
+            Assert.True(CMN_Patterns.Observer.Subject.AllowNotify);
         }
 
         [Fact]

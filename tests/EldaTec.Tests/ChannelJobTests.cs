@@ -199,12 +199,7 @@ namespace EldaTec.Tests
             events.Count = 2;
             tube.AddSignalValue(new VListEventSection { events }, new VListEventSection());
             // A custom signal over FL2, which the new cytometer lacks.
-            ICommand_AddCustomSignal sum = CommandFactory.CreateAddCustomSignal();
-            sum.TubeManage = manage;
-            sum.Tube = tube;
-            sum.SignalName = "Sum";
-            sum.Formula = "FL2-A+FL1-A";
-            sum.Do();
+            TestTubes.AddCustomSignal(manage, tube, "Sum", "FL2-A+FL1-A");
             CytometerInfo cytometer = TestTubes.Cytometer();
             cytometer.ListChannels.RemoveAt(3);
             cytometer.UpdateListSignal();

@@ -188,12 +188,7 @@ namespace EldaTec.Tests
             ITubeManage manage = Manager();
             ITube tube = TubeWithEvents(manage, "Source");
             tube.UseCompensation = true;
-            ICommand_AddCustomSignal ratio = CommandFactory.CreateAddCustomSignal();
-            ratio.Tube = tube;
-            ratio.TubeManage = manage;
-            ratio.SignalName = "Ratio";
-            ratio.Formula = "FL1-A/FL2-A";
-            ratio.Do();
+            TestTubes.AddCustomSignal(manage, tube, "Ratio", "FL1-A/FL2-A");
 
             List<CTG_Signal_RDC.SignalInfo> signals = tube.TubeInfo.ListSignal.FindAll(s => s.SignalName == "FSC-A" || s.SignalName == "FL1-A");
             VListInt indexes = new VListInt();
@@ -371,12 +366,7 @@ namespace EldaTec.Tests
             gain.ChannelName = "FL1";
             gain.GainAfter = 250;
             gain.Do();
-            ICommand_AddCustomSignal signal = CommandFactory.CreateAddCustomSignal();
-            signal.Tube = tube;
-            signal.TubeManage = manage;
-            signal.SignalName = "Ratio";
-            signal.Formula = "FL1-A/FL2-A";
-            signal.Do();
+            TestTubes.AddCustomSignal(manage, tube, "Ratio", "FL1-A/FL2-A");
             string listFile = Path.Combine(m_Folder, "tubes.lst");
             using (FileStream stream = File.Create(listFile))
             {

@@ -54,6 +54,17 @@ namespace EldaTec.Tests
             return manage.Current;
         }
 
+        /// <summary>Adds a custom signal to the tube by command, as the program does.</summary>
+        public static void AddCustomSignal(ITubeManage manage, ITube tube, string name, string formula)
+        {
+            ICommand_AddCustomSignal add = CommandFactory.CreateAddCustomSignal();
+            add.TubeManage = manage;
+            add.Tube = tube;
+            add.SignalName = name;
+            add.Formula = formula;
+            add.Do();
+        }
+
         /// <summary>Hands an add-tube command the manager, the cytometer and both compensations.</summary>
         public static void Prepare(ICommand_AddTube add, ITubeManage manage)
         {

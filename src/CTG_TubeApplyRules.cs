@@ -176,7 +176,7 @@ namespace EldaTec
 
             foreach (CytometerChannel cc in listChannelsRef)
             {
-                CytometerChannel tempCC = info.ListChannels.Find(c => c.Channel.ChannelID == cc.Channel.ChannelID);
+                CytometerChannel tempCC = info.FindChannel(cc.Channel.ChannelID);
                 if (tempCC != null)
                 {
                     refChannels.Add(tempCC);

@@ -88,7 +88,7 @@ namespace EldaTec
                 foreach (CytometerChannel channel in listUsedChannel)
                 {
                     //修改对应通道状态
-                    CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.ListChannels.Find(c => c.Channel.ChannelID == channel.Channel.ChannelID);
+                    CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.FindChannel(channel.Channel.ChannelID);
                     if (cytometerChannel != null)
                     {
                         // signalChannel is the target's own Channel object, renamed in place; each
@@ -124,7 +124,7 @@ namespace EldaTec
                     if (!listUsedChannel.Contains(channel))
                     {
                         //修改对应通道状态
-                        CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.ListChannels.Find(c => c.Channel.ChannelID == channel.Channel.ChannelID);
+                        CytometerChannel cytometerChannel = tube.TubeInfo.CytometerInfo.FindChannel(channel.Channel.ChannelID);
                         // Both conditions must hold: the target has a channel of that ID, and
                         // that channel is one GetExcludeFluorescenceChannel returned for this
                         // tube.

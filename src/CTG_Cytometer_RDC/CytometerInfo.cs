@@ -376,6 +376,22 @@ namespace CTG_Cytometer_RDC
         }
 
         /// <summary>
+        /// Finds the channel of a detector by its channel id, whatever its name. Returns null when
+        /// none matches.
+        /// </summary>
+        public CytometerChannel FindChannel(EnumChannelDefine channelID)
+        {
+            foreach (CytometerChannel channel in m_ListChannels)
+            {
+                if (channel != null && channel.Channel != null && channel.Channel.ChannelID == channelID)
+                {
+                    return channel;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
         /// Finds the detector channel of a signal: by channel id, else by channel name.
         /// </summary>
         public CytometerChannel FindChannel(SignalInfo signal)
@@ -384,14 +400,7 @@ namespace CTG_Cytometer_RDC
             {
                 return null;
             }
-            foreach (CytometerChannel channel in m_ListChannels)
-            {
-                if (channel != null && channel.Channel != null && channel.Channel.ChannelID == signal.ChannelID)
-                {
-                    return channel;
-                }
-            }
-            return FindChannel(signal.ChannelName);
+            return FindChannel(signal.ChannelID) ?? FindChannel(signal.ChannelName);
         }
 
         /// <summary>

@@ -163,10 +163,8 @@ namespace EldaTec
                     // the width signal in both lists is renamed in place; ComposeListSignal then
                     // rebuilds the composed list from them.
                     m_Tube.TubeInfo.CytometerInfo.WidthChannelName = m_WidthChannelName;
-                    List<SignalInfo> tmpSignalList= m_Tube.TubeInfo.CytometerInfo.ListSignal;
-                    UpdateWidthSignal(tmpSignalList, m_WidthChannelName);
-                    List<SignalInfo> tmsignalList2 = m_Tube.TubeInfo.ListSignal;
-                    UpdateWidthSignal(tmsignalList2, m_WidthChannelName);
+                    UpdateWidthSignal(m_Tube.TubeInfo.CytometerInfo.ListSignal, m_WidthChannelName);
+                    UpdateWidthSignal(m_Tube.TubeInfo.ListSignal, m_WidthChannelName);
 
                     Tube.ComposeListSignal();
                     m_Tube.Notify((int)EnumSubjectMessage.CytometerInfoChanged);

@@ -225,9 +225,9 @@ namespace EldaTec
                                     && CytometerInfo.ListChannels[i].FluorescenceNames.Contains(channel.Channel.ChannelName)))
                             {
                                 // Channel is read out, renamed and assigned back to the entry.
-                                var FluChn = CytometerInfo.ListChannels[i].Channel;
-                                FluChn.ChannelName = channel.Channel.ChannelName;
-                                CytometerInfo.ListChannels[i].Channel = FluChn;
+                                var entryChannel = CytometerInfo.ListChannels[i].Channel;
+                                entryChannel.ChannelName = channel.Channel.ChannelName;
+                                CytometerInfo.ListChannels[i].Channel = entryChannel;
                                 CytometerInfo.ListChannels[i].Label = channel.Label;
                                 CytometerInfo.ListChannels[i].UseFluorescence = channel.UseFluorescence;
                             }

@@ -27,10 +27,10 @@ namespace EldaTec
         /// <returns></returns>
         public static bool CheckUseChannelExist(CytometerInfo srcInfo, CytometerInfo tgtInfo)
         {
-            // Collects the source's used fluorescence channels; fl1 collects the distinct target
-            // channels matched to them by name.
+            // Collects the source's used fluorescence channels; targetChannels collects the distinct
+            // target channels matched to them by name.
             List<CytometerChannel> fluorescence = new List<CytometerChannel>();
-            List<CytometerChannel> fl1 = new List<CytometerChannel>();
+            List<CytometerChannel> targetChannels = new List<CytometerChannel>();
 
             foreach (CytometerChannel cc in srcInfo.ListChannels)
             {
@@ -41,15 +41,15 @@ namespace EldaTec
                     CytometerChannel tgtCC = tgtInfo.FindChannel(cc.Channel.ChannelName);
                     // Each target channel is counted once, so two source channels that resolve to
                     // the same target make the counts differ and the check fail.
-                    if (tgtCC != null && !fl1.Contains(tgtCC))
+                    if (tgtCC != null && !targetChannels.Contains(tgtCC))
                     {
-                        fl1.Add(tgtCC);
+                        targetChannels.Add(tgtCC);
                     }
                 }
             }
             // Equal counts mean every used source channel found its own target channel; e.g. the
             // source uses FL1 and FL2 and the target has only FL1: 2 against 1, so false.
-            if (fluorescence.Count != fl1.Count)
+            if (fluorescence.Count != targetChannels.Count)
             {
                 return false;
             }
@@ -66,20 +66,20 @@ namespace EldaTec
         public static bool CheckAcqApplyTo(CytometerInfo srcInfo, CytometerInfo dstInfo)
         {
             // Both lists hold upper-cased names, so the comparison ignores case.
-            List<string> fluorescence = GetListChannelNames(srcInfo);
-            List<string> fl1 = GetListChannelNames(dstInfo);
+            List<string> sourceNames = GetListChannelNames(srcInfo);
+            List<string> destinationNames = GetListChannelNames(dstInfo);
 
             // List.Remove drops only the first equal entry per destination name, and extra
             // destination channels are simply ignored.
-            foreach (string tstr in fl1)
+            foreach (string name in destinationNames)
             {
                 //源配置的通道中，删除目标配置包含的通道
-                fluorescence.Remove(tstr);
+                sourceNames.Remove(name);
             }
             // True when every source name was found in the destination; e.g. source {FSC, SSC,
             // FL1} against destination {FSC, SSC, FL1, FL2} leaves nothing, so true, while the
             // reverse leaves FL2, so false. An empty source also gives true.
-            if (fluorescence.Count == 0)
+            if (sourceNames.Count == 0)
             {//没有剩余的通道
                 return true;
             }
@@ -93,24 +93,24 @@ namespace EldaTec
         /// <returns></returns>
         private static List<string> GetListChannelNames(CytometerInfo info)
         {
-            List<string> fluorescence = new List<string>();
+            List<string> names = new List<string>();
             foreach (CytometerChannel cc in info.ListChannels)
             {
                 // Non-fluorescence channels always count as in use; fluorescence channels count
                 // only when UseFluorescence is set.
                 if (!cc.IsFluorescence())
                 {
-                    fluorescence.Add(cc.Channel.ChannelName.ToUpperInvariant());
+                    names.Add(cc.Channel.ChannelName.ToUpperInvariant());
                 }
                 else
                 {
                     if (cc.UseFluorescence)
                     {
-                        fluorescence.Add(cc.Channel.ChannelName.ToUpperInvariant());
+                        names.Add(cc.Channel.ChannelName.ToUpperInvariant());
                     }
                 }
             }
-            return fluorescence;
+            return names;
         }
 
         /// <summary>

@@ -6,7 +6,6 @@
  * time, reviewer, review time and review comment, indexed 0 to 4 in that order.
  */
 using CTG_ReportElement_RDC;
-using CTG_ReportElement_RDC;
 using System;
 
 namespace EldaTec

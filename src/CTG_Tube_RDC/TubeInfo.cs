@@ -332,7 +332,7 @@ namespace CTG_Tube_RDC
                         EventSection section = ListEventSection[i];
                         if (section != null)
                         {
-                            count += (long)section.Count;
+                            count += section.Count;
                         }
                     }
                 }
@@ -355,7 +355,7 @@ namespace CTG_Tube_RDC
                         EventSection section = ListEventSection[i];
                         if (section != null)
                         {
-                            capacity += (long)section.Capacity;
+                            capacity += section.Capacity;
                         }
                     }
                 }

@@ -41,13 +41,13 @@ namespace EldaTec
                 tube.CompensationInfoArea.AnalyzeCompensationInfo(ref listChannelA, ref matrixValueA, ref listErrAdustA);
                 // Channel names are upper-cased here so that the ToUpperInvariant detector names
                 // looked up below match them.
-                ListStringToLowerCase(listChannelA);
+                ListStringToUpperCase(listChannelA);
 
                 VListFloat listErrAdustH = new VListFloat();
                 Matrix matrixValueH = null;
                 List<string> listChannelH = new List<string>();
                 tube.CompensationInfoHeight.AnalyzeCompensationInfo(ref listChannelH, ref matrixValueH, ref listErrAdustH);
-                ListStringToLowerCase(listChannelH);
+                ListStringToUpperCase(listChannelH);
 
                 List<SignalInfo> listSigInfo = tube.TubeInfo.ListSignal;
                 int nSigCount = listSigInfo.Count;
@@ -187,7 +187,7 @@ namespace EldaTec
             }
         }
 
-        private static void ListStringToLowerCase(List<string> listData)
+        private static void ListStringToUpperCase(List<string> listData)
         {
             for (int i = 0; i < listData.Count; i++)
             {

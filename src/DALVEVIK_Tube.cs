@@ -14,8 +14,7 @@ using EldaTec.Properties;
 using CytometerInfo = CTG_Cytometer_RDC.CytometerInfo;
 using CytometerChannel = CTG_Cytometer_RDC.CytometerChannel;
 using AuditTrailInfo = CTG_AuditTrail_EDC;
-using ReportElementInfo = CTG_ReportElement_RDC;
-using Log4NetInfo = log4net;
+using log4net;
 
 using TubeInfo = CTG_Tube_RDC.TubeInfo;
 using TubeSummaryInfo = CTG_Tube_RDC.TubeSummaryInfo;
@@ -2999,18 +2998,17 @@ namespace EldaTec
             signalInfo.ChannelSignalType = ChannelSignalType.CHANNELSIGNALTYPE_WIDTH;
 
             TubeInfo.CytometerInfo.WidthChannelName = widthChannelName;
-            List<SignalInfo> cytometerInfoList = TubeInfo.CytometerInfo.ListSignal;
-            UpdateWidthSignal(cytometerInfoList, widthChannelName);
+            UpdateWidthSignal(TubeInfo.CytometerInfo.ListSignal, widthChannelName);
 
             UpdateWidthSignal(TubeInfo.ListSignal, widthChannelName);
 
-            int searchIndex = FindSignalIndex(signalInfo);
-            int nH = FindSignalIndex(widthChannelName, ChannelSignalType.CHANNELSIGNALTYPE_AREA);
-            int nA = FindSignalIndex(widthChannelName, ChannelSignalType.CHANNELSIGNALTYPE_HEIGHT);
+            int nWidth = FindSignalIndex(signalInfo);
+            int nArea = FindSignalIndex(widthChannelName, ChannelSignalType.CHANNELSIGNALTYPE_AREA);
+            int nHeight = FindSignalIndex(widthChannelName, ChannelSignalType.CHANNELSIGNALTYPE_HEIGHT);
 
-            if (nH != -1 && nA != -1 && searchIndex != -1)
+            if (nArea != -1 && nHeight != -1 && nWidth != -1)
             {
-                m_ceEventSection.CalcWidthSignalValue(TubeInfo.ListEventSection, nH, nA, searchIndex, 1024);
+                m_ceEventSection.CalcWidthSignalValue(TubeInfo.ListEventSection, nArea, nHeight, nWidth, 1024);
                 ComposeListSignal();
 
                 TubeInfo.TimeStamp.Modify();
@@ -3743,31 +3741,31 @@ namespace EldaTec
                                                          List<string> listMore,
                                                          List<string> listLack)
         {
-            List<string> listName1 = new List<string>();
-            List<string> listName2 = new List<string>();
+            List<string> listTubeChannelName = new List<string>();
+            List<string> listInfoChannelName = new List<string>();
 
             foreach (CytometerChannel temp in TubeInfo.CytometerInfo.ListChannels)
             {
-                listName1.Add(temp.Channel.ChannelName.ToUpperInvariant());
+                listTubeChannelName.Add(temp.Channel.ChannelName.ToUpperInvariant());
             }
 
             foreach (CytometerChannel temp in info.ListChannels)
             {
-                listName2.Add(temp.Channel.ChannelName.ToUpperInvariant());
+                listInfoChannelName.Add(temp.Channel.ChannelName.ToUpperInvariant());
             }
 
-            foreach (string temp in listName1)
+            foreach (string temp in listTubeChannelName)
             {
-                if (!listName2.Contains(temp))
+                if (!listInfoChannelName.Contains(temp))
                 {
                     CytometerChannel channel = TubeInfo.CytometerInfo.FindChannel(temp);
                     listMore.Add(channel.Channel.ChannelName);
                 }
             }
 
-            foreach (string temp in listName2)
+            foreach (string temp in listInfoChannelName)
             {
-                if (!listName1.Contains(temp))
+                if (!listTubeChannelName.Contains(temp))
                 {
                     CytometerChannel channel = info.FindChannel(temp);
                     listLack.Add(channel.Channel.ChannelName);
@@ -3950,7 +3948,7 @@ namespace EldaTec
 
         #endregion
 
-        #region test
+        #region custom signal
 
         private List<SignalInfo> m_ListSignalCompose = new List<SignalInfo>();
 
@@ -4263,8 +4261,6 @@ namespace EldaTec
             CustomSignalInfo customInfo = m_TubeInfo.ListCustomSignal[idxCustomSignal];
             FormulaInfo formulaInfo = new FormulaInfo();
             formulaInfo.ConvertFromString(customInfo.Formula);
-
-            VListEventSection listEventSection = m_TubeInfo.ListEventSection;
 
             if (UseCompensation)
             {
@@ -4708,7 +4704,7 @@ namespace EldaTec
                 string.Equals(formulaInfo.SignalNameA, "Events", StringComparison.OrdinalIgnoreCase) &&
                 string.Equals(formulaInfo.SignalNameB, "Events", StringComparison.OrdinalIgnoreCase))
             {
-                int nNoneCount = m_ceEventSection.GetTotalCount(listEventSection);
+                int nTotalCount = m_ceEventSection.GetTotalCount(listEventSection);
                 switch (formulaInfo.OperatorAB)
                 {
                     case OperatorType.OPERATORTYPE_ADD:
@@ -4717,22 +4713,22 @@ namespace EldaTec
                             {
                                 case OperatorType.OPERATORTYPE_ADD:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_ADD_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_ADD_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_SUBCLASS:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_SUB_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_SUB_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_MULTIPLY:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_MUL_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_MUL_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_DIVIDE:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_DIV_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_ADD_E_DIV_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 default:
@@ -4749,22 +4745,22 @@ namespace EldaTec
                             {
                                 case OperatorType.OPERATORTYPE_ADD:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_ADD_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_ADD_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_SUBCLASS:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_SUB_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_SUB_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_MULTIPLY:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_MUL_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_MUL_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_DIVIDE:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_DIV_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_SUB_E_DIV_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 default:
@@ -4781,22 +4777,22 @@ namespace EldaTec
                             {
                                 case OperatorType.OPERATORTYPE_ADD:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_ADD_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_ADD_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_SUBCLASS:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_SUB_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_SUB_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_MULTIPLY:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_MUL_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_MUL_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_DIVIDE:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_DIV_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_MUL_E_DIV_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 default:
@@ -4813,22 +4809,22 @@ namespace EldaTec
                             {
                                 case OperatorType.OPERATORTYPE_ADD:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_ADD_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_ADD_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_SUBCLASS:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_SUB_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_SUB_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_MULTIPLY:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_MUL_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_MUL_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 case OperatorType.OPERATORTYPE_DIVIDE:
                                     {
-                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_DIV_C(listEventSection, idxDest, nNoneCount, C);
+                                        m_ceCustomSignal.CalcSignalValue_E_DIV_E_DIV_C(listEventSection, idxDest, nTotalCount, C);
                                         break;
                                     }
                                 default:
@@ -4898,7 +4894,7 @@ namespace EldaTec
 
         public List<string> CheckCustomSignalUse(List<string> listRemoveName)
         {
-            List<string> unUseChannel = new List<string>();
+            List<string> listUsedChannel = new List<string>();
 
             FormulaInfo formulaInfo = new FormulaInfo();
             foreach (string strChannelName in listRemoveName)
@@ -4912,13 +4908,13 @@ namespace EldaTec
                     if (string.Equals(signalInfoA.ChannelName, strChannelName, StringComparison.OrdinalIgnoreCase) ||
                         string.Equals(signalInfoB.ChannelName, strChannelName, StringComparison.OrdinalIgnoreCase))
                     {
-                        unUseChannel.Add(strChannelName);
+                        listUsedChannel.Add(strChannelName);
                         break;
                     }
                 }
             }
 
-            return unUseChannel;
+            return listUsedChannel;
         }
 
         public List<string> GetLackSignal(List<CustomSignalInfo> listCustomSignal)
@@ -5394,6 +5390,6 @@ namespace EldaTec
             return new SignalInfo();
         }
 
-        private static Log4NetInfo.ILog m_log = Log4NetInfo.LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
+        private static ILog m_log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
     }
 }

@@ -1628,15 +1628,12 @@ namespace EldaTec
         {
             // Sends the failure notification and takes the start-message setting from
             // NotifyLoadTubeStart.
-            bool bRet = LoadTubeData(tube, true, this.m_NotifyLoadTubeStart);
-
-            return bRet;
+            return LoadTubeData(tube, true, this.m_NotifyLoadTubeStart);
         }
 
         public bool LoadTubeData(ITube tube, bool sendLoadFailedMsg)
         {
-            bool bRet = LoadTubeData(tube, sendLoadFailedMsg, this.m_NotifyLoadTubeStart);
-            return bRet;
+            return LoadTubeData(tube, sendLoadFailedMsg, this.m_NotifyLoadTubeStart);
         }
 
         /// <summary>
@@ -2844,7 +2841,7 @@ namespace EldaTec
             string v_name = string.Empty;
 
             // Width for zero padding; it stays 1 unless a number is parsed.
-            int tubenameFormatEndIndex = 1;
+            int numberWidth = 1;
 
             //初始化v_id
             long v_id = 0;
@@ -2884,7 +2881,7 @@ namespace EldaTec
                     if (long.TryParse(v_idStr, out v_longID))
                     {
                         v_id = v_longID;
-                        tubenameFormatEndIndex = v_idStr.Length;
+                        numberWidth = v_idStr.Length;
                     }
 
                 }
@@ -2901,10 +2898,10 @@ namespace EldaTec
             {
                 v_id++;
                 // The modulo keeps the counter below Int64.MaxValue.
-                v_id = v_id % ((long)MAXVALUE);
+                v_id = v_id % MAXVALUE;
                 // The numeric part is padded with zeros on the left to the width of the original
                 // number.
-                v_tubeNewName = v_name + v_id.ToString().PadLeft(tubenameFormatEndIndex, '0');//高位补0
+                v_tubeNewName = v_name + v_id.ToString().PadLeft(numberWidth, '0');//高位补0
                 if ((true != listNotModifyTubes.Contains(v_tubeNewName, StringComparer.OrdinalIgnoreCase)) &&
                     (RegexTubeName.IsMatch(v_tubeNewName.ToUpperInvariant()) == false))//名称不重复且合法
                 {
@@ -3271,8 +3268,7 @@ namespace EldaTec
         public List<ITube> RecordLoadedTubes()
         {
             // A copy of every tube the load manager now holds, with no filtering.
-            List<ITube> listLoadedTubes = new List<ITube>(TubeLoadManage.GetLoadedTube());
-            return listLoadedTubes;
+            return new List<ITube>(TubeLoadManage.GetLoadedTube());
         }
 
         /// <summary>
@@ -3683,8 +3679,8 @@ namespace EldaTec
             // count.
             string fileName = string.Empty;
             string filePath = string.Empty;
-            string summaryFileName = string.Empty;
-            string filePathSummary = string.Empty;
+            string oldFileName = string.Empty;
+            string oldFilePath = string.Empty;
 
             for (int order = 0; order < DataCount; order++)
             {
@@ -3694,13 +3690,13 @@ namespace EldaTec
                 if (!File.Exists(filePath))
                 {
                     //旧的.t文件的文件路径加入判断
-                    summaryFileName = tube.GetTubeOldFileName();
-                    filePathSummary = m_TubeSavePath + "\\" + summaryFileName;
-                    if (!File.Exists(filePathSummary))
+                    oldFileName = tube.GetTubeOldFileName();
+                    oldFilePath = m_TubeSavePath + "\\" + oldFileName;
+                    if (!File.Exists(oldFilePath))
                     {
                         continue;
                     }
-                    filePath = filePathSummary;
+                    filePath = oldFilePath;
                 }
                 listSavedTubePath.Add(filePath);
             }
@@ -4731,12 +4727,12 @@ namespace EldaTec
             // Forces NotifyLoadTubeStart on during the current-change notification, so a load
             // started by an observer sends its start message. The earlier value is restored
             // afterwards.
-            bool bldnotify = NotifyLoadTubeStart;
+            bool bOldNotifyLoadTubeStart = NotifyLoadTubeStart;
 
             NotifyLoadTubeStart = true;
             m_Current = tube;
             this.Notify((int)MSG_DEFINE.MSG_CTG_TUBE_CURRENT_CHANGE, parameter);
-            NotifyLoadTubeStart = bldnotify;
+            NotifyLoadTubeStart = bOldNotifyLoadTubeStart;
         }
 
         /// <summary>
@@ -4755,8 +4751,7 @@ namespace EldaTec
 
             if (tube.IsLoadData == false)
             {
-                bool bRet = LoadTubeData(tube);
-                return bRet;
+                return LoadTubeData(tube);
             }
 
             return true;
@@ -4952,16 +4947,16 @@ namespace EldaTec
             // and so on.
             String[] backupedFiles = Directory.GetFiles(backupPath,
                 searchPattern, SearchOption.TopDirectoryOnly);
-            int newTubeId = backupedFiles.Length + 1;
-            string newFile = String.Format(@"{0}\{1}_{2}.fcs", backupPath, tube.UID, newTubeId);
+            int backupNumber = backupedFiles.Length + 1;
+            string newFile = String.Format(@"{0}\{1}_{2}.fcs", backupPath, tube.UID, backupNumber);
             if(File.Exists(newFile))
             {
                 //从1开始查找未被使用的文件名
-                newTubeId = 1;
+                backupNumber = 1;
                 while (true)
                 {
                     newFile = String.Format(@"{0}\{1}_{2}.fcs", 
-                        backupPath, tube.UID, newTubeId++);
+                        backupPath, tube.UID, backupNumber++);
                     if (!File.Exists(newFile))
                     {
                         break;
@@ -4970,10 +4965,10 @@ namespace EldaTec
             }
 
             //3  把数据文件加以备份同时释放
-            string summaryFileName = tube.GetTubeFileName(m_isPanelMode);
+            string fileName = tube.GetTubeFileName(m_isPanelMode);
             // Uses the current naming, not the summary name, for the file moved aside and
             // rewritten.
-            string srcFile = m_TubeSavePath + "\\" + summaryFileName;
+            string srcFile = m_TubeSavePath + "\\" + fileName;
             
             // Unlocked before the file is moved and rewritten; locked again at the end.
             UnlockTubeFile(tube);
@@ -5009,8 +5004,8 @@ namespace EldaTec
             // file's name. The tube's name, sample number and location are written into the
             // swapped-in file when they differ, the tube is reloaded or its info refreshed, and
             // the save flag and re-acquired flag are recomputed.
-            string summaryFileName = tube.GetTubeFileName(m_isPanelMode);
-            string srcFile = m_TubeSavePath + "\\" + summaryFileName;
+            string fileName = tube.GetTubeFileName(m_isPanelMode);
+            string srcFile = m_TubeSavePath + "\\" + fileName;
             
             UnlockTubeFile(tube);
 
@@ -5125,8 +5120,7 @@ namespace EldaTec
             CMN_FCS.FCS fcs = new CMN_FCS.FCS();
             IFCSConvert cvt = CTG_FCSConvert_Factory.CreateFCSConvert();
             cvt.ConvertTubeToFcs(fcs, tubeInfo);
-            int ret = fcs.WriteFcsText(strTubePath);
-            return ret;
+            return fcs.WriteFcsText(strTubePath);
         }
 
         public Dictionary<string, TubeInfo> SearchFCSFile(ITube tube)
@@ -5139,9 +5133,9 @@ namespace EldaTec
             string backupPath = TubeSavePath + "\\" + ReacquireFilePath;
             if (Directory.Exists(backupPath))
             {
-                string fileExtendName = String.Format(SearchPattern, tube.UID);
+                string searchPattern = String.Format(SearchPattern, tube.UID);
                 string[] backupFiles = Directory.GetFiles(backupPath,
-                    fileExtendName, SearchOption.TopDirectoryOnly);
+                    searchPattern, SearchOption.TopDirectoryOnly);
                 // A throwaway tube carrying only the name and UID is used to read each file, so
                 // the real tube's state is not touched.
                 ITube temp = new CTG_Tube();
@@ -5198,9 +5192,9 @@ namespace EldaTec
             string backupPath = TubeSavePath + "\\" + ReacquireFilePath;
             if (Directory.Exists(backupPath))
             {
-                string fileExtendName = String.Format(SearchPattern, tube.UID);
+                string searchPattern = String.Format(SearchPattern, tube.UID);
                 string[] backupFiles = Directory.GetFiles(backupPath,
-                    fileExtendName, SearchOption.TopDirectoryOnly);
+                    searchPattern, SearchOption.TopDirectoryOnly);
                 return backupFiles.Length > 0;
             }
 
@@ -5217,9 +5211,9 @@ namespace EldaTec
             string backupPath = TubeSavePath + "\\" + ReacquireFilePath;
             if (Directory.Exists(backupPath))
             {
-                string fileExtendName = String.Format(SearchPattern, tube.UID);
+                string searchPattern = String.Format(SearchPattern, tube.UID);
                 string[] backupFiles = Directory.GetFiles(backupPath,
-                    fileExtendName, SearchOption.TopDirectoryOnly);
+                    searchPattern, SearchOption.TopDirectoryOnly);
 
                 foreach(string backupFile in backupFiles)
                 {

@@ -209,7 +209,6 @@ namespace EldaTec
 
             if (useMultiThread)
             {
-                // thread count
                 int maxSignalCount = Math.Max(listSignalIndexA.Count, listSignalIndexH.Count);
                 // The counter is set to the section count before any work item is queued, so only
                 // the last finishing worker's decrement reaches zero and sets the wait event.

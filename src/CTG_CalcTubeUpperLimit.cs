@@ -21,24 +21,22 @@ namespace EldaTec
         public static long CalcUpperLimit(ITube tube)
         {
             int capacity = MemoryManage.GetCapacity();
-            long singleChannelSectionCount = CalcUpperLimitSectionCount(tube);
+            long sectionCount = CalcUpperLimitSectionCount(tube);
 
             //各个Tube上限相同，不用加上tube个数
-            long upperLimitEventCount = singleChannelSectionCount * capacity;
+            long upperLimitEventCount = sectionCount * capacity;
             return upperLimitEventCount;
         }
 
         public static long CalcUpperLimitSectionCount(ITube tube)
         {
-            int fixCount = 2;
-
             int useFluorescenceCount;
             int noFluorescenceCount;
             GetCountsOfChannel(tube, out useFluorescenceCount, out noFluorescenceCount);
 
             // Example: 2 non-fluorescence channels and 3 used fluorescence channels give 2 + 4 +
             // 12 = 18 signals.
-            int signalCount = fixCount +
+            int signalCount = FixCount +
                 noFluorescenceCount * 2 +
                 useFluorescenceCount * 4;
             long size = GetTubeDataMemorySize();
@@ -47,8 +45,8 @@ namespace EldaTec
             // One section costs signals × capacity × 4 bytes. With 18 signals, a capacity of 10000
             // and 1073741824 bytes, that is 720000 bytes per section and floor(1491.3) = 1491
             // sections, which CalcUpperLimit turns into 14910000 events.
-            double singleSectionCountSizeInByte = (double)size / (double)(signalCount * capacity * 4);
-            long singleSectionCount = (long)Math.Floor(singleSectionCountSizeInByte);
+            double exactSectionCount = (double)size / (double)(signalCount * capacity * 4);
+            long singleSectionCount = (long)Math.Floor(exactSectionCount);
             return singleSectionCount;
         }
 
@@ -78,12 +76,11 @@ namespace EldaTec
 
         public static long CalcTubeMemorySize(ITube tube)
         {
-            int fixCount = 2;
             int useFluorescenceCount;
             int noFluorescenceCount;
             GetCountsOfChannel(tube, out useFluorescenceCount, out noFluorescenceCount);
 
-            int signalCount = fixCount +
+            int signalCount = FixCount +
                 noFluorescenceCount * 2 +
                 useFluorescenceCount * 4;
             int capacity = MemoryManage.GetCapacity();

@@ -106,7 +106,7 @@ namespace EldaTec
             }
             set
             {
-                this.m_sampleID = value; ;
+                this.m_sampleID = value;
             }
         }
 
@@ -142,7 +142,7 @@ namespace EldaTec
             this.m_newTube = this.m_TubeManage.CopyTube(this.m_Tube, this.m_bCopyData,this.m_NewTubeName);
             this.m_newTube.TubeInfo.Operator = EldaTec_Factory.Operator;
 
-            (this.m_newTube).GroupID = this.m_TubeManage.GroupID;
+            this.m_newTube.GroupID = this.m_TubeManage.GroupID;
             this.m_newTube.SampleNO = this.m_sampleID;
             Subject.AllowNotify = true;
             Msg_Tube_Add_Parameter parameterAdd = new Msg_Tube_Add_Parameter();

@@ -92,13 +92,13 @@ namespace EldaTec
 
             for (int i = 0; i < m_CanUnloadedTubes.Count; i++)
             {
-                ITube tmp = m_CanUnloadedTubes[i];
+                ITube tube = m_CanUnloadedTubes[i];
                 // A tube is unloaded only if the manager still holds it, its data is loaded and it
                 // has at least one event; a tube with EventCount 0 is skipped.
-                if (this.m_TubeManage.IsExist(tmp) && tmp.IsLoadData 
-                    && tmp.TubeInfo.EventCount > 0)
+                if (this.m_TubeManage.IsExist(tube) && tube.IsLoadData 
+                    && tube.TubeInfo.EventCount > 0)
                 {
-                    m_TubeManage.UnloadTubeData(tmp);
+                    m_TubeManage.UnloadTubeData(tube);
                 }
             }
 
@@ -110,9 +110,9 @@ namespace EldaTec
             // Every unload finishes before any load begins.
             for (int i = 0; i < m_RequiredLoadedTubes.Count; i++)
             {
-                ITube tmp = m_RequiredLoadedTubes[i];                
+                ITube tube = m_RequiredLoadedTubes[i];                
                 //添加一个Load的函数 不设置为current
-                m_TubeManage.LoadTubeData(tmp,false);
+                m_TubeManage.LoadTubeData(tube,false);
             }
             this.m_TubeManage.NotifyLoadTubeStart = oldStartState;
 

@@ -99,7 +99,6 @@ namespace EldaTec
                     return;
                 }
 
-                ITube oldCurrent = this.m_TubeManage.Current;
 
                 // The manager's flag is swapped in around SetCurrentTubeWithLoad and put back
                 // right after.

@@ -89,7 +89,7 @@ namespace EldaTec
 
             // Captured before any edit, so every entry keys on the pre-rename name and the rename
             // entry can use it as the old value.
-            string tubeUID = m_Tube.Name;
+            string oldTubeName = m_Tube.Name;
 
             //判断备注是否修改
             if (!string.Equals(m_Tube.TubeInfo.Remarks, m_strTubeRemarks, StringComparison.CurrentCulture))
@@ -110,7 +110,7 @@ namespace EldaTec
 
                     if (record != null)
                     {
-                        record.Key = tubeUID;
+                        record.Key = oldTubeName;
                     }
 
                     var oldCase = log.OldValue as RecordValueSingleValue<String>;
@@ -132,8 +132,8 @@ namespace EldaTec
             }
 
             //样本编号
-            bool isNeedSave = false;
-            // isNeedSave records only a sample ID change; it is read only when the name stays the
+            bool isSampleIDChanged = false;
+            // isSampleIDChanged records only a sample ID change; it is read only when the name stays the
             // same, to send the sample-ID notification.
             if (!string.Equals(m_Tube.SampleNO, m_SampleID, StringComparison.CurrentCulture))
             {
@@ -152,7 +152,7 @@ namespace EldaTec
 
                     if (record != null)
                     {
-                        record.Key = tubeUID;
+                        record.Key = oldTubeName;
                     }
 
                     var oldCase = log.OldValue as RecordValueSingleValue<String>;
@@ -172,7 +172,7 @@ namespace EldaTec
                     CTG_AuditTrail_EDC_Factory.AuditTrailManage.AddAuditTrailLog(log);
                 }
 
-                isNeedSave = true;
+                isSampleIDChanged = true;
             }
 
             // Remarks and sample ID are already assigned at this point; only the name edit happens
@@ -195,14 +195,14 @@ namespace EldaTec
 
                     if (record != null)
                     {
-                        record.Key = tubeUID;
+                        record.Key = oldTubeName;
                     }
 
                     var oldCase = log.OldValue as RecordValueSingleValue<String>;
 
                     if (oldCase != null)
                     {
-                        oldCase.Value = tubeUID;
+                        oldCase.Value = oldTubeName;
                     }
 
                     var newCase = log.NewValue as RecordValueSingleValue<String>;
@@ -227,7 +227,7 @@ namespace EldaTec
                 // even when nothing differed at all.
                 m_TubeManage.SetTubeTextChangedFlag(m_Tube);
 
-                if (isNeedSave)
+                if (isSampleIDChanged)
                 {
                     m_Tube.Notify((int) MessageID.EM_TUBE_SAMPLEID_CHANGED);
                 }

@@ -70,7 +70,7 @@ namespace EldaTec
             {
                 // The old value is read from the tube's SampleNO property before it is
                 // overwritten.
-                string oldTubeID = m_Tube.SampleNO;
+                string oldSampleID = m_Tube.SampleNO;
                 this.m_Tube.SampleNO = this.m_strSampleID;
                 if (this.IsAuditTrail)
                 {
@@ -88,7 +88,7 @@ namespace EldaTec
                     RecordInfo.RecordValueSingleValue<string> tmpOldValue = tmp.OldValue as RecordInfo.RecordValueSingleValue<string>;
                     if (tmpOldValue != null)
                     {
-                        tmpOldValue.Value = oldTubeID;
+                        tmpOldValue.Value = oldSampleID;
                     }
 
                     RecordInfo.RecordValueSingleValue<string> tmpNewValue = tmp.NewValue as RecordInfo.RecordValueSingleValue<string>;

@@ -14,7 +14,6 @@ using System.IO;
 using System.Runtime.Serialization;
 using CTG_AuditTrail_EDC;
 using CTG_Signal_RDC;
-using RecordKeySingleString = CTG_AuditTrail_EDC.RecordInfo.RecordKeySingleString;
 using RecordKeyDoubleString = CTG_AuditTrail_EDC.RecordInfo.RecordKeyDoubleString;
 using RecordValueSingleValue = CTG_AuditTrail_EDC.RecordInfo.RecordValueSingleValue<string>;
 
@@ -76,39 +75,39 @@ namespace EldaTec
 				foreach (KeyValuePair<EnumChannelDefine, List<object>> fluo in DictFluorescent)
 				{
 					List<object> lstOb = fluo.Value;
-					// Each entry must be a three-item list: the old channel name (string), the new
+					// Each entry must be a three-item list: the channel name (string), the new
 					// label (string) and a checked flag (bool). Lists of any other length are
 					// skipped, wrong item types throw on the casts, and unchecked entries produce
 					// no log.
 					if (lstOb != null && lstOb.Count == 3)
 					{
-						string strFluoNameOld = (string)lstOb[0];
-						string strFluoNameNew = (string)lstOb[1];
+						string strChannelName = (string)lstOb[0];
+						string strLabel = (string)lstOb[1];
 						bool bChecked = (bool)lstOb[2];
 						if (bChecked)
 						{
-							CTG_Cytometer_RDC.CytometerChannel channel = tube.TubeInfo.CytometerInfo.FindChannel(strFluoNameOld);
+							CTG_Cytometer_RDC.CytometerChannel channel = tube.TubeInfo.CytometerInfo.FindChannel(strChannelName);
 							if (channel != null)
 							{
 								// A log is written only when the label actually changes under an
 								// ordinal, case-sensitive comparison, so a change from "cd4" to
 								// "CD4" is recorded. The log is indexed by tube UID and channel ID
 								// and keyed by tube name and channel name.
-								Channel fl = channel.Channel;
+								Channel signalChannel = channel.Channel;
 
 								//审计追踪
-								if (!String.Equals(channel.Label, strFluoNameNew, StringComparison.Ordinal))
+								if (!String.Equals(channel.Label, strLabel, StringComparison.Ordinal))
 								{
 									IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyLabel);
 									log.Index.Add(tube.UID);
-									log.Index.Add(fl.ChannelID.ToString());
+									log.Index.Add(signalChannel.ChannelID.ToString());
 
 									RecordKeyDoubleString key = log.RecordKey as RecordKeyDoubleString;
 									//给审计追踪的键赋值
 									if (key != null)
 									{
 										key.Key1 = tube.Name;
-										key.Key2 = fl.ChannelName;
+										key.Key2 = signalChannel.ChannelName;
 									}
 									//给审计追踪旧值赋值
 									RecordValueSingleValue oldValue = log.OldValue as RecordValueSingleValue;
@@ -120,7 +119,7 @@ namespace EldaTec
 									RecordValueSingleValue newValue = log.NewValue as RecordValueSingleValue;
 									if (newValue != null)
 									{
-										newValue.Value = strFluoNameNew;
+										newValue.Value = strLabel;
 									}
 									listAudtiTrailLog.Add(log);
 								}

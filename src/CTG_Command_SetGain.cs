@@ -164,12 +164,12 @@ namespace EldaTec
         {
             get
             {
-                ITubeManage TubeManage = m_TubeManage;
-                if (TubeManage != null
-                    && TubeManage.Current != null
-                    && (null == TubeManage.CurrentObject || TubeManage.CurrentObject is ITube))
+                ITubeManage tubeManage = m_TubeManage;
+                if (tubeManage != null
+                    && tubeManage.Current != null
+                    && (null == tubeManage.CurrentObject || tubeManage.CurrentObject is ITube))
                 {
-                    return TubeManage.Current;
+                    return tubeManage.Current;
                 }
                 return null;
             }

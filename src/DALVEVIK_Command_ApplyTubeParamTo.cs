@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Runtime.Serialization;
 using CMN_Patterns.Observer;
-using EldaTec;
 using CMN_Command;
 using CTG_Cytometer_RDC;
 using CTG_AuditTrail_EDC;
@@ -138,34 +137,34 @@ namespace EldaTec
             List<IAuditTrailLog> logList = new List<IAuditTrailLog>();
             // Only channels of the earlier configuration are visited. A channel that exists only
             // in the new configuration produces no gain or threshold log.
-            foreach (CytometerChannel tempChannel in preCytometerInfo.ListChannels)
+            foreach (CytometerChannel preChannel in preCytometerInfo.ListChannels)
             {
 
 
                 // The new channel is found by name, while the log index uses the ChannelID of the
                 // earlier channel.
-                CytometerChannel newChannel = targetTube.TubeInfo.CytometerInfo.FindChannel(tempChannel.Channel.ChannelName);
+                CytometerChannel newChannel = targetTube.TubeInfo.CytometerInfo.FindChannel(preChannel.Channel.ChannelName);
 
 
                 #region  OpticalSetting 
                 #region  Gain 
                 // A gain log is indexed by tube UID and channel ID and keyed by tube name and
                 // channel name. Example: gain 300 becoming 450 logs old 300 and new 450.
-                if (tempChannel.Gain != newChannel.Gain)
+                if (preChannel.Gain != newChannel.Gain)
                 {
                     //增益值
                     IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCGain);
                     log.Index.Add(targetTube.UID);
-                    log.Index.Add(tempChannel.Channel.ChannelID.ToString());
+                    log.Index.Add(preChannel.Channel.ChannelID.ToString());
 
                     if (log.RecordKey is RecordInfo.RecordKeyDoubleString)
                     {
                         (log.RecordKey as RecordInfo.RecordKeyDoubleString).Key1 = targetTube.Name;
-                        (log.RecordKey as RecordInfo.RecordKeyDoubleString).Key2 = tempChannel.Channel.ChannelName;
+                        (log.RecordKey as RecordInfo.RecordKeyDoubleString).Key2 = preChannel.Channel.ChannelName;
                     }
                     if (log.OldValue is RecordInfo.RecordValueSingleValue<int>)
                     {
-                        (log.OldValue as RecordInfo.RecordValueSingleValue<int>).Value = tempChannel.Gain;
+                        (log.OldValue as RecordInfo.RecordValueSingleValue<int>).Value = preChannel.Gain;
                     }
                     if (log.NewValue is RecordInfo.RecordValueSingleValue<int>)
                     {
@@ -177,24 +176,24 @@ namespace EldaTec
                 #region  threshold
                 // One threshold log covers three settings. A change in the user threshold value,
                 // RTHUse or UseHeightThreshold records all three old and new values together.
-                if ((tempChannel.IxvelorThresHold_User != newChannel.IxvelorThresHold_User)
-                    || (tempChannel.RTHUse != newChannel.RTHUse)
-                    || (tempChannel.UseHeightThreshold!= newChannel.UseHeightThreshold))
+                if ((preChannel.IxvelorThresHold_User != newChannel.IxvelorThresHold_User)
+                    || (preChannel.RTHUse != newChannel.RTHUse)
+                    || (preChannel.UseHeightThreshold!= newChannel.UseHeightThreshold))
                 {
                     //阈值
                     IAuditTrailLog log = CTG_AuditTrail_EDC_Factory.CreateAuditTrailLog(EnumOperateID.ModifyTubeOCThreshold);
                     log.Index.Add(targetTube.UID);
-                    log.Index.Add(tempChannel.Channel.ChannelID.ToString());
+                    log.Index.Add(preChannel.Channel.ChannelID.ToString());
                     if (log.RecordKey is RecordInfo.RecordKeyDoubleString)
                     {
                         (log.RecordKey as RecordInfo.RecordKeyDoubleString).Key1 = targetTube.Name;
-                        (log.RecordKey as RecordInfo.RecordKeyDoubleString).Key2 = tempChannel.Channel.ChannelName;
+                        (log.RecordKey as RecordInfo.RecordKeyDoubleString).Key2 = preChannel.Channel.ChannelName;
                     }
                     if (log.OldValue is RecordInfo.RecordValueThreshold)
                     {
-                        (log.OldValue as RecordInfo.RecordValueThreshold).IsManualThreshold = tempChannel.RTHUse;
-                        (log.OldValue as RecordInfo.RecordValueThreshold).ThresholdValue = tempChannel.IxvelorThresHold_User;
-                        (log.OldValue as RecordInfo.RecordValueThreshold).IsHeight = tempChannel.UseHeightThreshold;
+                        (log.OldValue as RecordInfo.RecordValueThreshold).IsManualThreshold = preChannel.RTHUse;
+                        (log.OldValue as RecordInfo.RecordValueThreshold).ThresholdValue = preChannel.IxvelorThresHold_User;
+                        (log.OldValue as RecordInfo.RecordValueThreshold).IsHeight = preChannel.UseHeightThreshold;
                     }
                     if (log.NewValue is RecordInfo.RecordValueThreshold)
                     {

@@ -6,7 +6,6 @@
 using System.IO;
 using System.Runtime.Serialization;
 using CMN_DataManage;
-using EldaTec;
 
 namespace EldaTec
 {

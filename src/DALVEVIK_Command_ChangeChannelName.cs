@@ -12,7 +12,6 @@ using System.Runtime.Serialization;
 using CMN_Command;
 using CTG_Cytometer_RDC;
 using CTG_Signal_RDC;
-using EldaTec;
 
 namespace EldaTec
 {

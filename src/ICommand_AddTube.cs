@@ -5,7 +5,6 @@
  */
 using CTG_Cytometer_RDC;
 using CTG_Tube_RDC;
-using EldaTec;
 
 namespace EldaTec
 {

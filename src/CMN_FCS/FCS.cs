@@ -429,42 +429,42 @@ namespace CMN_FCS
             bool allFloat32 = true;
             for (int p = 0; p < par; p++)
             {
-                long b = ParseLong(Lookup(kw, FCSKeyWords.PnB(p + 1)), -1);
+                long bitCount = ParseLong(Lookup(kw, FCSKeyWords.PnB(p + 1)), -1);
                 if (dataType == "F")
                 {
-                    if (b != 32 && b != -1)
+                    if (bitCount != 32 && bitCount != -1)
                     {
                         return (int)FCSErrorDefine.FCSError_FileDataError;
                     }
-                    b = 32;
+                    bitCount = 32;
                 }
                 else if (dataType == "D")
                 {
-                    b = 64;
+                    bitCount = 64;
                     allFloat32 = false;
                 }
                 else
                 {
                     allFloat32 = false;
-                    if (b != 8 && b != 16 && b != 32 && b != 64)
+                    if (bitCount != 8 && bitCount != 16 && bitCount != 32 && bitCount != 64)
                     {
                         return (int)FCSErrorDefine.FCSError_FileDataError;
                     }
-                    masks[p] = b == 64 ? ulong.MaxValue : (1UL << (int)b) - 1;
+                    masks[p] = bitCount == 64 ? ulong.MaxValue : (1UL << (int)bitCount) - 1;
                     double range;
-                    string r = Lookup(kw, FCSKeyWords.PnR(p + 1));
-                    if (r != null && double.TryParse(r.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out range)
+                    string rangeText = Lookup(kw, FCSKeyWords.PnR(p + 1));
+                    if (rangeText != null && double.TryParse(rangeText.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out range)
                         && range >= 2 && range <= masks[p])
                     {
-                        ulong ur = (ulong)range;
-                        if ((ur & (ur - 1)) == 0)
+                        ulong rangeValue = (ulong)range;
+                        if ((rangeValue & (rangeValue - 1)) == 0)
                         {
-                            masks[p] = ur - 1;
+                            masks[p] = rangeValue - 1;
                         }
                     }
                 }
-                bits[p] = (int)b;
-                bytesPerEvent += b / 8;
+                bits[p] = (int)bitCount;
+                bytesPerEvent += bitCount / 8;
             }
 
             long dataBegin = offsets[2];
@@ -937,18 +937,17 @@ namespace CMN_FCS
                 }
             }
 
-            char delimiter = Delimiter;
-            string d = delimiter.ToString();
-            string dd = d + d;
+            string delimiterText = Delimiter.ToString();
+            string escapedDelimiter = delimiterText + delimiterText;
             StringBuilder sb = new StringBuilder();
-            sb.Append(delimiter);
+            sb.Append(Delimiter);
             foreach (string key in m_keys)
             {
                 string value = m_values[key];
-                sb.Append(key.Replace(d, dd));
-                sb.Append(delimiter);
-                sb.Append(value.Length == 0 ? " " : value.Replace(d, dd));
-                sb.Append(delimiter);
+                sb.Append(key.Replace(delimiterText, escapedDelimiter));
+                sb.Append(Delimiter);
+                sb.Append(value.Length == 0 ? " " : value.Replace(delimiterText, escapedDelimiter));
+                sb.Append(Delimiter);
             }
             return Encoding.UTF8.GetBytes(sb.ToString());
         }

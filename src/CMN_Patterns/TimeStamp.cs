@@ -79,7 +79,7 @@ namespace CMN_Patterns.TimeStamp
         /// </summary>
         public static bool operator >(TimeStamp a, TimeStamp b) { return Compare(a, b) > 0; }
         /// <summary>
-        /// True when a is not later than b; C# needs it beside &gt;=.
+        /// True when a is not later than b; a null stamp counts as 0.
         /// </summary>
         public static bool operator <=(TimeStamp a, TimeStamp b) { return Compare(a, b) <= 0; }
         /// <summary>

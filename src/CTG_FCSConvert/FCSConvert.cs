@@ -643,7 +643,7 @@ namespace CTG_FCSConvert
             {
                 return false;
             }
-            string[] formats = { "dd-MMM-yyyy", "d-MMM-yyyy", "dd-MMM-yy", "d-MMM-yy", "yyyy-MM-dd" };
+            string[] formats = { FcsDateFormat, "d-MMM-yyyy", "dd-MMM-yy", "d-MMM-yy", "yyyy-MM-dd" };
             string normalized = text.Trim();
             if (normalized.Length >= 6 && normalized.IndexOf('-') > 0)
             {

@@ -139,7 +139,7 @@ namespace CTG_Tube_RDC
                 int idx = inner.IndexOf(" " + c + " ", StringComparison.Ordinal);
                 if (idx > 0)
                 {
-                    return Take(inner, idx + 1, out signalA, out op, out signalB);
+                    return SplitAt(inner, idx + 1, out signalA, out op, out signalB);
                 }
             }
 
@@ -149,7 +149,7 @@ namespace CTG_Tube_RDC
                 int idx = inner.IndexOf(c);
                 if (idx > 0)
                 {
-                    return Take(inner, idx, out signalA, out op, out signalB);
+                    return SplitAt(inner, idx, out signalA, out op, out signalB);
                 }
             }
 
@@ -162,10 +162,10 @@ namespace CTG_Tube_RDC
                 }
             }
 
-            return best != -1 && Take(inner, best, out signalA, out op, out signalB);
+            return best != -1 && SplitAt(inner, best, out signalA, out op, out signalB);
         }
 
-        private static bool Take(string inner, int idx, out string signalA, out OperatorType op, out string signalB)
+        private static bool SplitAt(string inner, int idx, out string signalA, out OperatorType op, out string signalB)
         {
             signalA = inner.Substring(0, idx).Trim();
             signalB = inner.Substring(idx + 1).Trim();

@@ -205,7 +205,7 @@ namespace Compute
                 int newCount = Math.Min(uncovered, addTotal);
                 int firstNew = rawTotal - newCount;
 
-                int global = 0;
+                int sectionStart = 0;
                 int addSection = 0;
                 int addEvent = 0;
                 for (int i = 0; i < listEventSection.Count; i++)
@@ -236,7 +236,7 @@ namespace Compute
 
                     for (int e = start; e < raw.Count; e++)
                     {
-                        int g = global + e;
+                        int g = sectionStart + e;
                         bool fromAdd = g >= firstNew;
                         if (fromAdd)
                         {
@@ -271,7 +271,7 @@ namespace Compute
                             addEvent++;
                         }
                     }
-                    global += raw.Count;
+                    sectionStart += raw.Count;
                 }
                 return true;
             }

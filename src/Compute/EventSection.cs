@@ -346,10 +346,10 @@ namespace Compute
             }
             if (m_Data != null)
             {
-                long from = (long)eventCount * m_SignalCount;
-                long length = (long)(m_Count - eventCount) * m_SignalCount;
-                Array.Copy(m_Data, from, m_Data, 0, length);
-                Array.Clear(m_Data, (int)length, (int)from);
+                long droppedValues = (long)eventCount * m_SignalCount;
+                long keptValues = (long)(m_Count - eventCount) * m_SignalCount;
+                Array.Copy(m_Data, droppedValues, m_Data, 0, keptValues);
+                Array.Clear(m_Data, (int)keptValues, (int)droppedValues);
             }
             m_Count -= eventCount;
         }
